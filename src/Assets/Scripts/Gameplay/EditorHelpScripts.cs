@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace com.lordelix.TIAD
+{
+  public class EditorHelpScripts : MonoBehaviour
+  {
+  }
+}

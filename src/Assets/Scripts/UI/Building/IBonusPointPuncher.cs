@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace com.lordelix.TIAD.UI {
+public interface IBonusPointPuncher {
+	void PunchBonusPoint();
+}
+}

@@ -1,0 +1,32 @@
+using UnityEngine;
+
+namespace com.lordelix.TIAD
+{
+	public class FloorAreaCheck : BaseAreaCheck
+	{
+		public override bool InternalPerformCheck()
+		{
+            
+			bool valid = false; //false = not floor
+
+			float checkDistance = 20.0f;
+
+			Vector3 pos = transform.position;
+			pos.y += checkDistance - 1;
+
+			Ray ray = new Ray(pos, Vector3.down);
+			RaycastHit hit;
+			LayerMask mask = Layers.GetLayerMask(Layers.Floor) | Layers.GetLayerMask(Layers.Wall) | Layers.GetLayerMask(Layers.WallTrap);
+            if (Physics.Raycast(ray, out hit, checkDistance, mask, QueryTriggerInteraction.Collide))
+			{
+				BaseFloor baseFloor = hit.collider.gameObject.GetComponent<BaseFloor>();
+				if (baseFloor != null)
+				{ 
+					valid = (baseFloor.CanBuildOn);
+				}
+			}
+			return valid;
+		}
+
+	}
+}

@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace com.lordelix.TIAD
+{
+
+public class JumpTrap : BaseFloorTrap
+{
+    [SerializeField] private Transform flipperTransform;
+    [SerializeField] private Transform flipTarget;
+    [SerializeField] private TriggerArea triggerArea;
+    [SerializeField] private Animator animator;
+    [SerializeField] private float jumpHeight = 1.5f;
+    [SerializeField] private float jumpTime = 0.4f;
+
+    protected override void FloorTrapTriggered()
+    {
+        base.FloorTrapTriggered();
+
+        foreach(CharacterMovement target in triggerArea.ContainedCharacters) {
+            target.RequestJumpToPos(flipTarget.position, jumpHeight, jumpTime);
+            ExecuteEvents.Execute<ICharacterSetLastTrapOwner>(target.gameObject, null, (x, y) => x.SetLastTrapOwner(this));
+        }
+
+        animator.SetTrigger("Jump");
+    }
+
+    public override List<Vector3> GetPathfindingNeighbourPositions() {
+        List<Vector3> positions = new List<Vector3>();
+        positions.Add(flipTarget.position);
+        return positions;
+    }
+}
+
+}

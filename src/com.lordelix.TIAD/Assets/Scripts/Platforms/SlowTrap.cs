@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using DG.Tweening;
+using UnityEngine;
+
+namespace com.lordelix.TIAD
+{
+    public class SlowTrap : BaseFloorTrap
+    {
+        [SerializeField] private Transform gooLayer;
+        [SerializeField] private float slowDuration = 1.5f;
+        private float slowDistance = 0.8f;
+
+        protected override void FloorTrapTriggered()
+        {
+            base.FloorTrapTriggered();
+
+            gooLayer.gameObject.SetActive(true);
+            gooLayer.localScale = new Vector3(0.0f, gooLayer.localScale.y, 0.0f);
+            gooLayer.DOScale(new Vector3(1.0f, gooLayer.localScale.y, 1.0f), 0.25f).SetEase(Ease.OutBack);
+
+            if(foliageTransform != null)
+                foliageTransform.gameObject.SetActive(false);
+        }
+
+        protected override void TrapReset()
+        {
+            base.TrapReset();
+
+            gooLayer.gameObject.SetActive(false);
+
+            if(foliageTransform != null)
+                foliageTransform.gameObject.SetActive(true);
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            
+            List<GameObject> allPlayers = new List<GameObject>(PlayerHelper.GetPlayers());
+            
+            foreach(GameObject npc in GameObject.FindGameObjectsWithTag(Tags.NPC))
+            {
+                allPlayers.Add(npc);
+            }
+
+            foreach(GameObject player in allPlayers)
+            {
+                NetPlayer playerNet = player.GetComponent<NetPlayer>();
+                if(playerNet != null)
+                {
+                    CharacterMovement charMove = player.GetComponent<CharacterMovement>();
+                    
+                    if(charMove.Dead)
+                    {
+                        continue;
+                    }
+                    
+                    float distance = 0.0f;
+
+                    Transform transform1 = player.transform;
+                    Transform transform2 = transform;
+
+                    Vector3 position1 = transform1.position;
+                    Vector3 position2 = transform2.position;
+                    
+                    position1.y = position2.y = 0.0f;
+
+                    distance = Vector3.Distance(position1, position2);
+
+                    if(distance < slowDistance)
+                    {
+                        SlowCharacter(charMove);
+                    }
+                }
+            }
+        }
+
+        private void SlowCharacter(CharacterMovement charMove)
+        {
+            charMove.ApplySlow(5.0f);
+        }
+    }
+}
