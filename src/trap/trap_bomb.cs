@@ -231,7 +231,7 @@ namespace com.lordelix.TIAD
         TrapData trapData Scriptable object which encapsulates data for the trap.
 
     */
-    public abstract class BaseTrap : PunBehaviour, ITrapEventHandler, IPunObservable
+    public abstract class BaseTrap : Photon.PunBehaviour, ITrapEventHandler, IPunObservable
     {
         public PhotonView Owner;
         private Quaternion startingRotation;

@@ -250,7 +250,7 @@ namespace com.lordelix.TIAD
                 }
 
                 // If we are playing a standard level, exclude special/non user traps
-                if (EditorMetaData.CurrentLevelType == LevelXML.LevelType.Standard && TrapDefines.NonUserTraps.Contains(thisTrap))
+                if (EditorMetaData.CurrentLevelType == LevelXML.LevelType.Multiplayer && TrapDefines.NonUserTraps.Contains(thisTrap))
                 {
                     continue;
                 }
@@ -258,7 +258,7 @@ namespace com.lordelix.TIAD
                 filteredTraps.Add(thisTrap);
             }
 
-            trapSelection.SetTraps(filteredTraps, netPlayer.GetComponent<NetTrapPlacement>(), setUnlocked: true);
+            trapSelection.SetTraps(filteredTraps, netPlayer.GetComponent<NetTrapPlacement>(), forceActive: true);
         }
         #endregion
 

@@ -4,7 +4,7 @@ using UnityEngine.EventSystems;
 
 namespace com.lordelix.TIAD
 {
-	public class AttachCamera : PunBehaviour, ICharacterStateHandler, ICharacterCustomise
+	public class AttachCamera : Photon.PunBehaviour, ICharacterStateHandler, ICharacterCustomise
 	{
 		[SerializeField]
 		private Transform characterFocusTransform;

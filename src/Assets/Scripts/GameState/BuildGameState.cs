@@ -602,8 +602,8 @@ namespace com.lordelix.TIAD {
                                         ? UI.PlayerInfoPanel.IconType.TickThreeLeft
                                         : UI.PlayerInfoPanel.IconType.Pending);
                 if (timer > 2f) {
-                    var soundType = done ? UISoundsManager.SoundType.ReadyButton
-                                         : UISoundsManager.SoundType.NotReadyButton;
+                    var soundType = done ? UISoundsManager.SoundType.ReadyUp
+                                         : UISoundsManager.SoundType.ReadyDown;
                     UISoundsManager.Instance.PlaySound(soundType);
                 }
             }

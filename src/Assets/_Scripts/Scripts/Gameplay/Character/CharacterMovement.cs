@@ -9,7 +9,7 @@ using UnityEngine.EventSystems;
 
 namespace com.lordelix.TIAD
 {
-    public class CharacterMovement : Photon.PunBehaviour, ICharacterMoveHandler, ICharacterStateHandler, ICharacterStanceHandler, ICharacterRespawnHandler, ICharacterGrabHandler, ICharacterSquashHandler, ICharacterDismemberHandler, ICharacterFreezeHandler, IPunObservable
+    public class CharacterMovement : Photon.PunBehaviour, ICharacterMoveHandler, ICharacterStateHandler, ICharacterStanceHandler, ICharacterRespawnHandler, ICharacterGrabHandler, ICharacterSquashHandler, ICharacterDismemberHandler, ICharacterFreezeHandler, ICharacterForceSpectatorMode, IPunObservable
     {
         private struct QueuedMovement
         {

@@ -110,7 +110,7 @@ namespace com.lordelix.TIAD {
 			}
 
 			if (changed) {
-				UISoundsManager.Instance.PlaySound (ready ? UISoundsManager.SoundType.PlayerReady : UISoundsManager.SoundType.PlayerUnready);
+				UISoundsManager.Instance.PlaySound (ready ? UISoundsManager.SoundType.ReadyUp : UISoundsManager.SoundType.ReadyDown);
 				playerInfos.SetReady (player, ready);
 				UpdateReadyButtonCount ();
 			}

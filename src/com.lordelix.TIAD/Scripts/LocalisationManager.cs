@@ -1,0 +1,23 @@
+// The game's texts: "key=text" lines from Resources/Strings; a missing key gives the key itself.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace com.lordelix.TIAD {
+    public static class LocalisationManager {
+        private static Dictionary<string, string> strings;
+
+        public static string GetLocalisedString(string key) {
+            if (strings == null) {
+                strings = new Dictionary<string, string>();
+                foreach (string line in Resources.Load<TextAsset>("Strings").text.Split('\n')) {
+                    int split = line.IndexOf('=');
+                    if (split > 0) {
+                        strings[line.Substring(0, split)] = line.Substring(split + 1).TrimEnd('\r');
+                    }
+                }
+            }
+            string text;
+            return strings.TryGetValue(key, out text) ? text : key;
+        }
+    }
+}

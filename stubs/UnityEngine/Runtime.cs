@@ -1,0 +1,259 @@
+// Stand-in for UnityEngine's runtime services: Time, Random, Debug, Application, PlayerPrefs, Resources, TextAsset,
+// Screen, Cursor, QualitySettings and the inspector attributes. Time is virtual (fixed frame step); Random is seedable.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine {
+    public static class Time {
+        public static float time { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float realtimeSinceStartup { get; private set; }
+        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
+        public static float fixedTime { get; private set; }
+        public static int frameCount { get; private set; }
+        public static float timeScale { get; set; } = 1f;
+        static float frameDelta;
+        static float levelLoadTime;
+        internal static bool inFixedStep;
+        public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
+        public static float smoothDeltaTime { get { return frameDelta; } }
+
+        internal static void BeginFrame() {
+            frameCount++;
+            unscaledDeltaTime = Engine.FrameTime;
+            frameDelta = Engine.FrameTime * timeScale;
+            time += frameDelta;
+            unscaledTime += unscaledDeltaTime;
+            realtimeSinceStartup += unscaledDeltaTime;
+        }
+        internal static void LevelLoaded() { levelLoadTime = time; }
+        internal static void Reset() {
+            time = unscaledTime = realtimeSinceStartup = fixedTime = frameDelta = levelLoadTime = 0f;
+            frameCount = 0;
+            timeScale = 1f;
+            fixedDeltaTime = Engine.FrameTime;
+        }
+    }
+
+    public static class Random {
+        static System.Random rng = new System.Random(0);
+        public static void InitState(int seed) { rng = new System.Random(seed); }
+        public static float value { get { return (float)rng.NextDouble(); } }
+        public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
+        public static float Range(float min, float max) { return min + (max - min) * value; }
+        public static Vector2 insideUnitCircle {
+            get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
+        }
+        public static Vector3 onUnitSphere {
+            get { Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); return v.sqrMagnitude < 1E-6f ? Vector3.up : v.normalized; }
+        }
+        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
+        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
+    }
+
+    public static class Debug {
+        // Every line the game logs goes here; the host prints it, a test may read it.
+        public static Action<string> Output = Console.WriteLine;
+        public static bool isDebugBuild { get { return false; } }
+        public static void Log(object message) { Output(Convert.ToString(message)); }
+        public static void Log(object message, Object context) { Log(message); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
+        public static void LogWarning(object message) { Output("Warning: " + message); }
+        public static void LogWarning(object message, Object context) { LogWarning(message); }
+        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
+        public static void LogError(object message) { Output("Error: " + message); }
+        public static void LogError(object message, Object context) { LogError(message); }
+        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
+        public static void LogException(Exception ex) {
+            string trace = string.Join(" | ", (ex.StackTrace ?? "").Split('\n').Take(3).Select(l => l.Trim()));
+            Output("Exception: " + ex.GetType().Name + ": " + ex.Message + " | " + trace);
+        }
+        public static void LogException(Exception ex, Object context) { LogException(ex); }
+        public static void DrawLine(Vector3 start, Vector3 end) { }
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
+        public static void DrawRay(Vector3 start, Vector3 dir) { }
+        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
+        public static void Break() { }
+    }
+
+    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor, OSXEditor, LinuxEditor, Android, IPhonePlayer }
+
+    public static class Application {
+        static string userDir = Path.Combine(Directory.GetCurrentDirectory(), "user");
+        public static string dataPath { get; set; } = AppContext.BaseDirectory.TrimEnd('/', '\\');
+        public static string streamingAssetsPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
+        public static string persistentDataPath {
+            get { Directory.CreateDirectory(userDir); return userDir; }
+            set { userDir = value; }
+        }
+        public static bool isMobilePlatform { get { return false; } }
+        public static bool isEditor { get { return false; } }
+        public static bool isPlaying { get { return true; } }
+        public static bool isFocused { get { return true; } }
+        public static bool runInBackground { get; set; }
+        public static int targetFrameRate { get; set; } = 60;
+        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+        public static string version { get; set; } = "1.0";
+        public static string productName { get; set; } = "Trapper's Delight";
+        public static void Quit() {
+            Debug.Output("Application.Quit");
+            Engine.QuitRequested = true;
+        }
+        public static void OpenURL(string url) { Debug.Output("OpenURL " + url); }
+    }
+
+    // Kept in a file in the user folder, as the player keeps them between runs.
+    public static class PlayerPrefs {
+        static Dictionary<string, string> values;
+        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
+        static Dictionary<string, string> Values {
+            get {
+                if (values != null) return values;
+                values = new Dictionary<string, string>();
+                if (File.Exists(FilePath)) {
+                    foreach (string line in File.ReadAllLines(FilePath)) {
+                        int i = line.IndexOf('=');
+                        if (i > 0) values[line.Substring(0, i)] = line.Substring(i + 1);
+                    }
+                }
+                return values;
+            }
+        }
+        internal static void Forget() { values = null; }
+        public static bool HasKey(string key) { return Values.ContainsKey(key); }
+        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
+        public static void DeleteAll() { Values.Clear(); Save(); }
+        public static string GetString(string key, string def = "") { string v; return Values.TryGetValue(key, out v) ? v : def; }
+        public static int GetInt(string key, int def = 0) { int v; return int.TryParse(GetString(key, null), out v) ? v : def; }
+        public static float GetFloat(string key, float def = 0f) {
+            float v;
+            return float.TryParse(GetString(key, null), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : def;
+        }
+        public static void SetString(string key, string value) { Values[key] = value; Save(); }
+        public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
+        public static void SetFloat(string key, float value) { SetString(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
+        public static void Save() { File.WriteAllLines(FilePath, Values.Select(kv => kv.Key + "=" + kv.Value)); }
+    }
+
+    public class TextAsset : Object {
+        readonly byte[] data;
+        public TextAsset(string text) { data = System.Text.Encoding.UTF8.GetBytes(text); }
+        internal TextAsset(byte[] bytes) { data = bytes; }
+        public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
+        public byte[] bytes { get { return data; } }
+    }
+
+    // Text assets are files under Root (src/Resources, copied beside the program); other assets are what the host registered.
+    public static class Resources {
+        public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
+        static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
+
+        public static void Register(string path, Object asset) { registered[path] = asset; }
+        public static void Clear() { registered.Clear(); }
+
+        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
+        public static Object Load(string path) { return Load(path, typeof(Object)); }
+        public static Object Load(string path, Type type) {
+            Object asset;
+            if (registered.TryGetValue(path, out asset) && asset != null && type.IsInstanceOfType(asset)) return asset;
+            if (!type.IsAssignableFrom(typeof(TextAsset))) return null;
+            string dir = Path.Combine(Root, Path.GetDirectoryName(path) ?? "");
+            if (!Directory.Exists(dir)) return null;
+            string file = Directory.GetFiles(dir, Path.GetFileName(path) + ".*").OrderBy(f => f).FirstOrDefault();
+            if (file == null) return null;
+            return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
+        }
+        public static T[] LoadAll<T>(string path) where T : Object {
+            var found = registered.Where(kv => kv.Key.StartsWith(path) && kv.Value is T).Select(kv => (T)kv.Value).ToList();
+            string dir = Path.Combine(Root, path);
+            if (typeof(T).IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir)) {
+                foreach (string f in Directory.GetFiles(dir).OrderBy(f => f)) {
+                    found.Add((T)(Object)new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileNameWithoutExtension(f) });
+                }
+            }
+            return found.ToArray();
+        }
+        public static void UnloadUnusedAssets() { }
+    }
+
+    public struct Resolution {
+        public int width, height, refreshRate;
+    }
+
+    public static class SleepTimeout {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public static class Screen {
+        public static int width { get; private set; } = 1920;
+        public static int height { get; private set; } = 1080;
+        public static bool fullScreen { get; set; }
+        public static int sleepTimeout { get; set; }
+        public static float dpi { get { return 96f; } }
+        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
+        public static void SetResolution(int w, int h, bool full) {
+            width = w;
+            height = h;
+            fullScreen = full;
+        }
+    }
+
+    public enum CursorLockMode { None, Locked, Confined }
+
+    public static class Cursor {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public static class QualitySettings {
+        public static string[] names { get; } = { "Low", "Medium", "High", "Ultra" };
+        static int level = 2;
+        public static int GetQualityLevel() { return level; }
+        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = Mathf.Clamp(index, 0, names.Length - 1); }
+        public static int vSyncCount { get; set; }
+        public static int antiAliasing { get; set; }
+    }
+
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SerializeField : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class HideInInspector : Attribute { }
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class MultilineAttribute : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class SpaceAttribute : Attribute { public SpaceAttribute() { } public SpaceAttribute(float height) { } }
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class CreateAssetMenuAttribute : Attribute {
+        public string fileName { get; set; }
+        public string menuName { get; set; }
+        public int order { get; set; }
+    }
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class RequireComponent : Attribute {
+        internal readonly Type[] Types;
+        public RequireComponent(Type type) { Types = new[] { type }; }
+        public RequireComponent(Type type, Type type2) { Types = new[] { type, type2 }; }
+    }
+}
+
+namespace UnityEngine.Networking {
+    // UNet's channel attribute; the game tags its controller with it, nothing reads it.
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class NetworkSettingsAttribute : System.Attribute {
+        public int channel;
+        public float sendInterval;
+    }
+}
