@@ -35,6 +35,7 @@ namespace com.lordelix.TIAD
         {
             if (GameController.IsLocalMultiplayer && !force)
             {
+                LocalPlayerInputs.SpawnPlayers(playerPrefab);
                 return;
             }
 

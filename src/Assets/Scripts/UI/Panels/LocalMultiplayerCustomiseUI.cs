@@ -1,0 +1,34 @@
+// One local-multiplayer slot in the lobby: the player on that local profile; RemovePlayer takes them out of the game.
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace com.lordelix.TIAD.UI {
+    public class LocalMultiplayerCustomiseUI : MonoBehaviour {
+        [SerializeField] private int profileIndex;
+        [SerializeField] private Text nameText;
+
+        private GameObject Player {
+            get {
+                foreach (GameObject player in LocalPlayerInputs.GetPlayerMap().Keys) {
+                    if (player != null && player.GetComponent<CharacterCustomise>().LocalPlayerProfileIndex == profileIndex) {
+                        return player;
+                    }
+                }
+                return null;
+            }
+        }
+
+        void Update() {
+            GameObject player = Player;
+            nameText.text = player != null ? player.name : "";
+        }
+
+        public void RemovePlayer() {
+            GameObject player = Player;
+            if (player != null) {
+                LocalPlayerInputs.GetPlayerMap().Remove(player);
+                PhotonNetwork.Destroy(player);
+            }
+        }
+    }
+}
