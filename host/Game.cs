@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using com.lordelix.TIAD;
+using InControl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -24,9 +26,12 @@ namespace Host {
                 Options[a.Substring(2)] = flag ? "" : args[++i];
             }
             Engine.Reset();
+            foreach (InputDevice pad in InputManager.Devices.ToArray()) InputManager.DetachDevice(pad);
             UnityEngine.Random.InitState(int.Parse(Option("seed", "1")));
             Application.persistentDataPath = Path.GetFullPath(Option("user-dir", "user"));
+            SteamManager.Init(Option("steam", null));
             Scenes.Register(this);
+            Scenes.RegisterAssets(this);
             SceneManager.LoadNow(Option("scene", "Game"));
         }
 
@@ -47,6 +52,10 @@ namespace Host {
                 switch (w[0]) {
                     case "wait": Engine.Run(Seconds(w, 1)); break;
                     case "key": Hold((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true), Seconds(w, 2)); break;
+                    case "pad": Pad(int.Parse(w[1]), (InputControlType)Enum.Parse(typeof(InputControlType), w[2], true), Seconds(w, 3)); break;
+                    case "mouse": Mouse(int.Parse(w[1]), Float(w[2]), Float(w[3]), Seconds(w, 4)); break;
+                    case "click": Click(w[1]); break;
+                    case "type": Type(w[1], string.Join(" ", w.Skip(2))); break;
                     case "screen": Screen(); break;
                     case "quit": Application.Quit(); break;
                     default: Debug.Output("unknown command: " + w[0]); break;
@@ -56,6 +65,48 @@ namespace Host {
             }
         }
 
+        static float Float(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+        static GameObject Named(string name) {
+            return Engine.AllSceneObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
+        }
+
+        void Pad(int number, InputControlType control, float seconds) {
+            InputDevice pad = InputManager.Devices[number - 1];
+            pad.SetControl(control, 1f);
+            Engine.Run(seconds);
+            pad.SetControl(control, 0f);
+            Engine.Step();
+        }
+
+        // The mouse over a point of the level (height 0), button held for the time given.
+        void Mouse(int button, float x, float z, float seconds) {
+            Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, z));
+            Hold(KeyCode.Mouse0 + button, seconds);
+        }
+
+        void Click(string name) {
+            GameObject go = Named(name);
+            Button button = go == null ? null : go.GetComponent<Button>();
+            if (button == null || !button.enabled || !button.IsInteractable()) {
+                Debug.Output("no button " + name + " to click");
+                return;
+            }
+            button.onClick.Invoke();
+            Engine.Step();
+        }
+
+        void Type(string name, string text) {
+            GameObject go = Named(name);
+            InputField field = go == null ? null : go.GetComponent<InputField>();
+            if (field == null) {
+                Debug.Output("no input field " + name);
+                return;
+            }
+            field.text = text;
+            Engine.Step();
+        }
+
         void Hold(KeyCode key, float seconds) {
             Input.SetKey(key, true);
             Engine.Run(seconds);
@@ -63,14 +114,58 @@ namespace Host {
             Engine.Step();
         }
 
+        // What the player would see: the texts showing, the level with players and traps, each player's state.
         void Screen() {
             Debug.Output("-- screen at " + Time.time.ToString("F2", CultureInfo.InvariantCulture) + " s, scene " + SceneManager.GetActiveScene().name);
             foreach (GameObject go in Engine.AllSceneObjects()) {
-                if (!go.activeInHierarchy) continue;
+                if (!go.activeInHierarchy || go.GetComponentsInParent<CanvasGroup>().Any(g => g.enabled && g.alpha <= 0f)) continue;
                 foreach (Text t in go.GetComponents<Text>()) {
                     if (t.enabled && !string.IsNullOrEmpty(t.text)) Debug.Output("text " + go.name + ": " + t.text.Replace("\n", " / "));
                 }
             }
+            foreach (string label in GUI.DrawnLabels) Debug.Output("label: " + label);
+            Debug.Output(Player.Camera());
+            LevelGeneration level = LevelGeneration.Instance;
+            if (level != null && level.LevelExists()) PrintLevel(level);
+            Extras.Screen();
+        }
+
+        static string Cell(Vector3 p) {
+            return "(" + Mathf.RoundToInt(p.x) + "," + Mathf.RoundToInt(p.z) + ")";
+        }
+
+        void PrintLevel(LevelGeneration level) {
+            byte[,] bytes = LevelGeneration.LoadedLevelBytes;
+            int height = bytes.GetLength(0), width = bytes.GetLength(1);
+            char[][] rows = Enumerable.Range(0, height).Select(y => Enumerable.Range(0, width).Select(x => bytes[y, x] == 255 ? ' ' : TileChars[Math.Min(bytes[y, x], TileChars.Length - 1)]).ToArray()).ToArray();
+            GameObject[] players = Engine.AllSceneObjects().Where(g => g.activeInHierarchy && g.GetComponent<CharacterMovement>() != null).ToArray();
+            BaseTrap[] traps = UnityEngine.Object.FindObjectsOfType<BaseTrap>();
+            foreach (BaseTrap trap in traps) Mark(rows, height, trap.transform.position, '*');
+            for (int i = 0; i < players.Length; i++) Mark(rows, height, players[i].transform.position, Tags.IsNPC(players[i]) ? 'N' : (char)('1' + i));
+            Debug.Output("level " + System.IO.Path.GetFileNameWithoutExtension(LevelGeneration.CurrentLevelFilePath) + " " + width + "x" + height + " (x right, z up; #wall .floor G goal S spawn L lava ~water blank hole * trap N guard digits players)");
+            for (int y = 0; y < height; y++) Debug.Output("  " + new string(rows[y]));
+            Debug.Output(Level.Built());
+            CharacterGameState run = UnityEngine.Object.FindObjectOfType<CharacterGameState>();
+            var finished = run == null || GameController.Instance.GetActiveState() <= GameController.GameState.Countdown ? null : (List<GameObject>)Build.Get(run, "finishedPlayers");
+            for (int i = 0; i < players.Length; i++) {
+                GameObject p = players[i];
+                CharacterMovement move = p.GetComponent<CharacterMovement>();
+                PlayerScore score = p.GetComponent<PlayerScore>();
+                PlayerCoinCollection coins = p.GetComponent<PlayerCoinCollection>();
+                string state = move.Dead ? "dead" : finished != null && finished.Contains(p) ? "finished" : "alive";
+                Debug.Output((Tags.IsNPC(p) ? "guard " : "player " + (i + 1) + " ") + p.name + " at " + Cell(p.transform.position) + " " + state +
+                             (score != null ? " score " + score.Score : "") + (coins != null ? " coins " + coins.CoinsCollected : ""));
+            }
+            foreach (BaseTrap trap in traps) {
+                Debug.Output("trap " + trap.TrapType + " at " + Cell(trap.transform.position) + (trap.Owner != null ? " owner " + trap.Owner.gameObject.name : ""));
+            }
+        }
+
+        const string TileChars = "#.CGSLs~,T?";
+
+        static void Mark(char[][] rows, int height, Vector3 p, char c) {
+            int x = Mathf.RoundToInt(p.x), y = height - Mathf.RoundToInt(p.z) - 1;
+            if (y >= 0 && y < rows.Length && x >= 0 && x < rows[y].Length) rows[y][x] = c;
         }
     }
 }

@@ -1,6 +1,9 @@
-// Runs the program as the start does: options, then typed commands; returns what it printed.
+// Runs the program as the start does, options then typed commands, and returns what it printed. Each run loads the
+// program afresh (its own load context), so no static state carries over from an earlier run, as in a new process.
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.Loader;
 using System.Text;
 using Xunit;
 
@@ -8,6 +11,14 @@ using Xunit;
 
 namespace Tests {
     public static class HostRun {
+        class FreshContext : AssemblyLoadContext {
+            public FreshContext() : base(true) { }
+            protected override Assembly Load(AssemblyName name) {
+                string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+                return name.Name != "Tests" && File.Exists(path) && !name.Name.StartsWith("xunit") ? LoadFromAssemblyPath(path) : null;
+            }
+        }
+
         public static string NewUserDir() {
             string dir = Path.Combine(Path.GetTempPath(), "td-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
@@ -16,16 +27,24 @@ namespace Tests {
 
         public static string Play(string args, params string[] commands) {
             var output = new StringBuilder();
-            Action<string> previous = UnityEngine.Debug.Output;
-            UnityEngine.Debug.Output = line => output.AppendLine(line);
+            var context = new FreshContext();
             try {
-                var game = new Host.Game(args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
+                Assembly host = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
+                Assembly stubs = context.LoadFromAssemblyName(new AssemblyName("Stubs"));
+                stubs.GetType("UnityEngine.Debug").GetField("Output").SetValue(null, (Action<string>)(line => output.AppendLine(line)));
+                Type gameType = host.GetType("Host.Game");
+                object game;
+                try {
+                    game = Activator.CreateInstance(gameType, new object[] { args.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries) });
+                } catch (TargetInvocationException e) {
+                    throw e.InnerException;
+                }
                 foreach (string c in commands) {
-                    if (game.Finished) break;
-                    game.Execute(c);
+                    if ((bool)gameType.GetProperty("Finished").GetValue(game)) break;
+                    gameType.GetMethod("Execute").Invoke(game, new object[] { c });
                 }
             } finally {
-                UnityEngine.Debug.Output = previous;
+                context.Unload();
             }
             return output.ToString();
         }

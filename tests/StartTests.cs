@@ -1,13 +1,28 @@
+using System.IO;
 using Xunit;
 
 namespace Tests {
     public class StartTests {
+        // J1: the configs load; User.xml is created with four Guest profiles, read back on the next start, and a
+        // broken one is logged and replaced.
         [Fact]
-        public void StartRunsFramesAndAnswersScreen() {
-            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir(), "wait 1", "screen", "quit");
-            Assert.Contains("Scene loaded: Game", output);
-            Assert.Contains("-- screen at 1.00 s", output);
-            Assert.Contains("Application.Quit", output);
+        public void UserConfigIsCreatedReadBackAndResetWhenBroken() {
+            string dir = HostRun.NewUserDir();
+            string user = Path.Combine(dir, "User.xml");
+            string first = HostRun.Play("--user-dir " + dir, "wait 0.5", "quit");
+            Assert.Contains("Running Trapper's Delight version", first);
+            Assert.DoesNotContain("Exception", first);
+            string created = File.ReadAllText(user);
+            for (int i = 1; i <= 4; i++) Assert.Contains("<PlayerName>Guest " + i + "</PlayerName>", created);
+
+            File.WriteAllText(user, created.Replace("<PlayerName>Guest 2</PlayerName>", "<PlayerName>Alice</PlayerName>"));
+            HostRun.Play("--user-dir " + dir, "wait 0.5", "quit");
+            Assert.Contains("<PlayerName>Alice</PlayerName>", File.ReadAllText(user));
+
+            File.WriteAllText(user, "<UserConfig><Game>broken");
+            string broken = HostRun.Play("--user-dir " + dir, "wait 0.5", "quit");
+            Assert.Contains("Resetting config", broken);
+            Assert.Contains("<PlayerName>Guest 2</PlayerName>", File.ReadAllText(user));
         }
     }
 }

@@ -19,6 +19,8 @@ namespace UnityEngine {
         public float spatialBlend;
         [NonSerialized] bool playing;
         [NonSerialized] float startTime;
+        // The host's hook: told of every clip that starts.
+        public static Action<AudioSource> Started;
 
         public bool isPlaying {
             get {
@@ -29,6 +31,7 @@ namespace UnityEngine {
         public void Play() {
             playing = true;
             startTime = Time.unscaledTime;
+            Started?.Invoke(this);
         }
         public void Stop() { playing = false; }
 

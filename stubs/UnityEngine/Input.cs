@@ -35,7 +35,7 @@ namespace UnityEngine {
             now.Clear();
             before.Clear();
             scroll = scrollNow = 0f;
-            mousePosition = Vector3.zero;
+            mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         }
 
         public static bool GetKey(KeyCode key) { return now.Contains(key); }

@@ -13,7 +13,7 @@ namespace UnityEngine {
         internal bool destroyPending;
         string objectName;
 
-        public virtual string name { get { return objectName; } set { objectName = value; } }
+        public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return id; }
 
@@ -71,7 +71,11 @@ namespace UnityEngine {
             foreach (ScriptableObject so in Engine.ScriptableObjects()) {
                 if (type.IsInstanceOfType(so)) found.Add(so);
             }
-            return found.ToArray();
+            // An array of the type asked for, as callers cast it: (BaseTrap[])FindObjectsOfType(typeof(BaseTrap)).
+            if (!typeof(Object).IsAssignableFrom(type)) return found.ToArray();
+            Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+            found.CopyTo(typed);
+            return typed;
         }
     }
 

@@ -450,7 +450,7 @@ namespace com.lordelix.TIAD {
 
                     if (!IsChallengeMode)
                     {
-                        if (RoundsRemaining < 0)
+                        if (RoundsRemaining <= 0)
                         {
                             endGame = true;
                         }

@@ -185,7 +185,7 @@ namespace com.lordelix.TIAD
 
             foreach (KeyValuePair<GameInput.ButtonAction, float> pair in actionList)
             {
-                if ((pair.Value > lastInputTime && Time.time - lastInputTime < validButtonPressTime) || GetAction(pair.Key))
+                if ((pair.Value > lastInputTime && Time.time - pair.Value < validButtonPressTime) || GetAction(pair.Key))
                 {
                     validActions.Add(pair.Key);
                     lastInputTime = pair.Value;

@@ -177,8 +177,8 @@ namespace com.lordelix.TIAD
 
 			if (numTracked > 0)
 			{
-				previousTargetPositon = center;
 				center /= numTracked;
+				previousTargetPositon = center;
 			}
 			else if(previousTargetPositon.HasValue)
 			{

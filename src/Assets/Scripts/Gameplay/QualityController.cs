@@ -20,6 +20,8 @@ namespace com.lordelix.TIAD
       currentQuality %= QualitySettings.names.Length;
 
       QualitySettings.SetQualityLevel(currentQuality, true);
+      Config.User.Graphics.Quality = currentQuality;
+      ConfigLoader.SaveUserSettings();
 
       buttonText.text = "QUALITY\n" + QualitySettings.names[currentQuality];
     }

@@ -67,6 +67,7 @@ namespace com.lordelix.TIAD
 
             this.CmdRequestChangeName (newName);
             this.CmdRequestHatColourChange (this.targetPlayerConfig.HatColourIndex);
+            this.CmdRequestHatDetailColourChange (this.targetPlayerConfig.HatDetailColourIndex);
             this.CmdRequestBodyValueChange (this.targetPlayerConfig.BodyColourIndex);
             this.CmdRequestLegValueChange (this.targetPlayerConfig.LegColourIndex);
             this.CmdRequestSkinValueChange (this.targetPlayerConfig.SkinColourIndex);

@@ -126,7 +126,7 @@ namespace com.lordelix.TIAD {
                 if (this.HasGameAuthority()) {
                     string trapType = savedKiller != null ? this.trapType.ToString() : "Unknown";
 
-                    GameAnalytics.ReportDeath(trapType, savedKiller == gameObject);
+                    GameAnalytics.ReportDeath(trapType, savedKiller != null && savedKiller.gameObject == gameObject);
                 }
             }
         }

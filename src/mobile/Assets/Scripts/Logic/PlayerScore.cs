@@ -287,7 +287,7 @@ namespace com.lordelix.TIAD
                 }
             }
 
-            float favouriteScore = -1.0f;
+            float favouriteScore = 0.0f;
             TrapDefines.TrapType? favouriteTrap = null;
             foreach (TrapDefines.TrapType type in System.Enum.GetValues(typeof(TrapDefines.TrapType)))
             {

@@ -1,0 +1,118 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using com.lordelix.TIAD;
+using UnityEngine;
+using Xunit;
+using TrapType = TrapDefines.TrapType;
+
+namespace Tests {
+    public class LevelTests {
+        const string Ready = "key R";
+
+        // A level file as the game's serializer writes it; rows from the top (z high) down in the letters `screen`
+        // prints (# wall . floor C crate G goal S spawn s safe zone , grass T tree), a space for no tile.
+        static string Level(string dir, string name, LevelGeneration.TileSet tileSet, string[] rows, params LevelXML.Trap[] traps) {
+            LevelXML level = new LevelXML {
+                LevelName = name, LevelAuthor = "Tester", TileSet = tileSet, Traps = traps.ToList(),
+                TileData = string.Concat(rows.Select(r => string.Join(",", r.Select(c => c == ' ' ? 255 : "#.CGSLs~,T".IndexOf(c))) + "\n"))
+            };
+            string path = Path.Combine(dir, name + ".lvl");
+            using (StreamWriter writer = new StreamWriter(path)) new XmlSerializer(typeof(LevelXML)).Serialize(writer, level);
+            return path;
+        }
+
+        static LevelXML.Trap Trap(TrapType type, int x, int z, float yaw = 0f) {
+            return new LevelXML.Trap { Position = new Vector3(x, 0.5f, z), EulerRotation = new Vector3(0f, yaw, 0f), TrapType = type };
+        }
+
+        // A user folder whose game settings deal only the given trap (no coins).
+        static string DealOnly(TrapType trap) {
+            string dir = HostRun.NewUserDir();
+            string settings = string.Concat(System.Enum.GetValues(typeof(TrapType)).Cast<TrapType>()
+                .Select(t => "<TrapSetting>" + (t == trap ? "Normal" : "Off") + "</TrapSetting>"));
+            File.WriteAllText(Path.Combine(dir, "User.xml"), "<UserConfig><ConfigVersion>2</ConfigVersion><CustomGameSettings><TrapsConfiguration>" +
+                settings + "</TrapsConfiguration></CustomGameSettings></UserConfig>");
+            return dir;
+        }
+
+        static string[] Screens(string output) {
+            return output.Split("-- screen at ").Skip(1).ToArray();
+        }
+
+        // J3: the .lvl's tiles are built (Snow variants where the set has one, crates and trees on their secondary
+        // tile, the saw's tile taken by the saw), its traps spawned as the level's, its name and author shown; then Build.
+        [Fact]
+        public void LevelFileBuildsItsGridAndTrapsAndShowsItsName() {
+            string dir = HostRun.NewUserDir();
+            string level = Level(dir, "Snowfield", LevelGeneration.TileSet.Snow,
+                new[] { "#######", "#G.C..#", "#..,T.#", "#S....#", "#######" }, Trap(TrapType.Saw, 2, 2), Trap(TrapType.Coin, 5, 1));
+            string output = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 4.5", "screen", "quit");
+
+            Assert.True(output.IndexOf("State: LevelGeneration") < output.IndexOf("State: Build"));
+            Assert.Contains("text LevelName: Snowfield", output);
+            Assert.Contains("text LevelAuthor: by Tester", output);
+            Assert.Contains("  #######\n  #G.C..#\n  #.*,T.#\n  #1...*#\n  #######\n", output);
+            Assert.Contains("tiles built: 36 (33 snow, 2 on a secondary tile)", output);
+            Assert.Contains("trap Saw at (2,2) owner GameController", output);
+            Assert.Contains("trap Coin at (5,1) owner GameController", output);
+        }
+
+        // J4 area checks and J7: a wall trap goes only on a wall whose tile ahead is open; in the run its arrows kill
+        // whoever crosses their line, credited to the player who placed it.
+        [Fact]
+        public void WallTrapGoesOnAWallFacingOpenFloorAndItsArrowKills() {
+            string dir = DealOnly(TrapType.Arrow);
+            string level = Level(dir, "Walls", LevelGeneration.TileSet.Normal, new[] { "#######", "#.....#", "#S....#", "#######" });
+            string output = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 6",
+                "mouse 0 3 1", "mouse 0 0 1", "mouse 0 3 0", "wait 0.5", "screen", Ready, "wait 2.5", "key D", "wait 0.4", "key D", "wait 1", "screen", "wait 7", "screen", "quit");
+
+            string[] screens = Screens(output);
+            Assert.Contains("trap Arrow at (3,0) owner Player", screens[0]);
+            Assert.Single(screens[0].Split('\n'), l => l.StartsWith("trap "));
+            Assert.Contains("player 1 Player at (3,1) alive", screens[1]);
+            Assert.Contains("text ScoreRow(Clone): Player  0/5  killed by Player (Arrow Shooter)", screens[2]);
+        }
+
+        // J7 and J4 area checks: a floor trap is refused on a safe zone and a wall, placed on floor; a level jump pad
+        // throws the player two tiles on, into the saw, and the death is credited to the saw's owner.
+        [Fact]
+        public void FloorTrapGoesOnFloorAndJumpPadThrowsThePlayerIntoIt() {
+            string dir = DealOnly(TrapType.Saw);
+            string level = Level(dir, "Gauntlet", LevelGeneration.TileSet.Normal,
+                new[] { "#####", "##G##", "#s.##", "##.##", "##.##", "##.##", "##S##", "#####" }, Trap(TrapType.Jump, 2, 2));
+            string output = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 6",
+                "mouse 0 1 5", "mouse 0 3 5", "mouse 0 2 5", "wait 0.5", "screen", Ready, "wait 2.5", "key W", "wait 1", "screen", "key W", "wait 4", "screen", "quit");
+
+            string[] screens = Screens(output);
+            Assert.Contains("trap Saw at (2,5) owner Player", screens[0]);
+            Assert.Equal(2, screens[0].Split('\n').Count(l => l.StartsWith("trap ")));
+            Assert.Contains("player 1 Player at (2,4) alive", screens[1]);
+            Assert.Contains("text ScoreRow(Clone): Player  0/5  killed by Player (Saw)", screens[2]);
+        }
+
+        // J8: in the run a sword guard patrols its corridor (turning at its end) and a spear guard charges the player
+        // it sees and kills on touch, credited to nobody; the next round puts both back on their tiles.
+        [Fact]
+        public void GuardsPatrolChargeKillOnTouchAndComeBack() {
+            string dir = HostRun.NewUserDir();
+            string level = Level(dir, "Guards", LevelGeneration.TileSet.Normal,
+                new[] { "#######", "#.....#", "#######", "#S....#", "#######" },
+                Trap(TrapType.SwordGuardSpawner, 4, 3, 90f), Trap(TrapType.SpearGuardSpawner, 5, 1, 270f));
+            string output = HostRun.Play("--user-dir " + dir + " --level " + level,
+                "wait 6", Ready, "wait 2.5", "screen", "wait 1.5", "screen", "wait 5", "screen", "wait 2.5", "screen", "quit");
+
+            string[] screens = Screens(output);
+            Assert.Contains("player 1 Player at (1,1) alive", screens[0]);
+            Assert.Contains("guard SwordGuard at (5,3) alive", screens[0]);
+            Assert.Contains("guard SpearGuard at (3,1) alive", screens[0]);
+            Assert.Contains("player 1 Player at (1,1) dead", screens[1]);
+            Assert.Contains("guard SwordGuard at (3,3) alive", screens[1]);
+            Assert.Contains("guard SpearGuard at (1,1) alive", screens[1]);
+            Assert.Contains("text ScoreRow(Clone): Player  0/5  died", screens[2]);
+            Assert.Contains("round 2/15", output);
+            Assert.Contains("guard SwordGuard at (4,3) alive", screens[3]);
+            Assert.Contains("guard SpearGuard at (5,1) alive", screens[3]);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System.Globalization;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Tests {
+    public class PlayerTests {
+        // Rows from the top (z high) down: 0 wall, 1 floor, 3 goal, 4 spawn, 255 no tile (a hole).
+        static string Level(string dir, string name, params string[] rows) {
+            string path = Path.Combine(dir, name + ".lvl");
+            File.WriteAllText(path, "<LevelXML><LevelName>" + name + "</LevelName><TileData>" + string.Join("\n", rows) + "\n</TileData></LevelXML>");
+            return path;
+        }
+
+        // Three spawns with holes between them, goals three tiles ahead.
+        static string Trio(string dir) {
+            return Level(dir, "Trio", "0,0,0,0,0,0,0", "0,3,1,3,1,3,0", "0,1,1,1,1,1,0", "0,1,1,1,1,1,0", "0,4,255,4,255,4,0", "0,0,0,0,0,0,0");
+        }
+
+        static string[] Screens(string output) {
+            return output.Split("-- screen at ");
+        }
+
+        // Where a player stands on a screen, and whether alive, dead or finished: "x,z state".
+        static string At(string screen, string name) {
+            Match m = Regex.Match(screen, name + @" at \((\d+),(\d+)\) (\w+)");
+            Assert.True(m.Success, name + " not on screen: " + screen);
+            return m.Groups[1].Value + "," + m.Groups[2].Value + " " + m.Groups[3].Value;
+        }
+
+        static float[] Camera(string screen, string script) {
+            Match m = Regex.Match(screen, "camera " + script + @" at \((\S+), (\S+), (\S+)\)");
+            Assert.True(m.Success, "no " + script + " on screen: " + screen);
+            return new[] { Parse(m.Groups[1].Value), Parse(m.Groups[2].Value), Parse(m.Groups[3].Value) };
+        }
+
+        static float Parse(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+        // J2: online (one machine) PlayerSpawner makes the user's one avatar; in local play one avatar per device with
+        // the Guest profiles. Then the match leaves WaitingForPlayers, builds the level and puts them on its spawns.
+        [Fact]
+        public void JoiningGivesOneAvatarPerPlayer() {
+            string dir = HostRun.NewUserDir();
+            string level = Trio(dir);
+            string online = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 4", "screen", "quit");
+            string local = HostRun.Play("--user-dir " + dir + " --level " + level + " --players 2", "wait 4", "screen", "quit");
+
+            Assert.Matches("(?s)State: LevelGeneration.*State: Build", online);
+            Assert.Matches(@"player 1 Player at \(\d,1\) alive", online);
+            Assert.DoesNotContain("player 2", online);
+            Assert.Matches("(?s)State: LevelGeneration.*State: Build", local);
+            Assert.Matches(@"Guest 1 at \(\d,1\) alive", local);
+            Assert.Matches(@"Guest 2 at \(\d,1\) alive", local);
+            Assert.DoesNotContain("player 3", local);
+        }
+
+        // J6 and J18 online: one tile per press, holding repeats, a press in the hop's last 0.1 s still counts,
+        // stepping off the floor kills; in Build the free camera pans only to the level's bounds (2 past its
+        // last column), in the run it follows the avatar.
+        [Fact]
+        public void AvatarStepsTileByTileAndDiesOffTheFloorWithTheCameraFollowing() {
+            string dir = HostRun.NewUserDir();
+            string level = Level(dir, "Solo", "0,0,0,0,0", "0,1,3,1,0", "0,1,1,1,0", "0,1,1,255,0", "0,1,1,1,0", "0,1,4,1,0", "0,0,0,0,0");
+            string[] s = Screens(HostRun.Play("--user-dir " + dir + " --level " + level,
+                "wait 5", "key D 3", "screen", "key R", "wait 5",
+                "key W", "wait 0.5", "screen",
+                "key W 0.4", "wait 0.5", "screen",
+                "key D", "wait 0.25", "key S", "wait 0.5", "screen", "quit"));
+
+            Assert.Equal(6f, Camera(s[1], "GameCamera")[0]);
+            Assert.Equal("2,2 alive", At(s[2], "Player"));
+            Assert.Equal("2,4 alive", At(s[3], "Player"));
+            Assert.InRange(Camera(s[3], "GameCamera")[2] - Camera(s[2], "GameCamera")[2], 1.8f, 2.2f);
+            Assert.Equal("3,3 dead", At(s[4], "Player"));
+        }
+
+        // J6 and J18 in local play: the keys move player 1 only and pad 1 player 2 only; reaching the goal finishes,
+        // holding the give-up key kills, and when the time runs out on whoever is left the round ends. One camera
+        // frames all the players.
+        [Fact]
+        public void EachDeviceMovesItsOwnAvatarToTheGoalOrGivesUp() {
+            string dir = HostRun.NewUserDir();
+            string[] s = Screens(HostRun.Play("--user-dir " + dir + " --level " + Trio(dir) + " --players 3",
+                "wait 5", "key R", "pad 1 Action1", "pad 2 Action1", "wait 5", "screen",
+                "key W", "wait 0.5", "screen",
+                "pad 1 DPadUp", "wait 0.5", "screen",
+                "pad 1 DPadUp 0.5", "wait 0.5", "key G 1", "wait 0.5", "screen", "wait 45", "quit"));
+
+            Assert.Equal(3f, Camera(s[1], "LocalPlayCamera")[0], 1);
+            for (int i = 1; i <= 3; i++) Assert.EndsWith(",1 alive", At(s[1], "Guest " + i));
+            Assert.EndsWith(",2 alive", At(s[2], "Guest 1"));
+            Assert.EndsWith(",1 alive", At(s[2], "Guest 2"));
+            Assert.EndsWith(",2 alive", At(s[3], "Guest 2"));
+            Assert.EndsWith(",2 alive", At(s[3], "Guest 1"));
+            Assert.EndsWith(",2 dead", At(s[4], "Guest 1"));
+            Assert.EndsWith("finished", At(s[4], "Guest 2"));
+            Assert.EndsWith(",1 alive", At(s[4], "Guest 3"));
+            Assert.Matches("(?s)> wait 45.*State: ReplayGame", s[4]);
+        }
+    }
+}
