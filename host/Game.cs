@@ -140,9 +140,11 @@ namespace Host {
             char[][] rows = Enumerable.Range(0, height).Select(y => Enumerable.Range(0, width).Select(x => bytes[y, x] == 255 ? ' ' : TileChars[Math.Min(bytes[y, x], TileChars.Length - 1)]).ToArray()).ToArray();
             GameObject[] players = Engine.AllSceneObjects().Where(g => g.activeInHierarchy && g.GetComponent<CharacterMovement>() != null).ToArray();
             BaseTrap[] traps = UnityEngine.Object.FindObjectsOfType<BaseTrap>();
+            BuildPlacementObject[] ghosts = UnityEngine.Object.FindObjectsOfType<BuildPlacementObject>();
             foreach (BaseTrap trap in traps) Mark(rows, height, trap.transform.position, '*');
+            foreach (BuildPlacementObject ghost in ghosts) Mark(rows, height, ghost.transform.position, '+');
             for (int i = 0; i < players.Length; i++) Mark(rows, height, players[i].transform.position, Tags.IsNPC(players[i]) ? 'N' : (char)('1' + i));
-            Debug.Output("level " + System.IO.Path.GetFileNameWithoutExtension(LevelGeneration.CurrentLevelFilePath) + " " + width + "x" + height + " (x right, z up; #wall .floor G goal S spawn L lava ~water blank hole * trap N guard digits players)");
+            Debug.Output("level " + System.IO.Path.GetFileNameWithoutExtension(LevelGeneration.CurrentLevelFilePath) + " " + width + "x" + height + " (x right, z up; #wall .floor G goal S spawn L lava ~water blank hole * trap + trap being placed N guard digits players)");
             for (int y = 0; y < height; y++) Debug.Output("  " + new string(rows[y]));
             Debug.Output(Level.Built());
             CharacterGameState run = UnityEngine.Object.FindObjectOfType<CharacterGameState>();
@@ -155,6 +157,9 @@ namespace Host {
                 string state = move.Dead ? "dead" : finished != null && finished.Contains(p) ? "finished" : "alive";
                 Debug.Output((Tags.IsNPC(p) ? "guard " : "player " + (i + 1) + " ") + p.name + " at " + Cell(p.transform.position) + " " + state +
                              (score != null ? " score " + score.Score : "") + (coins != null ? " coins " + coins.CoinsCollected : ""));
+            }
+            foreach (BuildPlacementObject ghost in ghosts) {
+                Debug.Output("placing " + ghost.name.Replace("(Clone)", "") + " at " + Cell(ghost.transform.position) + " facing " + Mathf.RoundToInt(ghost.transform.eulerAngles.y));
             }
             foreach (BaseTrap trap in traps) {
                 Debug.Output("trap " + trap.TrapType + " at " + Cell(trap.transform.position) + (trap.Owner != null ? " owner " + trap.Owner.gameObject.name : ""));

@@ -109,7 +109,7 @@ namespace Host {
             return Floor(LevelGeneration.Tile.Goal, "Goal", false, go => {
                 go.tag = Tags.Goal;
                 GameObject trigger = Build.Object("GoalTrigger", go.transform);
-                Build.Box(trigger, new Vector3(0.8f, 1f, 0.8f), true).center = new Vector3(0f, 1f, 0f);
+                Build.Box(trigger, new Vector3(0.3f, 1f, 0.3f), true).center = new Vector3(0f, 1f, 0f);
                 Build.Add<GoalTrigger>(trigger, "particle", trigger.AddComponent<ParticleSystem>(), "audioSource", trigger.AddComponent<AudioSource>());
             });
         }

@@ -52,7 +52,7 @@ namespace Tests {
             Assert.True(output.IndexOf("State: LevelGeneration") < output.IndexOf("State: Build"));
             Assert.Contains("text LevelName: Snowfield", output);
             Assert.Contains("text LevelAuthor: by Tester", output);
-            Assert.Contains("  #######\n  #G.C..#\n  #.*,T.#\n  #1...*#\n  #######\n", output);
+            Assert.Contains("  #######\n  #G.C..#\n  #.*,T.#\n  #1...*#\n  +######\n", output);
             Assert.Contains("tiles built: 36 (33 snow, 2 on a secondary tile)", output);
             Assert.Contains("trap Saw at (2,2) owner GameController", output);
             Assert.Contains("trap Coin at (5,1) owner GameController", output);

@@ -61,7 +61,7 @@ namespace Tests {
                 Assert.Contains("#..G...#", screens[0]);
                 Assert.Contains("#.C..C.#", screens[0]);
                 Assert.Contains("#.C*#C.#", screens[1]);
-                Assert.Contains("#..G...#", screens[1]);
+                Assert.Contains("#..G+..#", screens[1]);
                 Assert.Single(screens[1].Split("trap Freeze").Skip(1));
 
                 Assert.False(File.Exists(level));
