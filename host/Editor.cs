@@ -1,10 +1,12 @@
 // The level editor scene: the editor's GameController with every state for test-play, the editing state's tile and
-// trap palettes, its toolbar (undo, redo, save, rename, resize, tileset, upload, play, edit) and the upload window.
+// trap palettes, its toolbar (undo, redo, save, rename, resize, tileset, upload, play, edit, level type, challenge
+// settings), the upload window and the challenge settings panel.
 using System.IO;
 using com.lordelix.TIAD;
 using com.lordelix.TIAD.UI;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host {
@@ -32,6 +34,14 @@ namespace Host {
                 ? LevelGeneration.TileSet.Snow : LevelGeneration.TileSet.Normal));
             GameObject upload = UploadWindow(ui);
             Button(bar, "Upload", () => upload.SetActive(true));
+            ChallengeConfigPanel challenge = ChallengePanel(ui);
+            Button(bar, "Challenge", challenge.Show);
+            Button(bar, "CloseChallenge", challenge.Hide);
+            Button(bar, "LevelType", () => {
+                EditorMetaData.CurrentLevelType = EditorMetaData.CurrentLevelType == LevelXML.LevelType.Multiplayer
+                    ? LevelXML.LevelType.Challenge : LevelXML.LevelType.Multiplayer;
+                ExecuteEvents.Execute<IEditorEvents>(gc, null, (x, y) => x.OnChangedLevelType(EditorMetaData.CurrentLevelType));
+            });
             Button(bar, "Play", editor.MoveToNextState);
             Button(bar, "Edit", () => editor.EnterState(GameController.GameState.LevelEditState));
 
@@ -77,6 +87,25 @@ namespace Host {
             Button(w, "CloseUpload", () => window.SetActive(false));
             window.SetActive(false);
             return window;
+        }
+
+        // Built inactive: Show runs its OnEnable (time field and chosen traps from the loaded level), then Start makes the
+        // add buttons; each template sits alone in its own row, as the panel clears its row of chosen traps.
+        static ChallengeConfigPanel ChallengePanel(Transform ui) {
+            GameObject panel = GameUI.Panel("ChallengeConfig", ui);
+            Transform p = panel.transform;
+            ChallengeConfigPanel config = Host.Build.Add<ChallengeConfigPanel>(panel, "timeInputField", Field(p, "ChallengeTime"),
+                "addButtonTemplate", TrapButton(GameUI.Panel("AddTraps", p).transform, "AddTrap"),
+                "deleteButtonTemplate", TrapButton(GameUI.Panel("ChosenTraps", p).transform, "RemoveTrap"));
+            panel.SetActive(false);
+            return config;
+        }
+
+        static ChallengeEditorTrapButton TrapButton(Transform parent, string name) {
+            Button button = Host.Build.Button(parent, name);
+            button.gameObject.SetActive(false);
+            return Host.Build.Add<ChallengeEditorTrapButton>(button.gameObject, "trapIcon", Host.Build.Image(button.transform, name + "Icon"),
+                "trapText", Host.Build.Text(button.transform, name + "Text"), "button", button);
         }
 
         static Button Button(Transform parent, string name, UnityAction onClick = null) {

@@ -45,7 +45,8 @@ namespace Tests {
         }
 
         // J14: tiles painted by number key and mouse, one undo per stroke and redo, a painted tile kept when the level
-        // reloads (tileset change), traps placed and deleted, then rename, resize and save: the file on disk has it all.
+        // reloads (tileset change), traps placed and deleted, then rename, resize, challenge settings (level type, time,
+        // an allowed trap) and save: the file on disk has it all.
         [Fact]
         public void EditorEditsRenamesResizesAndSavesTheLevelFile() {
             string dir = HostRun.NewUserDir();
@@ -56,7 +57,8 @@ namespace Tests {
                     "wait 3", "type NewName HostTestRenamed", "click Rename",
                     "key Alpha4", "mouse 1 3 2", "key Alpha1", "mouse 1 4 5", "key Z", "screen", "key Y", "click Tileset",
                     "key T", "wait 0.6", "key Alpha5", "mouse 0 3 5 0.2", "mouse 0 4 2 0.2", "key Delete", "wait 0.2", "screen",
-                    "type Rows 10", "type Cols 6", "click Resize", "click Save", "quit");
+                    "type Rows 10", "type Cols 6", "click Resize", "click LevelType", "click Challenge", "type ChallengeTime 45",
+                    "click AddTrap(Clone)", "click CloseChallenge", "click Save", "quit");
                 string[] screens = Screens(output);
                 Assert.Contains("#..G...#", screens[0]);
                 Assert.Contains("#.C..C.#", screens[0]);
@@ -70,8 +72,10 @@ namespace Tests {
                 Assert.Contains("<TileData>0,0,0,0,0,0\n0,3,1,1,1,1\n0,1,2,1,0,2\n0,8,9,7,7,9\n0,1,1,5,5,1\n0,1,1,3,1,1\n0,4,4,1,1,4\n" +
                                 "0,0,0,0,0,0\n1,1,1,1,1,1\n1,1,1,1,1,1\n</TileData>", saved.Replace("\r", ""));
                 Assert.Contains("<TileSet>Normal</TileSet>", saved);
-                Assert.Single(saved.Split("<Trap>").Skip(1));
+                Assert.Single(saved.Split("<TrapType>").Skip(1));
                 Assert.Contains("<x>3</x>\n        <y>0.5</y>\n        <z>7</z>", saved.Replace("\r", ""));
+                Assert.Contains("<LevelType>Challenge</LevelType>", saved);
+                Assert.Contains("<ChallengeTraps>\n    <Trap>Saw</Trap>\n  </ChallengeTraps>\n  <ChallengeTimelimit>45</ChallengeTimelimit>", saved.Replace("\r", ""));
                 Assert.DoesNotContain("Exception", output);
             } finally {
                 File.Delete(renamed);
