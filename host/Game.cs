@@ -154,9 +154,11 @@ namespace Host {
                 CharacterMovement move = p.GetComponent<CharacterMovement>();
                 PlayerScore score = p.GetComponent<PlayerScore>();
                 PlayerCoinCollection coins = p.GetComponent<PlayerCoinCollection>();
+                CharacterCustomise look = p.GetComponent<CharacterCustomise>();
                 string state = move.Dead ? "dead" : finished != null && finished.Contains(p) ? "finished" : "alive";
                 Debug.Output((Tags.IsNPC(p) ? "guard " : "player " + (i + 1) + " ") + p.name + " at " + Cell(p.transform.position) + " " + state +
-                             (score != null ? " score " + score.Score : "") + (coins != null ? " coins " + coins.CoinsCollected : ""));
+                             (score != null ? " score " + score.Score : "") + (coins != null ? " coins " + coins.CoinsCollected : "") +
+                             (look != null ? " hat " + look.HatType + " body " + look.BodyColor + " legs " + look.LegColor + " skin " + look.SkinColor : ""));
             }
             foreach (BuildPlacementObject ghost in ghosts) {
                 Debug.Output("placing " + ghost.name.Replace("(Clone)", "") + " at " + Cell(ghost.transform.position) + " facing " + Mathf.RoundToInt(ghost.transform.eulerAngles.y));
