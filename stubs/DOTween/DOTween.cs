@@ -177,22 +177,14 @@ namespace DG.Tweening {
 
     public static class DOTween {
         static readonly List<Tween> tweens = new List<Tween>();
-        static int steppedFrame;
 
-        // Engine.Reset clears the hook, so every new tween makes sure it is there; a frame missed means a reset,
-        // and the tweens of the run before go.
-        internal static void Add(Tween t) {
-            if (Time.frameCount != steppedFrame && Time.frameCount != steppedFrame + 1) {
-                tweens.Clear();
-                steppedFrame = Time.frameCount;
-            }
-            tweens.Add(t);
-            Engine.TweensStep -= Update;
-            Engine.TweensStep += Update;
-        }
+        // Hooked once; Engine.Reset drops the tweens of the run before.
+        static DOTween() { Engine.TweensStep += Update; }
+        internal static void Reset() { tweens.Clear(); }
+
+        internal static void Add(Tween t) { tweens.Add(t); }
 
         static void Update() {
-            steppedFrame = Time.frameCount;
             foreach (Tween t in tweens.ToArray()) {
                 if (t.killed || t.nested) continue;
                 try {

@@ -15,7 +15,6 @@ namespace InControl {
         public float Value { get; private set; }
         public bool IsPressed { get { return Value != 0f; } }
         public bool WasPressed { get { return Value != 0f && last == 0f; } }
-        public bool WasReleased { get { return Value == 0f && last != 0f; } }
         public bool HasChanged { get { return Value != last; } }
 
         internal void Update() {
@@ -74,7 +73,6 @@ namespace InControl {
         // The host's side: the control's value from the next frame on (1 = pressed, 0 = released).
         public void SetControl(InputControlType type, float value) {
             GetControl(type).target = value;
-            InputManager.Hook();
         }
 
         public void Vibrate(float intensity) { Vibrate(intensity, intensity); }
@@ -102,9 +100,11 @@ namespace InControl {
         public static event Action<InputDevice> OnDeviceAttached;
         public static event Action<InputDevice> OnDeviceDetached;
 
+        // Hooked once; Engine.Reset keeps the hook and the devices (the host detaches its pads itself).
+        static InputManager() { Engine.FrameStarted += Update; }
+
         public static void AttachDevice(InputDevice device) {
             devices.Add(device);
-            Hook();
             OnDeviceAttached?.Invoke(device);
         }
 
@@ -112,12 +112,6 @@ namespace InControl {
             devices.Remove(device);
             if (ActiveDevice == device) ActiveDevice = InputDevice.Null;
             OnDeviceDetached?.Invoke(device);
-        }
-
-        // Engine.Reset() clears FrameStarted, so hook again (once) whenever the host touches a pad.
-        internal static void Hook() {
-            Engine.FrameStarted -= Update;
-            Engine.FrameStarted += Update;
         }
 
         static void Update() {

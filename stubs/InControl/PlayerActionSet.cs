@@ -31,7 +31,7 @@ namespace InControl {
         float Read(bool last) {
             float value = 0f;
             foreach (KeyCode key in keys) {
-                if (last ? Input.GetKeyUp(key) || Input.GetKey(key) && !Input.GetKeyDown(key) : Input.GetKey(key)) value = 1f;
+                if (last ? Input.HeldLastFrame(key) : Input.GetKey(key)) value = 1f;
             }
             InputDevice device = owner.Device ?? InputManager.ActiveDevice;
             foreach (InputControlType type in controls) {
@@ -44,7 +44,6 @@ namespace InControl {
         public float Value { get { return Read(false); } }
         public bool IsPressed { get { return Value != 0f; } }
         public bool WasPressed { get { return Value != 0f && Read(true) == 0f; } }
-        public bool WasReleased { get { return Value == 0f && Read(true) != 0f; } }
     }
 
     public class PlayerTwoAxisAction {

@@ -64,9 +64,11 @@ namespace Steamworks {
         static readonly List<Pending> pending = new List<Pending>();
         static ulong lastId;
 
+        // Hooked once; Engine.Reset drops the answers of the run before.
+        static SteamCalls() { Engine.FrameStarted += Deliver; }
+        internal static void Reset() { pending.Clear(); }
+
         internal static SteamAPICall_t Issue(object result) {
-            Engine.FrameStarted -= Deliver;
-            Engine.FrameStarted += Deliver;
             pending.Add(new Pending { id = ++lastId, result = result, frame = Time.frameCount });
             return new SteamAPICall_t(lastId);
         }
@@ -92,14 +94,16 @@ namespace Steamworks {
             public IList<string> tags = new string[0];
         }
         static readonly Dictionary<ulong, ItemUpdate> updates = new Dictionary<ulong, ItemUpdate>();
-        static string ItemFolder(ulong id) { return Path.Combine(SteamManager.Folder("steam_workshop"), id.ToString()); }
+        static string ItemFolder(ulong id) { return ItemFolder(SteamManager.Folder("steam_workshop"), id); }
+        static string ItemFolder(string workshop, ulong id) { return Path.Combine(workshop, id.ToString()); }
 
         public static SteamAPICall_t CreateItem(AppId_t consumerApp, EWorkshopFileType fileType) {
             CreateItemResult_t result = new CreateItemResult_t { m_eResult = EResult.k_EResultNotLoggedOn };
             if (SteamManager.Initialized) {
+                string workshop = SteamManager.Folder("steam_workshop");
                 ulong id = 1;
-                while (Directory.Exists(ItemFolder(id))) id++;
-                Directory.CreateDirectory(ItemFolder(id));
+                while (Directory.Exists(ItemFolder(workshop, id))) id++;
+                Directory.CreateDirectory(ItemFolder(workshop, id));
                 result.m_eResult = EResult.k_EResultOK;
                 result.m_nPublishedFileId = new PublishedFileId_t(id);
             }

@@ -19,11 +19,15 @@ namespace Steamworks {
         static string PathOf(string fileName) { return Path.Combine(SteamManager.Folder("steam_remote"), fileName); }
 
         public static bool FileExists(string fileName) { return File.Exists(PathOf(fileName)); }
-        public static int GetFileSize(string fileName) { return FileExists(fileName) ? (int)new FileInfo(PathOf(fileName)).Length : 0; }
+        public static int GetFileSize(string fileName) {
+            string path = PathOf(fileName);
+            return File.Exists(path) ? (int)new FileInfo(path).Length : 0;
+        }
 
         public static int FileRead(string fileName, byte[] data, int count) {
-            if (!FileExists(fileName)) return 0;
-            byte[] bytes = File.ReadAllBytes(PathOf(fileName));
+            string path = PathOf(fileName);
+            if (!File.Exists(path)) return 0;
+            byte[] bytes = File.ReadAllBytes(path);
             int read = Math.Min(bytes.Length, count);
             Array.Copy(bytes, data, read);
             return read;

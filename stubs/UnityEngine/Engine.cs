@@ -1,5 +1,5 @@
 // Stand-in for the Unity player loop. This is the host's side of the engine stand-in: it runs one frame at a time
-// (Step), calls the lifecycle messages by name, runs coroutines and Invoke timers, and destroys what was marked.
+// (Step), calls the lifecycle messages by name, runs coroutines, and destroys what was marked.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,32 +16,25 @@ namespace UnityEngine {
         static readonly List<MonoBehaviour> pendingStart = new List<MonoBehaviour>();
         static List<Component> deferred = new List<Component>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<InvokeTimer> invokes = new List<InvokeTimer>();
         static readonly List<Object> pendingDestroy = new List<Object>();
         static readonly List<KeyValuePair<float, Object>> delayedDestroy = new List<KeyValuePair<float, Object>>();
-        static readonly Dictionary<string, MethodInfo> messageCache = new Dictionary<string, MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
         static int buildDepth;
         static float fixedAccumulator;
 
         // While true, new GameObjects are assets (prefabs): never awoken, never found, only cloned.
         public static bool BuildingAssets;
         public static bool QuitRequested;
-        // Hooks for the other stand-ins: devices read their state at frame start, physics after FixedUpdate, tweens after coroutines.
+        // Hooks for the other stand-ins, each hooked once (Reset keeps them): devices read their state at frame start, physics after
+        // FixedUpdate, tweens after coroutines.
         public static event Action FrameStarted;
         public static event Action FixedStepped;
         public static event Action TweensStep;
 
-        class InvokeTimer {
-            public MonoBehaviour target;
-            public string method;
-            public float due, repeat;
-        }
-
         internal static void Register(GameObject go) { objects.Add(go); }
         internal static void Register(ScriptableObject so) { scriptables.Add(so); }
-        internal static IEnumerable<GameObject> SceneObjects() { return objects.Where(g => !g.isAsset && !g.destroyed).ToArray(); }
+        public static IEnumerable<GameObject> AllSceneObjects() { return objects.Where(g => !g.isAsset && !g.destroyed).ToArray(); }
         internal static IEnumerable<ScriptableObject> ScriptableObjects() { return scriptables.Where(s => !s.destroyed).ToArray(); }
-        public static IEnumerable<GameObject> AllSceneObjects() { return SceneObjects(); }
 
         // Scene and prefab builders run between BeginBuild and EndBuild: their components wake once all fields are set.
         public static void BeginBuild() { buildDepth++; }
@@ -71,16 +64,9 @@ namespace UnityEngine {
             if (!mb.started && !pendingStart.Contains(mb)) pendingStart.Add(mb);
         }
 
-        static IEnumerable<GameObject> Subtree(GameObject go) {
-            yield return go;
-            foreach (Transform child in go.transform.children.ToArray()) {
-                foreach (GameObject g in Subtree(child.gameObject)) yield return g;
-            }
-        }
-
         internal static void HierarchyActiveChanged(GameObject go, bool nowActive) {
             if (go.isAsset) return;
-            foreach (GameObject g in Subtree(go).ToArray()) {
+            foreach (GameObject g in GameObject.Walk(go, true).ToArray()) {
                 if (g.activeInHierarchy != nowActive) continue;
                 foreach (Component c in g.components.ToArray()) {
                     if (!(c is MonoBehaviour mb) || mb.destroyed) continue;
@@ -109,8 +95,9 @@ namespace UnityEngine {
         }
 
         // ---- messages ----
-        internal static MethodInfo FindMessage(Type type, string name, int args) {
-            string key = type.FullName + ":" + name + ":" + args;
+        // The method a message calls; its parameter count is always the count asked for.
+        static MethodInfo FindMessage(Type type, string name, int args) {
+            var key = (type, name, args);
             MethodInfo found;
             if (messageCache.TryGetValue(key, out found)) return found;
             for (Type t = type; t != null && t != typeof(Behaviour); t = t.BaseType) {
@@ -122,18 +109,15 @@ namespace UnityEngine {
             return found;
         }
 
-        public static bool HasMessage(MonoBehaviour mb, string name, int args = 0) { return FindMessage(mb.GetType(), name, args) != null; }
-
         internal static void Call(MonoBehaviour mb, string name, params object[] args) {
             MethodInfo m = FindMessage(mb.GetType(), name, args.Length);
-            if (m == null && args.Length == 1) m = FindMessage(mb.GetType(), name, 0);
+            object[] passed = args.Length == 0 ? null : args;
+            if (m == null && args.Length == 1) {
+                m = FindMessage(mb.GetType(), name, 0);
+                passed = null;
+            }
             if (m == null) return;
-            Invoke(mb, m, m.GetParameters().Length == 0 ? null : args);
-        }
-
-        internal static void Send(MonoBehaviour mb, string name, object value) {
-            MethodInfo m = FindMessage(mb.GetType(), name, 1) ?? FindMessage(mb.GetType(), name, 0);
-            if (m != null) Invoke(mb, m, m.GetParameters().Length == 0 ? null : new[] { value });
+            Invoke(mb, m, passed);
         }
 
         static void Invoke(MonoBehaviour mb, MethodInfo m, object[] args) {
@@ -173,7 +157,6 @@ namespace UnityEngine {
             RunStarts();
             ForEachRunning("Update");
             ResumeCoroutines(WaitKind.Frame);
-            RunInvokes();
             TweensStep?.Invoke();
             ForEachRunning("LateUpdate");
             GUI.BeginFrame();
@@ -215,7 +198,7 @@ namespace UnityEngine {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + owner.name + "' is inactive!");
                 return null;
             }
-            Coroutine co = new Coroutine { owner = owner, root = routine };
+            Coroutine co = new Coroutine { owner = owner };
             co.stack.Push(routine);
             coroutines.Add(co);
             Advance(co);
@@ -241,27 +224,20 @@ namespace UnityEngine {
                     continue;
                 }
                 object y = top.Current;
-                if (y is Coroutine other) {
-                    if (other.finished) continue;
+                // Waits on a condition: tested now, then each frame. Ahead of IEnumerator, which CustomYieldInstruction also is.
+                Func<bool> done = null;
+                if (y is Coroutine other) done = () => other.finished;
+                else if (y is CustomYieldInstruction custom) done = () => !custom.keepWaiting;
+                else if (y is AsyncOperation op) done = () => op.isDone;
+                if (done != null) {
+                    if (done()) continue;
                     co.kind = WaitKind.Condition;
-                    co.until = () => other.finished;
-                    return;
-                }
-                if (y is CustomYieldInstruction custom) {
-                    if (!custom.keepWaiting) continue;
-                    co.kind = WaitKind.Condition;
-                    co.until = () => !custom.keepWaiting;
+                    co.until = done;
                     return;
                 }
                 if (y is IEnumerator nested) {
                     co.stack.Push(nested);
                     continue;
-                }
-                if (y is AsyncOperation op) {
-                    if (op.isDone) continue;
-                    co.kind = WaitKind.Condition;
-                    co.until = () => op.isDone;
-                    return;
                 }
                 if (y is WaitForSeconds ws) {
                     co.kind = WaitKind.Seconds;
@@ -310,32 +286,14 @@ namespace UnityEngine {
             }
         }
 
-        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co, IEnumerator routine) {
+        internal static void StopCoroutine(MonoBehaviour owner, Coroutine co) {
             foreach (Coroutine c in coroutines.ToArray()) {
-                if (c.owner == owner && (c == co || (routine != null && c.root == routine))) Finish(c);
+                if (c.owner == owner && c == co) Finish(c);
             }
         }
 
         internal static void StopAllCoroutines(MonoBehaviour owner) {
             foreach (Coroutine c in coroutines.ToArray()) if (c.owner == owner) Finish(c);
-        }
-
-        // ---- Invoke ----
-        internal static void Invoke(MonoBehaviour mb, string method, float time, float repeat) {
-            invokes.Add(new InvokeTimer { target = mb, method = method, due = Time.time + time, repeat = repeat });
-        }
-        internal static void CancelInvoke(MonoBehaviour mb, string method) {
-            invokes.RemoveAll(i => i.target == mb && (method == null || i.method == method));
-        }
-        internal static bool IsInvoking(MonoBehaviour mb, string method) { return invokes.Any(i => i.target == mb && i.method == method); }
-        static void RunInvokes() {
-            foreach (InvokeTimer i in invokes.ToArray()) {
-                if (i.target == null || i.target.destroyed) { invokes.Remove(i); continue; }
-                if (Time.time < i.due - 1E-5f || !invokes.Contains(i)) continue;
-                if (i.repeat > 0f) i.due += i.repeat;
-                else invokes.Remove(i);
-                Call(i.target, i.method);
-            }
         }
 
         // ---- destroy ----
@@ -364,7 +322,7 @@ namespace UnityEngine {
         internal static void DestroyNow(Object obj) {
             if (obj is GameObject go) {
                 if (go.activeInHierarchy) HierarchyActiveChanged(go, false);
-                foreach (GameObject g in Subtree(go).Reverse().ToArray()) {
+                foreach (GameObject g in GameObject.Walk(go, true).Reverse().ToArray()) {
                     foreach (Component c in g.components.ToArray()) Dispose(c, false);
                     g.destroyed = true;
                     objects.Remove(g);
@@ -388,7 +346,6 @@ namespace UnityEngine {
             if (c is MonoBehaviour mb) {
                 if (mb.awoken) Call(mb, "OnDestroy");
                 StopAllCoroutines(mb);
-                CancelInvoke(mb, null);
                 pendingStart.Remove(mb);
             }
             c.destroyed = true;
@@ -413,20 +370,19 @@ namespace UnityEngine {
             pendingStart.Clear();
             deferred.Clear();
             coroutines.Clear();
-            invokes.Clear();
             pendingDestroy.Clear();
             delayedDestroy.Clear();
             buildDepth = 0;
             fixedAccumulator = 0;
             BuildingAssets = false;
             QuitRequested = false;
-            FrameStarted = null;
-            FixedStepped = null;
-            TweensStep = null;
             Time.Reset();
             Input.Reset();
-            PlayerPrefs.Forget();
             SceneManagement.SceneManager.Reset();
+            // The stand-ins hooked to the frame drop what the run before left: no tween, trigger or Steam answer carries over.
+            Physics.Reset();
+            DG.Tweening.DOTween.Reset();
+            Steamworks.SteamCalls.Reset();
         }
     }
 
@@ -434,7 +390,6 @@ namespace UnityEngine {
 
     public sealed class Coroutine : YieldInstruction {
         internal MonoBehaviour owner;
-        internal IEnumerator root;
         internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal Engine.WaitKind kind;
         internal float due;
@@ -458,30 +413,10 @@ namespace UnityEngine {
         public virtual void Reset() { }
     }
 
-    public class WaitForSecondsRealtime : CustomYieldInstruction {
-        public float waitTime;
-        float until = -1f;
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting {
-            get {
-                if (until < 0f) until = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < until - 1E-5f) return true;
-                until = -1f;
-                return false;
-            }
-        }
-    }
-
     public sealed class WaitUntil : CustomYieldInstruction {
         readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting { get { return !predicate(); } }
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction {
-        readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting { get { return predicate(); } }
     }
 
     public class AsyncOperation : YieldInstruction {

@@ -33,17 +33,6 @@ namespace UnityEngine.EventSystems {
             }
             return handlers.Count > 0;
         }
-
-        public static GameObject ExecuteHierarchy<T>(GameObject root, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler {
-            for (Transform t = root == null ? null : root.transform; t != null; t = t.parent) {
-                if (Execute(t.gameObject, eventData, functor)) return t.gameObject;
-            }
-            return null;
-        }
-
-        public static bool CanHandle<T>(GameObject go) where T : IEventSystemHandler {
-            return go != null && go.GetComponents<T>().Length > 0;
-        }
     }
 
     // The UI's event system: which object is selected; the stand-in's pointer is over the UI only when the host says so.

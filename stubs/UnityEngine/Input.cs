@@ -25,8 +25,11 @@ namespace UnityEngine {
         public static Vector3 mousePosition { get; set; }
 
         internal static void BeginFrame() {
+            HashSet<KeyCode> spare = before;
             before = now;
-            now = new HashSet<KeyCode>(held);
+            now = spare;
+            now.Clear();
+            now.UnionWith(held);
             scrollNow = scroll;
             scroll = 0f;
         }
@@ -44,9 +47,8 @@ namespace UnityEngine {
         public static bool GetMouseButton(int button) { return GetKey(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return GetKeyDown(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonUp(int button) { return GetKeyUp(KeyCode.Mouse0 + button); }
-        public static bool anyKey { get { return now.Count > 0; } }
-        public static bool anyKeyDown { get { foreach (KeyCode k in now) if (!before.Contains(k)) return true; return false; } }
-        public static int touchCount { get { return 0; } }
+        // Held on the frame before this one (what GetKeyUp, or GetKey without GetKeyDown, tells).
+        internal static bool HeldLastFrame(KeyCode key) { return before.Contains(key); }
 
         public static float GetAxis(string axis) {
             switch (axis) {
@@ -56,6 +58,5 @@ namespace UnityEngine {
                 default: return 0f;
             }
         }
-        public static float GetAxisRaw(string axis) { return GetAxis(axis); }
     }
 }

@@ -25,7 +25,6 @@ namespace UnityEngine {
         public static int FloorToInt(float v) { return (int)Math.Floor(v); }
         public static int CeilToInt(float v) { return (int)Math.Ceiling(v); }
         public static float Floor(float v) { return (float)Math.Floor(v); }
-        public static float Ceil(float v) { return (float)Math.Ceiling(v); }
         public static float Sin(float v) { return (float)Math.Sin(v); }
         public static float Cos(float v) { return (float)Math.Cos(v); }
         public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
@@ -33,7 +32,6 @@ namespace UnityEngine {
         public static float Pow(float a, float b) { return (float)Math.Pow(a, b); }
         public static float Sign(float v) { return v >= 0f ? 1f : -1f; }
         public static float Repeat(float t, float length) { return Clamp(t - Floor(t / length) * length, 0f, length); }
-        public static bool Approximately(float a, float b) { return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), 1E-05f); }
         public static float MoveTowards(float current, float target, float maxDelta) {
             return Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
         }
@@ -309,12 +307,7 @@ namespace UnityEngine {
             Vector3 lo = min, hi = max;
             return p.x >= lo.x && p.x <= hi.x && p.y >= lo.y && p.y <= hi.y && p.z >= lo.z && p.z <= hi.z;
         }
-        public bool Intersects(Bounds o) {
-            Vector3 a0 = min, a1 = max, b0 = o.min, b1 = o.max;
-            return a0.x <= b1.x && a1.x >= b0.x && a0.y <= b1.y && a1.y >= b0.y && a0.z <= b1.z && a1.z >= b0.z;
-        }
         public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
-        public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
         public void SetMinMax(Vector3 lo, Vector3 hi) { extents = (hi - lo) * 0.5f; center = lo + extents; }
         // Distance along the ray to the box (slab test); false when it misses.
         public bool IntersectRay(Ray ray, out float distance) {
@@ -336,7 +329,6 @@ namespace UnityEngine {
             distance = Mathf.Max(tmin, 0f);
             return true;
         }
-        public bool IntersectRay(Ray ray) { float d; return IntersectRay(ray, out d); }
     }
 
     public struct Ray {

@@ -14,7 +14,6 @@ namespace UnityEngine {
         string objectName;
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return id; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -61,7 +60,7 @@ namespace UnityEngine {
         public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
         public static Object[] FindObjectsOfType(Type type) {
             var found = new List<Object>();
-            foreach (GameObject go in Engine.SceneObjects()) {
+            foreach (GameObject go in Engine.AllSceneObjects()) {
                 if (!go.activeInHierarchy) continue;
                 if (type.IsAssignableFrom(typeof(GameObject))) found.Add(go);
                 foreach (Component c in go.components) {
@@ -78,11 +77,6 @@ namespace UnityEngine {
             return typed;
         }
     }
-
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, DontSave = 52, HideAndDontSave = 61 }
-
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public sealed class GameObject : Object {
         internal readonly List<Component> components = new List<Component>();
@@ -159,18 +153,11 @@ namespace UnityEngine {
             }
             return null;
         }
-        public Component GetComponent(string type) {
-            return components.FirstOrDefault(c => c.GetType().Name == type && !c.destroyed);
-        }
         public T[] GetComponents<T>() { return components.Where(c => c is T && !c.destroyed).Cast<T>().ToArray(); }
-        public Component[] GetComponents(Type type) { return components.Where(c => type.IsInstanceOfType(c) && !c.destroyed).ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }
         public T GetComponentInChildren<T>(bool includeInactive) {
             return GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
-        }
-        public Component GetComponentInChildren(Type type) {
-            return Walk(this, false).SelectMany(g => g.GetComponents(type)).FirstOrDefault();
         }
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) {
@@ -193,7 +180,8 @@ namespace UnityEngine {
             return list.ToArray();
         }
 
-        static IEnumerable<GameObject> Walk(GameObject go, bool includeInactive) {
+        // This object and its descendants, pre-order.
+        internal static IEnumerable<GameObject> Walk(GameObject go, bool includeInactive) {
             if (!includeInactive && !go.activeInHierarchy) yield break;
             yield return go;
             foreach (Transform child in go.transform.children.ToArray()) {
@@ -201,20 +189,9 @@ namespace UnityEngine {
             }
         }
 
-        public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-        public void SendMessage(string methodName, object value, SendMessageOptions options) {
-            foreach (Component c in components.ToArray()) {
-                if (c is MonoBehaviour mb) Engine.Send(mb, methodName, value);
-            }
-        }
-        public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-            foreach (GameObject g in Walk(this, false)) g.SendMessage(methodName, value, options);
-        }
-
         public static GameObject Find(string name) {
             string[] path = name.Trim('/').Split('/');
-            foreach (GameObject go in Engine.SceneObjects()) {
+            foreach (GameObject go in Engine.AllSceneObjects()) {
                 if (go.activeInHierarchy && MatchesPath(go.transform, path, name.StartsWith("/"))) return go;
             }
             return null;
@@ -225,10 +202,9 @@ namespace UnityEngine {
             }
             return !fromRoot || t == null;
         }
-        public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
         public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
         public static GameObject[] FindGameObjectsWithTag(string tag) {
-            return Engine.SceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
+            return Engine.AllSceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
         }
     }
 
@@ -251,8 +227,6 @@ namespace UnityEngine {
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
         public T[] GetComponentsInParent<T>() { return owner.GetComponentsInParent<T>(); }
-        public void SendMessage(string methodName, object value = null) { owner.SendMessage(methodName, value); }
-        public void BroadcastMessage(string methodName, object value = null) { owner.BroadcastMessage(methodName, value); }
     }
 
     public class Behaviour : Component {
@@ -269,17 +243,8 @@ namespace UnityEngine {
 
     public class MonoBehaviour : Behaviour {
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
-        public Coroutine StartCoroutine(string methodName) {
-            return StartCoroutine((IEnumerator)Engine.FindMessage(GetType(), methodName, 0).Invoke(this, null));
-        }
-        public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine, null); }
-        public void StopCoroutine(IEnumerator routine) { Engine.StopCoroutine(this, null, routine); }
+        public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine); }
         public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
-        public void Invoke(string methodName, float time) { Engine.Invoke(this, methodName, time, -1f); }
-        public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.Invoke(this, methodName, time, repeatRate); }
-        public void CancelInvoke() { Engine.CancelInvoke(this, null); }
-        public void CancelInvoke(string methodName) { Engine.CancelInvoke(this, methodName); }
-        public bool IsInvoking(string methodName) { return Engine.IsInvoking(this, methodName); }
         public static void print(object message) { Debug.Log(message); }
     }
 

@@ -118,13 +118,15 @@ namespace UnityEngine {
         static readonly HashSet<int> ignoredLayers = new HashSet<int>();
         static HashSet<Contact> contacts = new HashSet<Contact>();
 
-        internal static void Register(Collider c) { colliders.Add(c); Hook(); }
-        internal static void Register(Rigidbody rb) { bodies.Add(rb); Hook(); }
-        // Engine.Reset clears the hooks; every new collider or body makes sure the step is hooked once.
-        static void Hook() {
-            Engine.FixedStepped -= Step;
-            Engine.FixedStepped += Step;
+        // Hooked once; Engine.Reset drops the pairs of the run before (its colliders are all destroyed by then).
+        static Physics() { Engine.FixedStepped += Step; }
+        internal static void Reset() {
+            contacts.Clear();
+            ignored.Clear();
         }
+
+        internal static void Register(Collider c) { colliders.Add(c); }
+        internal static void Register(Rigidbody rb) { bodies.Add(rb); }
 
         public static void IgnoreCollision(Collider collider1, Collider collider2, bool ignore = true) {
             if (ignore) {
@@ -149,13 +151,25 @@ namespace UnityEngine {
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance, int layerMask,
                                    QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
-            RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask, queryTriggerInteraction);
-            hitInfo = hits.Length > 0 ? hits[0] : default(RaycastHit);
-            return hits.Length > 0;
+            // The nearest hit; of equal distances the first, as RaycastAll's stable sort puts it.
+            bool any = false;
+            hitInfo = default(RaycastHit);
+            foreach (Collider c in colliders) {
+                RaycastHit hit;
+                if (!Hit(c, ray, maxDistance, layerMask, queryTriggerInteraction, out hit)) continue;
+                if (!any || hit.distance.CompareTo(hitInfo.distance) < 0) hitInfo = hit;
+                any = true;
+            }
+            return any;
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask,
                                    QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
-            return RaycastAll(new Ray(origin, direction), maxDistance, layerMask, queryTriggerInteraction).Length > 0;
+            Ray ray = new Ray(origin, direction);
+            foreach (Collider c in colliders) {
+                RaycastHit hit;
+                if (Hit(c, ray, maxDistance, layerMask, queryTriggerInteraction, out hit)) return true;
+            }
+            return false;
         }
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance, int layerMask,
                                               QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
@@ -166,15 +180,22 @@ namespace UnityEngine {
                                               QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal) {
             var hits = new List<RaycastHit>();
             foreach (Collider c in colliders) {
-                if (!c.Live || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
-                if (c.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) continue;
-                Bounds b = c.bounds;
-                float d;
-                if (Inside(b, ray.origin) || !b.IntersectRay(ray, out d) || d > maxDistance) continue;
-                Vector3 p = ray.GetPoint(d);
-                hits.Add(new RaycastHit { collider = c, point = p, distance = d, normal = Normal(b, p) });
+                RaycastHit hit;
+                if (Hit(c, ray, maxDistance, layerMask, queryTriggerInteraction, out hit)) hits.Add(hit);
             }
             return hits.OrderBy(h => h.distance).ToArray();
+        }
+
+        static bool Hit(Collider c, Ray ray, float maxDistance, int layerMask, QueryTriggerInteraction queryTriggerInteraction, out RaycastHit hit) {
+            hit = default(RaycastHit);
+            if (!c.Live || (layerMask & (1 << c.gameObject.layer)) == 0) return false;
+            if (c.isTrigger && queryTriggerInteraction == QueryTriggerInteraction.Ignore) return false;
+            Bounds b = c.bounds;
+            float d;
+            if (Inside(b, ray.origin) || !b.IntersectRay(ray, out d) || d > maxDistance) return false;
+            Vector3 p = ray.GetPoint(d);
+            hit = new RaycastHit { collider = c, point = p, distance = d, normal = Normal(b, p) };
+            return true;
         }
 
         static bool Inside(Bounds b, Vector3 p) {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's runtime services: Time, Random, Debug, Application, PlayerPrefs, Resources, TextAsset,
+// Stand-in for UnityEngine's runtime services: Time, Random, Debug, Application, Resources, TextAsset,
 // Screen, Cursor, QualitySettings and the inspector attributes. Time is virtual (fixed frame step); Random is seedable.
 using System;
 using System.Collections.Generic;
@@ -9,18 +9,16 @@ namespace UnityEngine {
     public static class Time {
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
+        public static float realtimeSinceStartup { get { return unscaledTime; } }
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         public static float unscaledDeltaTime { get; private set; }
         public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
-        public static float fixedTime { get; private set; }
         public static int frameCount { get; private set; }
         public static float timeScale { get; set; } = 1f;
         static float frameDelta;
         static float levelLoadTime;
         internal static bool inFixedStep;
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : frameDelta; } }
-        public static float smoothDeltaTime { get { return frameDelta; } }
 
         internal static void BeginFrame() {
             frameCount++;
@@ -28,11 +26,10 @@ namespace UnityEngine {
             frameDelta = Engine.FrameTime * timeScale;
             time += frameDelta;
             unscaledTime += unscaledDeltaTime;
-            realtimeSinceStartup += unscaledDeltaTime;
         }
         internal static void LevelLoaded() { levelLoadTime = time; }
         internal static void Reset() {
-            time = unscaledTime = realtimeSinceStartup = fixedTime = frameDelta = levelLoadTime = 0f;
+            time = unscaledTime = frameDelta = levelLoadTime = 0f;
             frameCount = 0;
             timeScale = 1f;
             fixedDeltaTime = Engine.FrameTime;
@@ -45,14 +42,6 @@ namespace UnityEngine {
         public static float value { get { return (float)rng.NextDouble(); } }
         public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }
         public static float Range(float min, float max) { return min + (max - min) * value; }
-        public static Vector2 insideUnitCircle {
-            get { float a = Range(0f, 2f * Mathf.PI), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); }
-        }
-        public static Vector3 onUnitSphere {
-            get { Vector3 v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f)); return v.sqrMagnitude < 1E-6f ? Vector3.up : v.normalized; }
-        }
-        public static Vector3 insideUnitSphere { get { return onUnitSphere * Mathf.Pow(value, 1f / 3f); } }
-        public static Quaternion rotation { get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); } }
     }
 
     public static class Debug {
@@ -61,13 +50,10 @@ namespace UnityEngine {
         public static bool isDebugBuild { get { return false; } }
         public static void Log(object message) { Output(Convert.ToString(message)); }
         public static void Log(object message, Object context) { Log(message); }
-        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Output("Warning: " + message); }
         public static void LogWarning(object message, Object context) { LogWarning(message); }
-        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Output("Error: " + message); }
         public static void LogError(object message, Object context) { LogError(message); }
-        public static void LogErrorFormat(string format, params object[] args) { LogError(string.Format(format, args)); }
         public static void LogException(Exception ex) {
             string trace = string.Join(" | ", (ex.StackTrace ?? "").Split('\n').Take(3).Select(l => l.Trim()));
             Output("Exception: " + ex.GetType().Name + ": " + ex.Message + " | " + trace);
@@ -75,9 +61,6 @@ namespace UnityEngine {
         public static void LogException(Exception ex, Object context) { LogException(ex); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
-        public static void Break() { }
     }
 
     public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor, OSXEditor, LinuxEditor, Android, IPhonePlayer }
@@ -104,39 +87,6 @@ namespace UnityEngine {
             Engine.QuitRequested = true;
         }
         public static void OpenURL(string url) { Debug.Output("OpenURL " + url); }
-    }
-
-    // Kept in a file in the user folder, as the player keeps them between runs.
-    public static class PlayerPrefs {
-        static Dictionary<string, string> values;
-        static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
-        static Dictionary<string, string> Values {
-            get {
-                if (values != null) return values;
-                values = new Dictionary<string, string>();
-                if (File.Exists(FilePath)) {
-                    foreach (string line in File.ReadAllLines(FilePath)) {
-                        int i = line.IndexOf('=');
-                        if (i > 0) values[line.Substring(0, i)] = line.Substring(i + 1);
-                    }
-                }
-                return values;
-            }
-        }
-        internal static void Forget() { values = null; }
-        public static bool HasKey(string key) { return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { Values.Remove(key); Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
-        public static string GetString(string key, string def = "") { string v; return Values.TryGetValue(key, out v) ? v : def; }
-        public static int GetInt(string key, int def = 0) { int v; return int.TryParse(GetString(key, null), out v) ? v : def; }
-        public static float GetFloat(string key, float def = 0f) {
-            float v;
-            return float.TryParse(GetString(key, null), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out v) ? v : def;
-        }
-        public static void SetString(string key, string value) { Values[key] = value; Save(); }
-        public static void SetInt(string key, int value) { SetString(key, value.ToString()); }
-        public static void SetFloat(string key, float value) { SetString(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-        public static void Save() { File.WriteAllLines(FilePath, Values.Select(kv => kv.Key + "=" + kv.Value)); }
     }
 
     public class TextAsset : Object {
@@ -194,9 +144,7 @@ namespace UnityEngine {
         public static int height { get; private set; } = 1080;
         public static bool fullScreen { get; set; }
         public static int sleepTimeout { get; set; }
-        public static float dpi { get { return 96f; } }
         public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-        public static Resolution[] resolutions { get { return new[] { currentResolution }; } }
         public static void SetResolution(int w, int h, bool full) {
             width = w;
             height = h;

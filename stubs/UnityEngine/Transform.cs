@@ -38,18 +38,6 @@ namespace UnityEngine {
         public int childCount { get { return children.Count; } }
         public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
-        public int GetSiblingIndex() { return parentTransform == null ? 0 : parentTransform.children.IndexOf(this); }
-        public void SetSiblingIndex(int index) {
-            if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
-        }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public bool IsChildOf(Transform p) {
-            for (Transform t = this; t != null; t = t.parentTransform) if (t == p) return true;
-            return false;
-        }
 
         public void SetParent(Transform p) { SetParent(p, true); }
         public void SetParent(Transform p, bool worldPositionStays) {
@@ -75,8 +63,6 @@ namespace UnityEngine {
         }
         static float Div(float a, float b) { return b == 0f ? a : a / b; }
 
-        public void DetachChildren() { foreach (Transform c in children.ToArray()) c.SetParent(null); }
-
         public Transform Find(string n) {
             Transform t = this;
             foreach (string part in n.Split('/')) {
@@ -91,8 +77,6 @@ namespace UnityEngine {
             Vector3 l = Quaternion.Inverse(rotation) * (p - position), s = lossyScale;
             return new Vector3(Div(l.x, s.x), Div(l.y, s.y), Div(l.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void Translate(Vector3 t) { Translate(t, Space.Self); }
         public void Translate(Vector3 t, Space relativeTo) { position += relativeTo == Space.Self ? rotation * t : t; }
@@ -120,9 +104,7 @@ namespace UnityEngine {
 
         // RectTransform replaces a plain Transform in place, keeping its place in the hierarchy.
         internal void TakeOver(Transform old) {
-            localPos = old.localPos;
-            localRot = old.localRot;
-            localScl = old.localScl;
+            CopyLocal(old);
             parentTransform = old.parentTransform;
             if (parentTransform != null) parentTransform.children[parentTransform.children.IndexOf(old)] = this;
             foreach (Transform c in old.children) {
