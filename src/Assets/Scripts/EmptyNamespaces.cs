@@ -1,9 +1,12 @@
-// Namespaces that files name in their using lines (LevelGenGameState, PlayerScore, PlayerTrapPlacing) but whose
-// types are not in this tree.
+// Namespaces that files name in their using lines (LevelGenGameState, PlayerScore, PlayerTrapPlacing, NetPlayer)
+// but whose types are not in this tree.
 namespace com.lordelix.TIAD.PunCallbacks {
 }
 
 namespace com.lordelix.TIAD.Traps {
+}
+
+namespace com.lordelix.TIAD.replay {
 }
 
 namespace PlaceInventory {

@@ -2,9 +2,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace com.lordelix.TIAD.replay {
-}
-
 namespace com.lordelix.TIAD {
     public class ReplaySystem : MonoBehaviour {
         public enum State {

@@ -62,7 +62,7 @@ namespace com.lordelix.TIAD {
         [SerializeField]
         float previewCamSizeMax;
 
-        const string rootName = "__Level";
+        public const string rootName = "__Level";
         static LevelGeneration instance = null;
 
         // Singleton stuff

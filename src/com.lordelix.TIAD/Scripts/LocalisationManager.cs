@@ -1,5 +1,7 @@
 // The game's texts: "key=text" lines from Resources/Strings; a missing key gives the key itself.
+using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace com.lordelix.TIAD {
@@ -18,6 +20,11 @@ namespace com.lordelix.TIAD {
             }
             string text;
             return strings.TryGetValue(key, out text) ? text : key;
+        }
+
+        // An enum value as a key part in snake case: ReturningToHost gives returning_to_host.
+        public static string ToKey(Enum value) {
+            return Regex.Replace(value.ToString(), "(?<=[a-z])(?=[A-Z])", "_").ToLowerInvariant();
         }
     }
 }

@@ -3,8 +3,6 @@ using UnityEngine;
 
 namespace com.lordelix.TIAD {
     public class DragSelectAreaMesh : MonoBehaviour {
-        public Bounds Area { get; private set; }
-
         public void Show() {
             gameObject.SetActive(true);
         }
@@ -14,9 +12,9 @@ namespace com.lordelix.TIAD {
         }
 
         public void DrawArea(Vector3 min, Vector3 max) {
-            Area = new Bounds((min + max) * 0.5f, max - min);
-            transform.position = Area.center;
-            transform.localScale = new Vector3(Area.size.x, 1f, Area.size.z);
+            Bounds area = new Bounds((min + max) * 0.5f, max - min);
+            transform.position = area.center;
+            transform.localScale = new Vector3(area.size.x, 1f, area.size.z);
         }
     }
 }

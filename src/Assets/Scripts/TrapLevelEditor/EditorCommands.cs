@@ -24,7 +24,7 @@ namespace com.lordelix.TIAD {
         private void SetTile(LevelGeneration.Tile type) {
             LevelGeneration level = LevelGeneration.Instance;
             // The tiles (main and secondary) on this cell, under the level's root
-            foreach (Transform child in GameObject.Find("__Level").transform) {
+            foreach (Transform child in GameObject.Find(LevelGeneration.rootName).transform) {
                 if (Mathf.Round(child.position.x) == Mathf.Round(position.x) && Mathf.Round(child.position.z) == Mathf.Round(position.z)) {
                     level.RemoveTile(child.gameObject);
                 }

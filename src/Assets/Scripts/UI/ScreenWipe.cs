@@ -1,7 +1,6 @@
 // The full-screen wipe between states and scenes: a CanvasGroup that fades in to cover the game (with a message)
 // and fades out to show it.
 using System.Collections;
-using System.Text.RegularExpressions;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
@@ -60,7 +59,7 @@ namespace com.lordelix.TIAD {
             if (!show) {
                 // Message keys are snake case: ReturningToHost and RETURNING_TO_MENU give returning_to_host, returning_to_menu.
                 messageText.text = message == WipeMessageType.None ? string.Empty : LocalisationManager.GetLocalisedString(
-                    "screen_wipe_" + Regex.Replace(message.ToString(), "(?<=[a-z])(?=[A-Z])", "_").ToLowerInvariant());
+                    "screen_wipe_" + LocalisationManager.ToKey(message));
             }
             canvasGroup.blocksRaycasts = !show;
             canvasGroup.DOKill();

@@ -1,6 +1,5 @@
 // Tutorial tips: a text shown for a few seconds when the user has tutorials on.
 using System.Collections;
-using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -40,7 +39,7 @@ namespace com.lordelix.TIAD {
             }
             // Keys are snake case: GainedSuperTrap gives tutorial_gained_super_trap.
             tutorialText.text = LocalisationManager.GetLocalisedString(
-                "tutorial_" + Regex.Replace(tutorial.ToString(), "(?<=[a-z])(?=[A-Z])", "_").ToLowerInvariant());
+                "tutorial_" + LocalisationManager.ToKey(tutorial));
             StopAllCoroutines();
             StartCoroutine(Show());
         }

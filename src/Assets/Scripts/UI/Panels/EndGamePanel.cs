@@ -20,13 +20,12 @@ namespace com.lordelix.TIAD.UI {
             gameObject.SetActive(true);
             roundsText.text = "Rounds played: " + roundNumber;
             foreach (EndGameScoreInfo info in players) {
-                Text column = Instantiate(playerTemplate, playerTemplate.transform.parent);
+                Text column = this.InstantiateTemplate(playerTemplate);
                 column.color = info.playerColour;
                 column.text = info.playerName + "\nPoints: " + info.points + "\nSurvived: " + info.survivedCount
                     + "\nCoins: " + info.coinsCollected + "\nAwards: " + info.awardsCount + "\nEliminations: " + info.eliminationCount
                     + "\nVictim: " + info.victimName + "\nNemesis: " + info.nemesisName
                     + "\nWeakness: " + TrapName(info.weaknessTrap) + "\nFavourite trap: " + TrapName(info.favouriteTrap);
-                column.gameObject.SetActive(true);
             }
         }
 

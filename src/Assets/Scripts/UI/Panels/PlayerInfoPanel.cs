@@ -40,7 +40,7 @@ namespace com.lordelix.TIAD.UI {
             nameText.text = player.name;
             nameText.color = Values.GetAccessoryColour(player.GetComponent<CharacterCustomise>().BodyColor);
             while (scores.Count < GameController.Instance.TargetScore) {
-                scores.Add(Clone(scoreTemplate));
+                scores.Add(this.InstantiateTemplate(scoreTemplate));
             }
             int score = player.GetComponent<PlayerScore>().Score;
             for (int i = 0; i < scores.Count; i++) {
@@ -50,7 +50,7 @@ namespace com.lordelix.TIAD.UI {
 
         private void SetCoins(int count) {
             while (coins.Count < count) {
-                InfoPanelCoin coin = Clone(coinTemplate);
+                InfoPanelCoin coin = this.InstantiateTemplate(coinTemplate);
                 coin.PlayShowAnimation();
                 coins.Add(coin);
             }
@@ -58,12 +58,6 @@ namespace com.lordelix.TIAD.UI {
                 Destroy(coins[coins.Count - 1].gameObject);
                 coins.RemoveAt(coins.Count - 1);
             }
-        }
-
-        private T Clone<T>(T template) where T : Component {
-            T clone = Instantiate(template, template.transform.parent);
-            clone.gameObject.SetActive(true);
-            return clone;
         }
 
         void LateUpdate() {

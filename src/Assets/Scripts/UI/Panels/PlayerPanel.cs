@@ -19,8 +19,7 @@ namespace com.lordelix.TIAD.UI {
             if (panels.ContainsKey(player)) {
                 return;
             }
-            PlayerInfoPanel panel = Instantiate(template, template.transform.parent);
-            panel.gameObject.SetActive(true);
+            PlayerInfoPanel panel = this.InstantiateTemplate(template);
             panel.SetPlayer(player);
             panels.Add(player, panel);
         }

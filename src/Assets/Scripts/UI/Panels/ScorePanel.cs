@@ -75,8 +75,7 @@ namespace com.lordelix.TIAD.UI {
             }
             rows.Clear();
             foreach (PlayerScorePacket score in packet.Scores) {
-                Text row = Instantiate(rowTemplate, rowTemplate.transform.parent);
-                row.gameObject.SetActive(true);
+                Text row = this.InstantiateTemplate(rowTemplate);
                 rows.Add(row);
             }
             failText.text = "Failed rounds: " + packet.FailCount + "/" + packet.MaximumFails;

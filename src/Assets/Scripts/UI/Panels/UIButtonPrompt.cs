@@ -8,9 +8,32 @@ namespace com.lordelix.TIAD.UI {
         [SerializeField] private string keyboardLabel;
         [SerializeField] private string padLabel;
 
-        public LocalPlayerInputs.InputMap AttachedPlayerInputMap { get; set; }
+        private LocalPlayerInputs.InputMap attachedPlayerInputMap;
 
-        void Update() {
+        public LocalPlayerInputs.InputMap AttachedPlayerInputMap {
+            get { return attachedPlayerInputMap; }
+            set {
+                attachedPlayerInputMap = value;
+                if (isActiveAndEnabled) {
+                    UpdateLabel();
+                }
+            }
+        }
+
+        void OnEnable() {
+            GameInput.OnInputDeviceChanged += OnInputDeviceChanged;
+            UpdateLabel();
+        }
+
+        void OnDisable() {
+            GameInput.OnInputDeviceChanged -= OnInputDeviceChanged;
+        }
+
+        private void OnInputDeviceChanged(bool usingPad) {
+            UpdateLabel();
+        }
+
+        private void UpdateLabel() {
             bool pad = AttachedPlayerInputMap != null ? !AttachedPlayerInputMap.IsKeyboard : GameInput.UsingPad;
             text.text = pad ? padLabel : keyboardLabel;
         }

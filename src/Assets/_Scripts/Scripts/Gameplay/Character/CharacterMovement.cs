@@ -1090,6 +1090,19 @@ namespace com.lordelix.TIAD
         {
         }
 
+        public void ForceSpectatorMode(bool replay)
+        {
+            if (!replay)
+            {
+                colliisonObject.SetActive(false);
+            }
+        }
+
+        public void DisableForcedSpectatorMode()
+        {
+            colliisonObject.SetActive(true);
+        }
+
         public void OnPhotonSerializeView(PhotonStream stream, PhotonMessageInfo info)
         {
             if (stream.isWriting)
