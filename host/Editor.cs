@@ -5,67 +5,68 @@ using System.IO;
 using com.lordelix.TIAD;
 using com.lordelix.TIAD.UI;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host {
     public static class Editor {
-        public static void Build(Game game) {
-            Canvas canvas = Scenes.Common(game);
+        public static void Scene(Game game) {
+            Canvas canvas = Scenes.Common();
             Transform ui = canvas.transform;
-            GameObject gc = Scenes.Controller<EditorGameController>(game);
+            GameObject gc = Scenes.Controller<EditorGameController>();
+            Scenes.GameStates(gc);
             EditorGameController editor = gc.GetComponent<EditorGameController>();
             string level = game.Option("level", null);
             if (level != null) editor.LevelToEdit = Path.GetFullPath(level);
             Level.AddToScene(game, gc);
             Player.AddToScene(game, gc);
-            GameUI.AddToScene(game, gc, canvas);
-            Extras.AddToScene(game, gc, canvas);
+            GameUI.AddToScene(gc, canvas);
+            Extras.AddToScene(gc, canvas);
 
             Transform bar = GameUI.Panel("Toolbar", ui).transform;
-            Text title = Host.Build.Text(bar, "LevelTitle");
+            Text title = Build.Text(bar, "LevelTitle");
             LevelGeneration.Instance.OnLevelLoadedCallback = data => title.text = Path.GetFileNameWithoutExtension(data.LevelFilePath);
-            InputField name = Field(bar, "NewName"), rows = Field(bar, "Rows"), cols = Field(bar, "Cols");
-            Button(bar, "Save", () => LevelGeneration.Instance.SaveLevelToDisk());
-            Button(bar, "Rename", () => LevelGeneration.Instance.RenameLevel(name.text));
-            Button(bar, "Resize", () => LevelGeneration.Instance.ResizeLevel(int.Parse(rows.text), int.Parse(cols.text)));
-            Button(bar, "Tileset", () => LevelGeneration.Instance.SetTileSet(LevelGeneration.Instance.CurrentTileset == LevelGeneration.TileSet.Normal
-                ? LevelGeneration.TileSet.Snow : LevelGeneration.TileSet.Normal));
+            InputField name = Build.Field(bar, "NewName"), rows = Build.Field(bar, "Rows"), cols = Build.Field(bar, "Cols");
+            Build.Button(bar, "Save", () => LevelGeneration.Instance.SaveLevelToDisk(), "Save");
+            Build.Button(bar, "Rename", () => LevelGeneration.Instance.RenameLevel(name.text), "Rename");
+            Build.Button(bar, "Resize", () => LevelGeneration.Instance.ResizeLevel(int.Parse(rows.text), int.Parse(cols.text)), "Resize");
+            Build.Button(bar, "Tileset", () => LevelGeneration.Instance.SetTileSet(LevelGeneration.Instance.CurrentTileset == LevelGeneration.TileSet.Normal
+                ? LevelGeneration.TileSet.Snow : LevelGeneration.TileSet.Normal), "Tileset");
             GameObject upload = UploadWindow(ui);
-            Button(bar, "Upload", () => upload.SetActive(true));
+            Build.Button(bar, "Upload", () => upload.SetActive(true), "Upload");
             ChallengeConfigPanel challenge = ChallengePanel(ui);
-            Button(bar, "Challenge", challenge.Show);
-            Button(bar, "CloseChallenge", challenge.Hide);
-            Button(bar, "LevelType", () => {
+            Build.Button(bar, "Challenge", challenge.Show, "Challenge");
+            Build.Button(bar, "CloseChallenge", challenge.Hide, "CloseChallenge");
+            Build.Button(bar, "LevelType", () => {
                 EditorMetaData.CurrentLevelType = EditorMetaData.CurrentLevelType == LevelXML.LevelType.Multiplayer
                     ? LevelXML.LevelType.Challenge : LevelXML.LevelType.Multiplayer;
                 ExecuteEvents.Execute<IEditorEvents>(gc, null, (x, y) => x.OnChangedLevelType(EditorMetaData.CurrentLevelType));
-            });
-            Button(bar, "Play", editor.MoveToNextState);
-            Button(bar, "Edit", () => editor.EnterState(GameController.GameState.LevelEditState));
+            }, "LevelType");
+            Build.Button(bar, "Play", editor.MoveToNextState, "Play");
+            Build.Button(bar, "Edit", () => editor.EnterState(GameController.GameState.LevelEditState), "Edit");
 
             // One button per tile, numbered for the number keys; the trap palette is the build state's own hand.
             GameObject palette = GameUI.Panel("TilePalette", ui);
-            Host.Build.Add<HidingPanel>(palette);
+            Build.Add<HidingPanel>(palette);
             GameObject tile = GameUI.Panel("TileButton", palette.transform);
-            Host.Build.Add<TileButton>(tile, "background", tile.AddComponent<Image>(), "icon", Host.Build.Image(tile.transform, "TileIcon"),
-                "text", Host.Build.Text(tile.transform, "TileName"), "numberText", Host.Build.Text(tile.transform, "TileNumber"));
-            PlayerTrapPlacing placing = (PlayerTrapPlacing)Host.Build.Get(gc.GetComponent<BuildGameState>(), "onlineTrapPlacing");
-            GameObject area = Host.Build.Object("DragSelectArea");
+            Build.Add<TileButton>(tile, "background", tile.AddComponent<Image>(), "icon", Build.Image(tile.transform, "TileIcon"),
+                "text", Build.Text(tile.transform, "TileName"), "numberText", Build.Text(tile.transform, "TileNumber"));
+            PlayerTrapPlacing placing = (PlayerTrapPlacing)Build.Get(gc.GetComponent<BuildGameState>(), "onlineTrapPlacing");
+            GameObject area = Build.Object("DragSelectArea");
             area.SetActive(false);
-            Button toggle = Button(bar, "ToggleMode"), toggle2 = Button(ui, "ToggleMode2");
-            LevelEditState edit = Host.Build.Add<LevelEditState>(gc,
-                "tileSelectionPanel", palette.GetComponent<HidingPanel>(), "tileSelection", Host.Build.Add<TileSelection>(palette,
+            Button toggle = Build.Button(bar, "ToggleMode", label: "ToggleMode"), toggle2 = Build.Button(ui, "ToggleMode2", label: "ToggleMode2");
+            LevelEditState edit = Build.Add<LevelEditState>(gc,
+                "tileSelectionPanel", palette.GetComponent<HidingPanel>(), "tileSelection", Build.Add<TileSelection>(palette,
                     "parent", palette.GetComponent<RectTransform>(), "buttonTemplate", tile.GetComponent<TileButton>(),
                     "buttonColours", new[] { Color.grey, new Color(0.6f, 0.4f, 0.2f), Color.green }, "buttonSprites", new Sprite[11]),
-                "areaMesh", area.AddComponent<DragSelectAreaMesh>(), "undoButton", Button(bar, "Undo"), "redoButton", Button(bar, "Redo"),
+                "areaMesh", area.AddComponent<DragSelectAreaMesh>(),
+                "undoButton", Build.Button(bar, "Undo", label: "Undo"), "redoButton", Build.Button(bar, "Redo", label: "Redo"),
                 "toggleModeButton", toggle, "toggleModeText", toggle.GetComponentInChildren<Text>(),
                 "toggleModeButton2", toggle2, "toggleModeText2", toggle2.GetComponentInChildren<Text>(),
                 "deleteHelp", Help(ui, "DeleteHelp", "Delete: remove the trap under the pointer"),
                 "dragTilesHelp", Help(ui, "DragTilesHelp", "Left drag: fill an area with the tile"),
                 "singleTileHelp", Help(ui, "SingleTileHelp", "Right button: paint tiles, 1-0: choose the tile"),
-                "trapSelectionPanel", Host.Build.Get(placing, "trapPanelUI"), "trapSelection", Host.Build.Get(placing, "trapSelectionUI"),
+                "trapSelectionPanel", Build.Get(placing, "trapPanelUI"), "trapSelection", Build.Get(placing, "trapSelectionUI"),
                 "trapPlacing", placing);
             toggle2.onClick.AddListener(edit.ToggleMode);
             toggle2.gameObject.SetActive(false);
@@ -75,16 +76,17 @@ namespace Host {
         static GameObject UploadWindow(Transform ui) {
             GameObject window = GameUI.Panel("WorkshopUpload", ui);
             Transform w = window.transform;
-            Image error = Host.Build.Image(w, "UploadMessage");
+            Image error = Build.Image(w, "UploadMessage");
             GameObject loading = GameUI.Panel("Uploading", w);
-            Host.Build.Text(loading.transform, "UploadingText", "Uploading...");
-            Host.Build.Add<WorkshopUploadWindow>(window, "uploadButton", Button(w, "UploadLevel"), "tosButton", Button(w, "WorkshopTerms"),
-                "visibilityDropdown", Host.Build.Object("Visibility", w).AddComponent<Dropdown>(),
-                "previewImage", Host.Build.Object("Preview", w).AddComponent<RawImage>(), "levelNameLavel", Host.Build.Text(w, "UploadLevelName"),
-                "levelDescription", Field(w, "Description"), "targetRenderTexture", new RenderTexture(480, 270, 24), "loadingOverlay", loading,
+            Build.Text(loading.transform, "UploadingText", "Uploading...");
+            Build.Add<WorkshopUploadWindow>(window, "uploadButton", Build.Button(w, "UploadLevel", label: "UploadLevel"),
+                "tosButton", Build.Button(w, "WorkshopTerms", label: "WorkshopTerms"),
+                "visibilityDropdown", Build.Object("Visibility", w).AddComponent<Dropdown>(),
+                "previewImage", Build.Object("Preview", w).AddComponent<RawImage>(), "levelNameLavel", Build.Text(w, "UploadLevelName"),
+                "levelDescription", Build.Field(w, "Description"), "targetRenderTexture", new RenderTexture(480, 270, 24), "loadingOverlay", loading,
                 "errorBackground", error, "errorStartColour", Color.red, "errorEndColour", Color.white,
-                "errorText", Host.Build.Text(error.transform, "UploadMessageText"));
-            Button(w, "CloseUpload", () => window.SetActive(false));
+                "errorText", Build.Text(error.transform, "UploadMessageText"));
+            Build.Button(w, "CloseUpload", () => window.SetActive(false), "CloseUpload");
             window.SetActive(false);
             return window;
         }
@@ -94,7 +96,7 @@ namespace Host {
         static ChallengeConfigPanel ChallengePanel(Transform ui) {
             GameObject panel = GameUI.Panel("ChallengeConfig", ui);
             Transform p = panel.transform;
-            ChallengeConfigPanel config = Host.Build.Add<ChallengeConfigPanel>(panel, "timeInputField", Field(p, "ChallengeTime"),
+            ChallengeConfigPanel config = Build.Add<ChallengeConfigPanel>(panel, "timeInputField", Build.Field(p, "ChallengeTime"),
                 "addButtonTemplate", TrapButton(GameUI.Panel("AddTraps", p).transform, "AddTrap"),
                 "deleteButtonTemplate", TrapButton(GameUI.Panel("ChosenTraps", p).transform, "RemoveTrap"));
             panel.SetActive(false);
@@ -102,26 +104,16 @@ namespace Host {
         }
 
         static ChallengeEditorTrapButton TrapButton(Transform parent, string name) {
-            Button button = Host.Build.Button(parent, name);
+            Button button = Build.Button(parent, name);
             button.gameObject.SetActive(false);
-            return Host.Build.Add<ChallengeEditorTrapButton>(button.gameObject, "trapIcon", Host.Build.Image(button.transform, name + "Icon"),
-                "trapText", Host.Build.Text(button.transform, name + "Text"), "button", button);
-        }
-
-        static Button Button(Transform parent, string name, UnityAction onClick = null) {
-            Button button = Host.Build.Button(parent, name, onClick);
-            Host.Build.Text(button.transform, name + "Label", name);
-            return button;
+            return Build.Add<ChallengeEditorTrapButton>(button.gameObject, "trapIcon", Build.Image(button.transform, name + "Icon"),
+                "trapText", Build.Text(button.transform, name + "Text"), "button", button);
         }
 
         static GameObject Help(Transform parent, string name, string text) {
-            GameObject help = Host.Build.Text(parent, name, text).gameObject;
+            GameObject help = Build.Text(parent, name, text).gameObject;
             help.SetActive(false);
             return help;
-        }
-
-        static InputField Field(Transform parent, string name) {
-            return Host.Build.Object(name, parent).AddComponent<InputField>();
         }
     }
 }

@@ -1,5 +1,5 @@
 // The parts every play scene holds beside the match: pause menu, exhibit mode, screenshots and version, quality,
-// sound, chat input and the bomb's pooled explosions; and the run's --steam and --exhibit options.
+// sound, chat input and the bomb's explosions (the level's pool holds them); and the run's --exhibit option.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -18,9 +18,9 @@ namespace Host {
         static Light sun;
         static Renderer water;
 
-        // Once per run, after the player prefab: options, attract videos, explosions, the sound print and the limbs' thuds.
+        // Once per run, before the level's pool takes the explosions: the --exhibit option, attract videos, explosions and
+        // the sound print.
         public static void Register(Game game) {
-            SteamManager.Init(game.Options.ContainsKey("steam") ? game.Options["steam"] : null);
             typeof(ExhibitMode).GetProperty("Enabled").SetValue(null, game.Options.ContainsKey("exhibit"));
             foreach (string video in Videos) {
                 Resources.Register("Video/" + video, new MovieTexture { name = video, audioClip = new AudioClip(video, 4f) });
@@ -37,13 +37,6 @@ namespace Host {
                 lastTime = Time.unscaledTime;
                 if (!repeat) Debug.Output("Sound: " + source.clip.name + (source.loop ? " (loop)" : ""));
             };
-            // A dismembered avatar's limbs are clones of these parts: each thuds when it lands hard.
-            PlayerFX fx = Resources.Load<GameObject>("Player").GetComponent<PlayerFX>();
-            foreach (Transform limb in (Transform[])Build.Get(fx, "detachableLimbs")) {
-                AudioSource thud = limb.gameObject.AddComponent<AudioSource>();
-                thud.clip = new AudioClip("LimbThud", 0.3f);
-                Build.Add<RigidbodySound>(limb.gameObject, "audioSource", thud);
-            }
         }
 
         static GameObject Effect(string path, float seconds) {
@@ -56,7 +49,7 @@ namespace Host {
             });
         }
 
-        public static void AddToScene(Game game, GameObject gameController, Canvas canvas) {
+        public static void AddToScene(GameObject gameController, Canvas canvas) {
             bool lobby = gameController.GetComponent<LobbyGameController>() != null;
             Transform ui = canvas.transform;
             GameObject tools = Build.Object("Tools");
@@ -70,25 +63,13 @@ namespace Host {
             if (gameController.GetComponent<EditorGameController>() == null) Exhibit(ui, !lobby);
 
             // The chat line: what is typed is sent as the local player's chat message.
-            InputField chat = Build.Object("ChatInput", ui).AddComponent<InputField>();
+            InputField chat = Build.Field(ui, "ChatInput");
             chat.onValueChanged.AddListener(text => {
                 NetPlayer player = NetPlayer.GetLocalNetPlayer();
                 if (text == "" || player == null) return;
                 player.SendChatMessage(text);
                 chat.text = "";
             });
-
-            NetworkedPoolSystem pool = UnityEngine.Object.FindObjectOfType<NetworkedPoolSystem>();
-            var pooled = ((NetworkedPoolSystem.PooledObject[])Build.Get(pool, "pooledObjects")).ToList();
-            pooled.Add(new NetworkedPoolSystem.PooledObject { gameObject = Explosion, amount = 2 });
-            pooled.Add(new NetworkedPoolSystem.PooledObject { gameObject = TrapExplosion, amount = 4 });
-            Build.Set(pool, "pooledObjects", pooled.ToArray());
-        }
-
-        static Button Labelled(Transform parent, string name, string label) {
-            Button button = Build.Button(parent, name);
-            Build.Text(button.transform, name + "Label", label);
-            return button;
         }
 
         // The pause menu (Esc or Start): resume, controller reassignment, help, lobby, exit and quality; the help page
@@ -99,9 +80,10 @@ namespace Host {
             CanvasGroup group = Build.Group(menu, 0f);
             GameObject main = GameUI.Panel("PauseButtons", menu.transform);
             Build.Add<UIPlatformScaling>(main, "rectScalar", new Vector2(1.5f, 1.5f));
-            Button resume = Labelled(main.transform, "Resume", "Resume"), reassign = Labelled(main.transform, "Reassign", "Reassign controllers"),
-                help = Labelled(main.transform, "Help", "Help"), lobby = Labelled(main.transform, "Lobby", "Back to lobby"),
-                exit = Labelled(main.transform, "Exit", "Exit to menu"), quality = Build.Button(main.transform, "Quality");
+            Transform m = main.transform;
+            Button resume = Build.Button(m, "Resume", label: "Resume"), reassign = Build.Button(m, "Reassign", label: "Reassign controllers"),
+                help = Build.Button(m, "Help", label: "Help"), lobby = Build.Button(m, "Lobby", label: "Back to lobby"),
+                exit = Build.Button(m, "Exit", label: "Exit to menu"), quality = Build.Button(m, "Quality");
             exit.gameObject.AddComponent<HideOnExhibitMode>();
             QualityController qualityController = Build.Add<QualityController>(quality.gameObject, "buttonText", Build.Text(quality.transform, "QualityLabel"));
             quality.onClick.AddListener(qualityController.SetNextQuality);
@@ -126,13 +108,12 @@ namespace Host {
             GameObject helpPage = GameUI.Panel("HelpPage", pause.transform);
             Build.Text(helpPage.transform, "HelpText", "Build: Tab picks a trap, WASD or arrows move it, Q/E or Z/X turn it, Space places it, R readies. " +
                 "Run: WASD or arrows step one tile, reach the goal; hold G to give up. Esc: menu. F2: screenshot. F7: version.");
-            HelpPage page = Build.Add<HelpPage>(helpPage, "backButton", Labelled(helpPage.transform, "HelpBack", "Back"));
+            HelpPage page = Build.Add<HelpPage>(helpPage, "backButton", Build.Button(helpPage.transform, "HelpBack", label: "Back"));
             helpPage.SetActive(false);
             GameObject admin = GameUI.Panel("PlayerAdmin", pause.transform, false);
             PlayerAdmin playerAdmin = Build.Add<PlayerAdmin>(admin, "playersText", Build.Text(admin.transform, "PlayersList"));
 
-            CharacterCustomisationPanel customise = Engine.AllSceneObjects().Select(g => g.GetComponent<CharacterCustomisationPanel>()).FirstOrDefault(c => c != null);
-            Build.Add<PausePanel>(pause, "canvasGroup", group, "customisePanel", customise, "resumeButton", resume, "reassignButton", reassign,
+            Build.Add<PausePanel>(pause, "canvasGroup", group, "resumeButton", resume, "reassignButton", reassign,
                 "helpButton", help, "exitButton", exit, "lobbyButton", lobby, "mainContainer", main, "reassignContainer", reassignMenu,
                 "reassignControllerPanels", slots, "reassignText", hint, "helpPage", page, "playerAdmin", playerAdmin);
         }
@@ -151,7 +132,7 @@ namespace Host {
         }
 
         // Music themes on the scene's MusicController; ambient loops whose volume follows the listener's distance to
-        // lava, water and trees (the tiles carry the soundscape sources).
+        // lava, water and trees (the tiles carry the soundscape sources, see Level).
         static void Sound() {
             Build.Set(UnityEngine.Object.FindObjectOfType<MusicController>(), "themes", Enum.GetValues(typeof(MusicController.MusicThemes))
                 .Cast<MusicController.MusicThemes>().Where(t => t != MusicController.MusicThemes.None)
@@ -160,13 +141,6 @@ namespace Host {
             Build.Add<SoundscapeManager>(Build.Object("Soundscape"), "soundscapes", scapes.Select(s => new SoundscapeManager.SoundScapeConfig {
                 type = s, sound = new AudioClip("Ambient" + s, 10f), minimumDistance = 1f, maximumDistance = 6f, maxVolume = 0.8f
             }).ToArray());
-            var tiles = (LevelGeneration.TileData[])Build.Get(UnityEngine.Object.FindObjectOfType<LevelGeneration>(), "tiles");
-            var kinds = new[] { LevelGeneration.Tile.Lava, LevelGeneration.Tile.Water, LevelGeneration.Tile.Tree };
-            for (int i = 0; i < kinds.Length; i++) {
-                foreach (GameObject tile in new[] { tiles[(int)kinds[i]].prefab, tiles[(int)kinds[i]].alternativesPrefabs.snowPrefab }) {
-                    if (tile != null && tile.GetComponent<SoundscapeSource>() == null) Build.Add<SoundscapeSource>(tile, "soundscape", scapes[i]);
-                }
-            }
         }
 
         // Exhibit mode (--exhibit): the AFK timer (back to the lobby from a match; the attract videos in the lobby until

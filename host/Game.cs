@@ -168,7 +168,8 @@ namespace Host {
             }
         }
 
-        const string TileChars = "#.CGSLs~,T?";
+        // The level's tiles by their byte, as `screen` prints them (the last for any other tile).
+        public const string TileChars = "#.CGSLs~,T?";
 
         static void Mark(char[][] rows, int height, Vector3 p, char c) {
             int x = Mathf.RoundToInt(p.x), y = height - Mathf.RoundToInt(p.z) - 1;

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace Host {
     public static class GameUI {
-        public static void AddToScene(Game game, GameObject gameController, Canvas canvas) {
+        public static void AddToScene(GameObject gameController, Canvas canvas) {
             Transform ui = canvas.transform;
             Hud(ui);
             PlayerPanel players = Players(ui);
@@ -33,8 +33,8 @@ namespace Host {
             GameObject prompt = Panel("ButtonPrompt", score.transform, false);
             Build.Text(prompt.transform, "PromptText", "Ready: continue   Next trap: show or hide the replay");
             Build.Add<ReplayGameState>(gameController, "playersPanel", playersPanel, "playerInfos", players,
-                "showReplayButton", LabelledButton(prompt.transform, "ShowReplay", "Show replay"),
-                "continueButton", LabelledButton(prompt.transform, "Continue", "Continue"),
+                "showReplayButton", Build.Button(prompt.transform, "ShowReplay", label: "Show replay"),
+                "continueButton", Build.Button(prompt.transform, "Continue", label: "Continue"),
                 "scorePanel", Build.Add<ScorePanel>(score, "board", board, "rowTemplate", Template(Build.Text(board.transform, "ScoreRow")),
                     "failText", Build.Text(board.transform, "FailText"), "buttonPrompt", prompt));
 
@@ -52,12 +52,6 @@ namespace Host {
         static T Template<T>(T component) where T : Component {
             component.gameObject.SetActive(false);
             return component;
-        }
-
-        static Button LabelledButton(Transform parent, string name, string label) {
-            Button button = Build.Button(parent, name);
-            Build.Text(button.transform, name + "Label", label);
-            return button;
         }
 
         static AudioSource Sound(GameObject go, string clip) {
@@ -159,7 +153,7 @@ namespace Host {
         }
 
         static ResetTrapsButton ResetTraps(Transform ui) {
-            return LabelledButton(ui, "ResetTraps", "Reset traps").gameObject.AddComponent<ResetTrapsButton>();
+            return Build.Button(ui, "ResetTraps", label: "Reset traps").gameObject.AddComponent<ResetTrapsButton>();
         }
 
         // The podium stage beside the level, its camera, and the winner text and statistics panels.
@@ -219,7 +213,7 @@ namespace Host {
             Build.Add<ChallengeResultsGameState>(gameController, "scorePanel", Build.Add<ChallengeScorePanel>(results,
                 "levelNameText", Build.Text(r, "ChallengeLevelName"), "completedText", Build.Text(r, "CompletedText"),
                 "coinsText", Build.Text(r, "CoinsText"), "timeText", Build.Text(r, "ChallengeTimeResult"),
-                "retryButton", LabelledButton(r, "Retry", "Retry"), "nextButton", LabelledButton(r, "Next", "Next")));
+                "retryButton", Build.Button(r, "Retry", label: "Retry"), "nextButton", Build.Button(r, "Next", label: "Next")));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace Host {
         static LevelGeneration.TileData[] tiles;
         static readonly List<Material> materials = new List<Material>();
 
-        public static void Register(Game game) {
+        public static void Register() {
             int projectile = LayerMask.NameToLayer(Layers.Projectile), noCollide = LayerMask.NameToLayer(Layers.ProjectileNoCollide);
             Physics.IgnoreLayerCollision(noCollide, projectile);
             Physics.IgnoreLayerCollision(noCollide, noCollide);
@@ -21,6 +21,7 @@ namespace Host {
 
             // Walls stand 2 high from the floor's bottom; floors' tops are at 0.5, where characters stand; lava and water
             // sit lower and have no BaseFloor, so whoever steps on them falls. Crates and trees stand on a secondary tile.
+            // Lava, water and trees are the soundscape's sources.
             materials.Clear();
             Vector3 wall = new Vector3(1f, 2f, 1f), liquid = new Vector3(1f, 0.8f, 1f), onTop = new Vector3(1f, 1.5f, 1f);
             Vector3 topCenter = new Vector3(0f, -0.25f, 0f), wallCenter = new Vector3(0f, 0.5f, 0f);
@@ -31,12 +32,12 @@ namespace Host {
                 Data(Goal()),
                 Data(Floor(LevelGeneration.Tile.SpawnPoint, "SpawnPoint", false, go =>
                     Build.Object("StartPosition", go.transform, new Vector3(0f, 0.5f, 0f)).AddComponent<NetworkStartPosition>())),
-                Data(Tile(LevelGeneration.Tile.Lava, "Lava", Layers.Floor, Vector3.zero, liquid)),
+                Data(Tile(LevelGeneration.Tile.Lava, "Lava", Layers.Floor, Vector3.zero, liquid, Soundscape(SoundscapeManager.SoundScape.Lava))),
                 Data(Floor(LevelGeneration.Tile.SafeZone, "SafeZone", false)),
-                Data(Tile(LevelGeneration.Tile.Water, "Water", Layers.Floor, Vector3.zero, liquid)),
+                Data(Tile(LevelGeneration.Tile.Water, "Water", Layers.Floor, Vector3.zero, liquid, Soundscape(SoundscapeManager.SoundScape.Water))),
                 Data(Floor(LevelGeneration.Tile.Grass, "Grass", true, Foliage), Floor(LevelGeneration.Tile.Grass, "SnowGrass", true, Foliage)),
-                Data(Tile(LevelGeneration.Tile.Tree, "Tree", Layers.Wall, topCenter, onTop, go => go.AddComponent<TreeEffect>()),
-                     Tile(LevelGeneration.Tile.Tree, "SnowTree", Layers.Wall, topCenter, onTop, go => go.AddComponent<TreeEffect>()), LevelGeneration.Tile.Grass),
+                Data(Tile(LevelGeneration.Tile.Tree, "Tree", Layers.Wall, topCenter, onTop, Tree),
+                     Tile(LevelGeneration.Tile.Tree, "SnowTree", Layers.Wall, topCenter, onTop, Tree), LevelGeneration.Tile.Grass),
             };
             // Floor traps take on the material of the tile they replace, by its place in this library.
             Build.Asset<FloorMaterialLibrary>("Environment/FloorMaterials", library => {
@@ -46,7 +47,8 @@ namespace Host {
             Traps.Register();
         }
 
-        // The level builder, weather and projectile pool; the --level choice; pathfinding on the GameController object.
+        // The level builder, weather and the pool of projectiles and explosions; the --level choice; pathfinding on the
+        // GameController object.
         public static void AddToScene(Game game, GameObject gameController) {
             Build.Add<LevelChoice>(Build.Object("LevelChoice"), "file", game.Option("level", null));
             GameObject level = Build.Object("LevelGeneration");
@@ -61,9 +63,13 @@ namespace Host {
 
             GameObject pool = Build.Object("NetworkedPool");
             pool.AddComponent<PhotonView>();
-            Build.Add<NetworkedPoolSystem>(pool, "pooledObjects", Traps.Pooled.Select(p => new NetworkedPoolSystem.PooledObject { gameObject = p, amount = 5 }).ToArray());
+            Build.Add<NetworkedPoolSystem>(pool, "pooledObjects", Traps.Pooled.Select(p => new NetworkedPoolSystem.PooledObject { gameObject = p, amount = 5 })
+                .Concat(new[] {
+                    new NetworkedPoolSystem.PooledObject { gameObject = Extras.Explosion, amount = 2 },
+                    new NetworkedPoolSystem.PooledObject { gameObject = Extras.TrapExplosion, amount = 4 }
+                }).ToArray());
 
-            if (gameController != null) gameController.AddComponent<AIPathfinding>();
+            gameController.AddComponent<AIPathfinding>();
         }
 
         // What LevelGeneration built under its root: how many tiles, how many of them the Snow set's, how many stand on a
@@ -98,6 +104,15 @@ namespace Host {
                 Build.Add<BaseFloor>(go, "CanBuildOn", canBuildOn);
                 if (more != null) more(go);
             });
+        }
+
+        static Action<GameObject> Soundscape(SoundscapeManager.SoundScape soundscape) {
+            return go => Build.Add<SoundscapeSource>(go, "soundscape", soundscape);
+        }
+
+        static void Tree(GameObject tree) {
+            tree.AddComponent<TreeEffect>();
+            Build.Add<SoundscapeSource>(tree, "soundscape", SoundscapeManager.SoundScape.Tree);
         }
 
         static void Foliage(GameObject grass) {

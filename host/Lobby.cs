@@ -16,21 +16,19 @@ namespace Host {
             "########",
         };
 
-        public static void Build(Game game) {
-            Canvas canvas = Scenes.Common(game);
-            GameObject gc = Host.Build.Object("GameController");
-            gc.AddComponent<PhotonView>();
-            gc.AddComponent<LobbyGameController>().OnStateChanged += state => Debug.Output("State: " + state);
+        public static void Scene(Game game) {
+            Canvas canvas = Scenes.Common();
+            GameObject gc = Scenes.Controller<LobbyGameController>();
             PlayerPanel players = GameUI.Players(canvas.transform);
-            Host.Build.Add<LobbyCharacterGameState>(gc, "readyButton", GameUI.ReadyButton(canvas.transform),
+            Build.Add<LobbyCharacterGameState>(gc, "readyButton", GameUI.ReadyButton(canvas.transform),
                 "playersPanel", players.GetComponent<HidingPanel>(), "playerInfos", players);
             Level.AddToScene(game, gc);
             Player.AddToScene(game, gc);
-            Extras.AddToScene(game, gc, canvas);
+            Extras.AddToScene(gc, canvas);
 
             byte[,] tiles = new byte[Floor.Length, Floor[0].Length];
             for (int y = 0; y < Floor.Length; y++) {
-                for (int x = 0; x < Floor[y].Length; x++) tiles[y, x] = (byte)"#.CGS".IndexOf(Floor[y][x]);
+                for (int x = 0; x < Floor[y].Length; x++) tiles[y, x] = (byte)Game.TileChars.IndexOf(Floor[y][x]);
             }
             LevelGeneration.Instance.GenerateNextLevel(new LevelData("Lobby", tiles, LevelGeneration.TileSet.Normal), true);
         }

@@ -99,8 +99,14 @@ namespace Host {
             p.AddComponent<AutoSpawn>();
         }
 
+        // A body part; a dismembered avatar's limbs are clones of these parts: each thuds when it lands hard.
         static Renderer Part(Transform parent, string name, float height) {
-            return Paint(Build.Object(name, parent, new Vector3(0f, height, 0f)).AddComponent<MeshRenderer>());
+            GameObject part = Build.Object(name, parent, new Vector3(0f, height, 0f));
+            Renderer renderer = Paint(part.AddComponent<MeshRenderer>());
+            AudioSource thud = part.AddComponent<AudioSource>();
+            thud.clip = new AudioClip("LimbThud", 0.3f);
+            Build.Add<RigidbodySound>(part, "audioSource", thud);
+            return renderer;
         }
 
         static Renderer Paint(Renderer renderer) {

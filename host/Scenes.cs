@@ -1,45 +1,49 @@
 // What the Unity scenes held, built in code: one builder per scene name. Systems every scene needs are in Common.
 using System.Collections.Generic;
-using System.IO;
 using com.lordelix.TIAD;
 using com.lordelix.TIAD.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 
 namespace Host {
     public static class Scenes {
         public static void Register(Game game) {
             SceneManager.Builders.Clear();
             SceneManager.Builders.Add(new KeyValuePair<string, System.Action>("Game", () => BuildGame(game)));
-            SceneManager.Builders.Add(new KeyValuePair<string, System.Action>("Lobby", () => Lobby.Build(game)));
-            SceneManager.Builders.Add(new KeyValuePair<string, System.Action>("Editor", () => Editor.Build(game)));
+            SceneManager.Builders.Add(new KeyValuePair<string, System.Action>("Lobby", () => Lobby.Scene(game)));
+            SceneManager.Builders.Add(new KeyValuePair<string, System.Action>("Editor", () => Editor.Scene(game)));
         }
 
         // Assets that live for the whole run: built before the first scene.
         public static void RegisterAssets(Game game) {
             Player.Register(game);
             Extras.Register(game);
-            Level.Register(game);
+            Level.Register();
         }
 
         static void BuildGame(Game game) {
-            Canvas canvas = Common(game);
+            Canvas canvas = Common();
             string challenge = game.Option("challenge", null);
             if (challenge != null) Build.Add<ChallengeChoice>(Build.Object("ChallengeChoice"), "levelName", challenge);
-            GameObject gc = Controller<GameController>(game);
+            GameObject gc = Controller<GameController>();
+            GameStates(gc);
             Level.AddToScene(game, gc);
             Player.AddToScene(game, gc);
-            GameUI.AddToScene(game, gc, canvas);
-            Extras.AddToScene(game, gc, canvas);
+            GameUI.AddToScene(gc, canvas);
+            Extras.AddToScene(gc, canvas);
         }
 
-        // The GameController object: its PhotonView, the controller and every game state beside it.
-        public static GameObject Controller<T>(Game game) where T : GameController {
+        // The GameController object: its PhotonView and the controller, whose state changes are printed.
+        public static GameObject Controller<T>() where T : GameController {
             GameObject gc = Build.Object("GameController");
             gc.AddComponent<PhotonView>();
             gc.AddComponent<T>().OnStateChanged += state => Debug.Output("State: " + state);
+            return gc;
+        }
+
+        // Every state of a match (and of the editor's test-play) beside the controller.
+        public static void GameStates(GameObject gc) {
             gc.AddComponent<LevelGenGameState>();
             gc.AddComponent<BuildGameState>();
             gc.AddComponent<CountdownGameState>();
@@ -47,11 +51,10 @@ namespace Host {
             gc.AddComponent<ReplayGameState>();
             gc.AddComponent<EndGameState>();
             gc.AddComponent<ChallengeResultsGameState>();
-            return gc;
         }
 
         // Config, input, sound, screen wipe, chat and the other services the states call without checking.
-        public static Canvas Common(Game game) {
+        public static Canvas Common() {
             GameObject config = Build.Object("ConfigLoader");
             Build.Add<ConfigLoader>(config,
                 "gameConfigFile", Resources.Load<TextAsset>("GameConfig"),

@@ -110,7 +110,7 @@ namespace Tests {
             Assert.Contains("text ChatText: Player: hello there", Screen(output, 0));
 
             string level = Path.Combine(HostRun.NewUserDir(), "Saved.lvl");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Levels", "Courtyard.lvl"), level);
+            File.Copy(HostRun.ShippedLevel("Courtyard"), level);
             string editor = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --scene Editor --level " + level, "wait 3", "click Save", "screen", "quit");
             Assert.Contains("Chat: Level saved", editor);
             Assert.Contains("text ChatText: Level saved", Screen(editor, 0));

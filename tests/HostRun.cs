@@ -2,10 +2,12 @@
 // program afresh (its own load context), so no static state carries over from an earlier run, as in a new process.
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.Loader;
 using System.Text;
 using Xunit;
+using TrapType = TrapDefines.TrapType;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -23,6 +25,40 @@ namespace Tests {
             string dir = Path.Combine(Path.GetTempPath(), "td-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        // A new user folder whose User.xml holds the given custom game settings.
+        public static string UserDir(string gameSettings) {
+            string dir = NewUserDir();
+            File.WriteAllText(Path.Combine(dir, "User.xml"),
+                "<UserConfig><ConfigVersion>2</ConfigVersion><CustomGameSettings>" + gameSettings + "</CustomGameSettings></UserConfig>");
+            return dir;
+        }
+
+        // Game settings that deal only the given trap.
+        public static string OnlyTrap(TrapType trap) {
+            return "<TrapsConfiguration>" + string.Concat(Enum.GetValues(typeof(TrapType)).Cast<TrapType>()
+                .Select(t => "<TrapSetting>" + (t == trap ? "Normal" : "Off") + "</TrapSetting>")) + "</TrapsConfiguration>";
+        }
+
+        // A level shipped in StreamingAssets/Levels, by its name.
+        public static string ShippedLevel(string name) {
+            return Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Levels", name + ".lvl");
+        }
+
+        // Commands written with '|' between them, one command list.
+        public static string[] Commands(params string[] lines) {
+            return lines.SelectMany(l => l.Split('|')).ToArray();
+        }
+
+        // The command given times over, each followed by a wait of the seconds given.
+        public static string Repeat(string command, int times, string seconds = "0.2") {
+            return string.Join("|wait " + seconds + "|", Enumerable.Repeat(command, times)) + "|wait " + seconds;
+        }
+
+        // What each `screen` printed, in order.
+        public static string[] Screens(string output) {
+            return output.Split("-- screen at ").Skip(1).ToArray();
         }
 
         public static string Play(string args, params string[] commands) {

@@ -26,20 +26,6 @@ namespace Tests {
             return new LevelXML.Trap { Position = new Vector3(x, 0.5f, z), EulerRotation = new Vector3(0f, yaw, 0f), TrapType = type };
         }
 
-        // A user folder whose game settings deal only the given trap (no coins).
-        static string DealOnly(TrapType trap) {
-            string dir = HostRun.NewUserDir();
-            string settings = string.Concat(System.Enum.GetValues(typeof(TrapType)).Cast<TrapType>()
-                .Select(t => "<TrapSetting>" + (t == trap ? "Normal" : "Off") + "</TrapSetting>"));
-            File.WriteAllText(Path.Combine(dir, "User.xml"), "<UserConfig><ConfigVersion>2</ConfigVersion><CustomGameSettings><TrapsConfiguration>" +
-                settings + "</TrapsConfiguration></CustomGameSettings></UserConfig>");
-            return dir;
-        }
-
-        static string[] Screens(string output) {
-            return output.Split("-- screen at ").Skip(1).ToArray();
-        }
-
         // J3: the .lvl's tiles are built (Snow variants where the set has one, crates and trees on their secondary
         // tile, the saw's tile taken by the saw), its traps spawned as the level's, its name and author shown; then Build.
         [Fact]
@@ -62,12 +48,12 @@ namespace Tests {
         // whoever crosses their line, credited to the player who placed it.
         [Fact]
         public void WallTrapGoesOnAWallFacingOpenFloorAndItsArrowKills() {
-            string dir = DealOnly(TrapType.Arrow);
+            string dir = HostRun.UserDir(HostRun.OnlyTrap(TrapType.Arrow));
             string level = Level(dir, "Walls", LevelGeneration.TileSet.Normal, new[] { "#######", "#.....#", "#S....#", "#######" });
             string output = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 6",
                 "mouse 0 3 1", "mouse 0 0 1", "mouse 0 3 0", "wait 0.5", "screen", Ready, "wait 2.5", "key D", "wait 0.4", "key D", "wait 1", "screen", "wait 7", "screen", "quit");
 
-            string[] screens = Screens(output);
+            string[] screens = HostRun.Screens(output);
             Assert.Contains("trap Arrow at (3,0) owner Player", screens[0]);
             Assert.Single(screens[0].Split('\n'), l => l.StartsWith("trap "));
             Assert.Contains("player 1 Player at (3,1) alive", screens[1]);
@@ -78,13 +64,13 @@ namespace Tests {
         // throws the player two tiles on, into the saw, and the death is credited to the saw's owner.
         [Fact]
         public void FloorTrapGoesOnFloorAndJumpPadThrowsThePlayerIntoIt() {
-            string dir = DealOnly(TrapType.Saw);
+            string dir = HostRun.UserDir(HostRun.OnlyTrap(TrapType.Saw));
             string level = Level(dir, "Gauntlet", LevelGeneration.TileSet.Normal,
                 new[] { "#####", "##G##", "#s.##", "##.##", "##.##", "##.##", "##S##", "#####" }, Trap(TrapType.Jump, 2, 2));
             string output = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 6",
                 "mouse 0 1 5", "mouse 0 3 5", "mouse 0 2 5", "wait 0.5", "screen", Ready, "wait 2.5", "key W", "wait 1", "screen", "key W", "wait 4", "screen", "quit");
 
-            string[] screens = Screens(output);
+            string[] screens = HostRun.Screens(output);
             Assert.Contains("trap Saw at (2,5) owner Player", screens[0]);
             Assert.Equal(2, screens[0].Split('\n').Count(l => l.StartsWith("trap ")));
             Assert.Contains("player 1 Player at (2,4) alive", screens[1]);
@@ -102,7 +88,7 @@ namespace Tests {
             string output = HostRun.Play("--user-dir " + dir + " --level " + level,
                 "wait 6", Ready, "wait 2.5", "screen", "wait 1.5", "screen", "wait 5", "screen", "wait 2.5", "screen", "quit");
 
-            string[] screens = Screens(output);
+            string[] screens = HostRun.Screens(output);
             Assert.Contains("player 1 Player at (1,1) alive", screens[0]);
             Assert.Contains("guard SwordGuard at (5,3) alive", screens[0]);
             Assert.Contains("guard SpearGuard at (3,1) alive", screens[0]);

@@ -1,23 +1,11 @@
-using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace Tests {
     // A match on the default level (Frostbite, 8x8): the first player starts at (2,1) beside the second at (1,1);
     // goals at (1,6) and (6,6). Build ends with Ready (R, pad A), the run with reaching a goal or giving up (hold G).
     public class MatchTests {
-        const string Ready = "key R", ToGoal = "key A|wait 0.4|key W|wait 0.4|key W|wait 0.4|key W|wait 0.4|key W|wait 0.4|key W|wait 0.4";
-
-        static string[] Commands(params string[] lines) {
-            return lines.SelectMany(l => l.Split('|')).ToArray();
-        }
-
-        static string UserDir(string gameSettings) {
-            string dir = HostRun.NewUserDir();
-            File.WriteAllText(Path.Combine(dir, "User.xml"),
-                "<UserConfig><ConfigVersion>2</ConfigVersion><CustomGameSettings>" + gameSettings + "</CustomGameSettings></UserConfig>");
-            return dir;
-        }
+        const string Ready = "key R";
+        static readonly string ToGoal = "key A|wait 0.4|" + HostRun.Repeat("key W", 5, "0.4");
 
         static string After(string output, string marker) {
             int i = output.IndexOf(marker);
@@ -38,10 +26,9 @@ namespace Tests {
         // finished, crossed when dead.
         [Fact]
         public void HudShowsTimerAndPlayerRows() {
-            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2", Commands("wait 6", "screen", Ready, "screen",
-                "pad 1 Action1", "wait 0.5", "screen", "wait 2", "key G 3", "pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4",
-                "screen", "quit"));
-            string[] screens = output.Split("-- screen at").Skip(1).ToArray();
+            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2", HostRun.Commands("wait 6", "screen", Ready, "screen",
+                "pad 1 Action1", "wait 0.5", "screen", "wait 2", "key G 3", HostRun.Repeat("pad 1 DPadUp", 5, "0.4"), "screen", "quit"));
+            string[] screens = HostRun.Screens(output);
             Assert.Contains("text TimeLeft: 37", screens[0]);
             Assert.Contains("text PlayerName: Guest 1", screens[0]);
             Assert.Contains("text PlayerName: Guest 2", screens[0]);
@@ -57,10 +44,10 @@ namespace Tests {
         // J9: when every player finishes nobody scores; the first finisher gets the award and a bonus point.
         [Fact]
         public void AllFinishingScoresNobodyButAwardsTheFirst() {
-            string pad = "pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4";
-            string keys = "key D|wait 0.4|key D|wait 0.4|key D|wait 0.4|key D|wait 0.4|key W|wait 0.4|key W|wait 0.4|key W|wait 0.4|key W|wait 0.4|key W|wait 0.4";
+            string pad = HostRun.Repeat("pad 1 DPadUp", 5, "0.4");
+            string keys = HostRun.Repeat("key D", 4, "0.4") + "|" + HostRun.Repeat("key W", 5, "0.4");
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2",
-                Commands("wait 6", Ready, "pad 1 Action1", "wait 2.5", pad, keys, "wait 6", "screen", "quit"));
+                HostRun.Commands("wait 6", Ready, "pad 1 Action1", "wait 2.5", pad, keys, "wait 6", "screen", "quit"));
             string scores = After(output, "State: ReplayGame");
             Assert.Contains("text FailText: Failed rounds: 0/3", scores);
             Assert.Contains("text ScoreRow(Clone): Guest 1  0/5  survived  coins 0  bonus 0/3", scores);
@@ -73,9 +60,9 @@ namespace Tests {
         [Fact]
         public void ReplayScoreboardThenNextRound() {
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir(),
-                Commands("wait 6", Ready, "wait 2.5", ToGoal, "wait 2.5", "screen", "wait 3", "screen", "click ShowReplay", "screen",
+                HostRun.Commands("wait 6", Ready, "wait 2.5", ToGoal, "wait 2.5", "screen", "wait 3", "screen", "click ShowReplay", "screen",
                     "click ShowReplay", "click Continue", "wait 1", "quit"));
-            string[] screens = After(output, "State: ReplayGame").Split("-- screen at").Skip(1).ToArray();
+            string[] screens = HostRun.Screens(After(output, "State: ReplayGame"));
             Assert.Contains("text ScoreRow(Clone): Player  0/5\n", screens[0]);
             Assert.Contains("text ScoreRow(Clone): Player  1/5  survived  coins 0  bonus 0/3  +1", screens[1]);
             Assert.Contains("text ContinueLabel: Continue", screens[1]);
@@ -88,8 +75,8 @@ namespace Tests {
         // J11: the score limit reached ends the match: the winner on the podium, winner text, stats, then the lobby.
         [Fact]
         public void ScoreLimitEndsMatchWithPodiumStatsAndLobby() {
-            string output = HostRun.Play("--user-dir " + UserDir("<ScoreLimit>1</ScoreLimit>"),
-                Commands("wait 6", Ready, "wait 2.5", ToGoal, "wait 13", "screen", "wait 20", "quit"));
+            string output = HostRun.Play("--user-dir " + HostRun.UserDir("<ScoreLimit>1</ScoreLimit>"),
+                HostRun.Commands("wait 6", Ready, "wait 2.5", ToGoal, "wait 13", "screen", "wait 20", "quit"));
             string end = After(output, "State: EndGameState");
             Assert.Contains("text EndGameText: <size=48>The winner is</size> / <color=#FFFFFF>Player</color>", end);
             Assert.Contains("text RoundsText: Rounds played: 1", end);
@@ -101,8 +88,8 @@ namespace Tests {
         // J11: past the round limit with nobody scoring, everyone loses.
         [Fact]
         public void RoundLimitWithNoScoresEveryoneLoses() {
-            string output = HostRun.Play("--user-dir " + UserDir("<RoundLimit>1</RoundLimit>"),
-                Commands("wait 6", Ready, "wait 2.5", "key G 3", "wait 9", "screen", "quit"));
+            string output = HostRun.Play("--user-dir " + HostRun.UserDir("<RoundLimit>1</RoundLimit>"),
+                HostRun.Commands("wait 6", Ready, "wait 2.5", "key G 3", "wait 9", "screen", "quit"));
             Assert.Contains("text EndGameText: EVERYONE LOSES", After(output, "State: EndGameState"));
         }
     }

@@ -1,17 +1,12 @@
-using System;
 using System.IO;
 using System.Linq;
 using Xunit;
 
 namespace Tests {
     public class SceneTests {
-        static string[] Screens(string output) {
-            return output.Split("-- screen at").Skip(1).ToArray();
-        }
-
         static string LevelCopy(string dir) {
             string level = Path.Combine(dir, "Edit.lvl");
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Levels", "Frostbite.lvl"), level);
+            File.Copy(HostRun.ShippedLevel("Frostbite"), level);
             return level;
         }
 
@@ -29,7 +24,7 @@ namespace Tests {
                 "wait 2", "key D 1", "wait 0.3", "screen", "wait 2", "screen",
                 "key R", "wait 0.5", "screen", "key R", "wait 0.5", "screen", "key R", "wait 0.5", "pad 1 Action1",
                 "wait 0.5", "screen", "wait 0.7", "screen", "wait 0.8", "screen", "wait 0.8", "screen", "wait 2", "quit");
-            string[] screens = Screens(output);
+            string[] screens = HostRun.Screens(output);
             Assert.Contains("player 1 Guest 1 at (8,", screens[0]);
             Assert.Contains(" dead", screens[0]);
             Assert.DoesNotContain(" dead", screens[1]);
@@ -51,7 +46,7 @@ namespace Tests {
         public void EditorEditsRenamesResizesAndSavesTheLevelFile() {
             string dir = HostRun.NewUserDir();
             string level = LevelCopy(dir);
-            string renamed = Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Levels", "HostTestRenamed.lvl");
+            string renamed = HostRun.ShippedLevel("HostTestRenamed");
             try {
                 string output = HostRun.Play("--user-dir " + dir + " --scene Editor --level " + level,
                     "wait 3", "type NewName HostTestRenamed", "click Rename",
@@ -59,7 +54,7 @@ namespace Tests {
                     "key T", "wait 0.6", "key Alpha5", "mouse 0 3 5 0.2", "mouse 0 4 2 0.2", "key Delete", "wait 0.2", "screen",
                     "type Rows 10", "type Cols 6", "click Resize", "click LevelType", "click Challenge", "type ChallengeTime 45",
                     "click AddTrap(Clone)", "click CloseChallenge", "click Save", "quit");
-                string[] screens = Screens(output);
+                string[] screens = HostRun.Screens(output);
                 Assert.Contains("#..G...#", screens[0]);
                 Assert.Contains("#.C..C.#", screens[0]);
                 Assert.Contains("#.C*#C.#", screens[1]);

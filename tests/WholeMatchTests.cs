@@ -1,26 +1,19 @@
-using System;
-using System.IO;
-using System.Linq;
 using Xunit;
+using TrapType = TrapDefines.TrapType;
 
 namespace Tests {
     public class WholeMatchTests {
-        static string Repeat(string command, int times) { return string.Join("|wait 0.2|", Enumerable.Repeat(command, times)) + "|wait 0.2"; }
-
         // A whole match with two local players on Frostbite (Guest 1 on the keyboard at (1,1), Guest 2 on pad 1 at
         // (2,1)), score limit 1, only saws dealt: Guest 1 places a saw in Guest 2's way and runs to the goal; Guest 2
         // dies on it, credited to Guest 1; the replay plays the round again; the podium names the winner.
         [Fact]
         public void TwoPlayersPlayAMatchToItsEnd() {
-            string dir = HostRun.NewUserDir();
-            string traps = string.Concat(Enumerable.Range(0, 31).Select(i => i == 0 ? "<TrapSetting>Normal</TrapSetting>" : "<TrapSetting>Off</TrapSetting>"));
-            File.WriteAllText(Path.Combine(dir, "User.xml"), "<UserConfig><ConfigVersion>2</ConfigVersion><CustomGameSettings><ScoreLimit>1</ScoreLimit>" +
-                "<CoinsPerTurn>0</CoinsPerTurn><TrapsConfiguration>" + traps + "</TrapsConfiguration></CustomGameSettings></UserConfig>");
-            string level = Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Levels", "Frostbite.lvl");
-            string script = string.Join("|", "wait 6", "key Tab", "wait 0.2", Repeat("key A", 7), Repeat("key S", 7), Repeat("key D", 2),
-                Repeat("key W", 3), "key Space", "wait 1", "screen", "key R", "pad 1 Action1", "wait 3", "pad 1 DPadUp|wait 0.4|pad 1 DPadUp|wait 0.4",
-                Repeat("key W|wait 0.2", 5), "screen", "wait 3.8", "screen", "wait 1.5", "screen", "wait 6", "screen");
-            string output = HostRun.Play("--user-dir " + dir + " --players 2 --level " + level, script.Split('|'));
+            string dir = HostRun.UserDir("<ScoreLimit>1</ScoreLimit><CoinsPerTurn>0</CoinsPerTurn>" + HostRun.OnlyTrap(TrapType.Saw));
+            string[] script = HostRun.Commands("wait 6", "key Tab", "wait 0.2", HostRun.Repeat("key A", 7), HostRun.Repeat("key S", 7),
+                HostRun.Repeat("key D", 2), HostRun.Repeat("key W", 3), "key Space", "wait 1", "screen", "key R", "pad 1 Action1", "wait 3",
+                HostRun.Repeat("pad 1 DPadUp", 2, "0.4"), HostRun.Repeat("key W|wait 0.2", 5), "screen", "wait 3.8", "screen", "wait 1.5", "screen",
+                "wait 6", "screen");
+            string output = HostRun.Play("--user-dir " + dir + " --players 2 --level " + HostRun.ShippedLevel("Frostbite"), script);
             string[] screens = output.Split("-- screen at ");
             Assert.Contains("trap Saw at (2,3) owner Guest 1", screens[1]);
             Assert.Contains("player 1 Guest 1 at (1,6) finished", screens[2]);
