@@ -174,7 +174,7 @@ namespace Tests {
 
         // J19: a local game of four counts its games, rounds and deaths and saves them to Statistics.xml; with Steam on,
         // playing with four local players unlocks the achievement through Steam's user stats; the next game adds to
-        // the saved totals.
+        // the saved totals when the next game is left for the main menu.
         [Fact]
         public void StatisticsAreSavedAndAchievementUnlocked() {
             string dir = HostRun.NewUserDir();
@@ -188,7 +188,7 @@ namespace Tests {
             Assert.Contains("<RoundsPlayed>4</RoundsPlayed>", stats);
             Assert.Contains("<TotalDeaths>4</TotalDeaths>", stats);
 
-            HostRun.Play("--user-dir " + dir, "wait 3", "key Escape", "wait 1", "click Lobby", "wait 2", "quit");
+            HostRun.Play("--user-dir " + dir, "wait 3", "key Escape", "wait 1", "click Exit", "wait 3");
             Assert.Contains("<GamesPlayed>2</GamesPlayed>", File.ReadAllText(Path.Combine(dir, "Statistics.xml")));
         }
     }

@@ -21,6 +21,7 @@ namespace UnityEngine {
         static readonly Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
         static int buildDepth;
         static float fixedAccumulator;
+        static bool inFrame;
 
         // While true, new GameObjects are assets (prefabs): never awoken, never found, only cloned.
         public static bool BuildingAssets;
@@ -139,6 +140,7 @@ namespace UnityEngine {
 
         // ---- frame ----
         public static void Step() {
+            inFrame = true;
             Time.BeginFrame();
             Input.BeginFrame();
             FrameStarted?.Invoke();
@@ -163,6 +165,22 @@ namespace UnityEngine {
             ForEachRunning("OnGUI");
             ResumeCoroutines(WaitKind.EndOfFrame);
             RunDestroys();
+            inFrame = false;
+            if (QuitRequested) EndRun();
+        }
+
+        // Quitting ends the run as Unity's player does, after the frame it was asked in: OnApplicationQuit to every
+        // running behaviour, then every object destroyed (OnDisable, OnDestroy).
+        public static void Quit() {
+            QuitRequested = true;
+            if (!inFrame) EndRun();
+        }
+
+        static void EndRun() {
+            ForEachRunning("OnApplicationQuit");
+            foreach (GameObject go in objects.ToArray()) {
+                if (!go.isAsset && !go.destroyed && go.transform.parentTransform == null) DestroyNow(go);
+            }
         }
 
         public static void Run(float seconds) {
@@ -374,6 +392,7 @@ namespace UnityEngine {
             delayedDestroy.Clear();
             buildDepth = 0;
             fixedAccumulator = 0;
+            inFrame = false;
             BuildingAssets = false;
             QuitRequested = false;
             Time.Reset();

@@ -84,7 +84,7 @@ namespace UnityEngine {
         public static string productName { get; set; } = "Trapper's Delight";
         public static void Quit() {
             Debug.Output("Application.Quit");
-            Engine.QuitRequested = true;
+            Engine.Quit();
         }
         public static void OpenURL(string url) { Debug.Output("OpenURL " + url); }
     }

@@ -40,7 +40,8 @@ namespace UnityEngine.SceneManagement {
             int index = Builders.FindIndex(b => b.Key == sceneName);
             if (index < 0) {
                 Debug.Output("Scene '" + sceneName + "' is not part of this program: the run ends here.");
-                Engine.QuitRequested = true;
+                Engine.DestroyScene();
+                Engine.Quit();
                 return;
             }
             Debug.Output("Scene loaded: " + sceneName);
