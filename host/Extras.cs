@@ -1,5 +1,5 @@
 // The parts every play scene holds beside the match: pause menu, exhibit mode, screenshots and version, quality,
-// sound, chat input and the bomb's explosions (the level's pool holds them); and the run's --exhibit option.
+// sound, chat input and the bomb's explosions (the level's pool holds them).
 using System;
 using System.Collections;
 using System.Globalization;
@@ -18,10 +18,8 @@ namespace Host {
         static Light sun;
         static Renderer water;
 
-        // Once per run, before the level's pool takes the explosions: the --exhibit option, attract videos, explosions and
-        // the sound print.
-        public static void Register(Game game) {
-            typeof(ExhibitMode).GetProperty("Enabled").SetValue(null, game.Options.ContainsKey("exhibit"));
+        // Once per run, before the level's pool takes the explosions: attract videos, explosions and the sound print.
+        public static void Register() {
             foreach (string video in Videos) {
                 Resources.Register("Video/" + video, new MovieTexture { name = video, audioClip = new AudioClip(video, 4f) });
             }
@@ -143,8 +141,8 @@ namespace Host {
             }).ToArray());
         }
 
-        // Exhibit mode (--exhibit): the AFK timer (back to the lobby from a match; the attract videos in the lobby until
-        // a pad is touched) and the banner shown only then. Without --exhibit the timer removes itself.
+        // Exhibit mode (-exhibit): the AFK timer (back to the lobby from a match; the attract videos in the lobby until
+        // a pad is touched) and the banner shown only then. Without -exhibit the timer removes itself.
         static void Exhibit(Transform ui, bool returnToLobby) {
             GameObject afk = Build.Object("ExhibitAFK");
             ExhibitAFKDetection detection = Build.Add<ExhibitAFKDetection>(afk, "autoReturnToLobby", returnToLobby,

@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using com.lordelix.TIAD;
+using com.lordelix.TIAD.UI;
 using InControl;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -13,17 +14,17 @@ using UnityEngine.UI;
 namespace Host {
     public class Game {
         public const string Usage = "usage: host [--scene Game|Lobby|Editor] [--players N] [--level FILE] [--challenge NAME] " +
-                                    "[--seed N] [--user-dir DIR] [--steam NAME] [--exhibit]";
+                                    "[--seed N] [--user-dir DIR] [--steam NAME] [-exhibit]";
         public readonly Dictionary<string, string> Options = new Dictionary<string, string>();
         public bool Finished { get { return Engine.QuitRequested; } }
 
         public Game(string[] args) {
             for (int i = 0; i < args.Length; i++) {
                 string a = args[i];
+                if (a == "-exhibit") continue; // the game's own flag: ExhibitMode reads it from the command line
                 if (!a.StartsWith("--")) throw new ArgumentException("unknown argument " + a);
-                bool flag = a == "--exhibit";
-                if (!flag && i + 1 >= args.Length) throw new ArgumentException(a + " needs a value");
-                Options[a.Substring(2)] = flag ? "" : args[++i];
+                if (i + 1 >= args.Length) throw new ArgumentException(a + " needs a value");
+                Options[a.Substring(2)] = args[++i];
             }
             Engine.Reset();
             foreach (InputDevice pad in InputManager.Devices.ToArray()) InputManager.DetachDevice(pad);
@@ -51,7 +52,7 @@ namespace Host {
             try {
                 switch (w[0]) {
                     case "wait": Engine.Run(Seconds(w, 1)); break;
-                    case "key": Hold((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true), Seconds(w, 2)); break;
+                    case "key": Hold(w[1].Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray(), Seconds(w, 2)); break;
                     case "pad": Pad(int.Parse(w[1]), (InputControlType)Enum.Parse(typeof(InputControlType), w[2], true), Seconds(w, 3)); break;
                     case "mouse": Mouse(int.Parse(w[1]), Float(w[2]), Float(w[3]), Seconds(w, 4)); break;
                     case "click": Click(w[1]); break;
@@ -82,7 +83,7 @@ namespace Host {
         // The mouse over a point of the level (height 0), button held for the time given.
         void Mouse(int button, float x, float z, float seconds) {
             Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, z));
-            Hold(KeyCode.Mouse0 + button, seconds);
+            Hold(new[] { KeyCode.Mouse0 + button }, seconds);
         }
 
         void Click(string name) {
@@ -96,25 +97,31 @@ namespace Host {
             Engine.Step();
         }
 
+        // Text into an input field, or the option so worded chosen on a dropdown.
         void Type(string name, string text) {
             GameObject go = Named(name);
             InputField field = go == null ? null : go.GetComponent<InputField>();
-            if (field == null) {
-                Debug.Output("no input field " + name);
+            Dropdown dropdown = go == null ? null : go.GetComponent<Dropdown>();
+            int option = dropdown == null ? -1 : dropdown.options.FindIndex(o => o.text == text);
+            if (field == null && option < 0) {
+                Debug.Output("no input field or dropdown option " + text + " on " + name);
                 return;
             }
-            field.text = text;
+            if (field != null) field.text = text;
+            else dropdown.value = option;
             Engine.Step();
         }
 
-        void Hold(KeyCode key, float seconds) {
-            Input.SetKey(key, true);
+        // The keys held together (e.g. LeftShift+F2) for the time given.
+        void Hold(KeyCode[] keys, float seconds) {
+            foreach (KeyCode key in keys) Input.SetKey(key, true);
             Engine.Run(seconds);
-            Input.SetKey(key, false);
+            foreach (KeyCode key in keys) Input.SetKey(key, false);
             Engine.Step();
         }
 
-        // What the player would see: the texts showing, the level with players and traps, each player's state.
+        // What the player would see: the texts showing (with the players' rows' pips and coins), the level with players
+        // and traps, each player's state.
         void Screen() {
             Debug.Output("-- screen at " + Time.time.ToString("F2", CultureInfo.InvariantCulture) + " s, scene " + SceneManager.GetActiveScene().name);
             foreach (GameObject go in Engine.AllSceneObjects()) {
@@ -122,6 +129,7 @@ namespace Host {
                 foreach (Text t in go.GetComponents<Text>()) {
                     if (t.enabled && !string.IsNullOrEmpty(t.text)) Debug.Output("text " + go.name + ": " + t.text.Replace("\n", " / "));
                 }
+                if (go.GetComponent<PlayerInfoPanel>() != null) Debug.Output(GameUI.Row(go.transform));
             }
             foreach (string label in GUI.DrawnLabels) Debug.Output("label: " + label);
             Debug.Output(Player.Camera());

@@ -101,6 +101,19 @@ namespace Host {
             return Build.Add<PlayerPanel>(panel, "template", row.GetComponent<PlayerInfoPanel>());
         }
 
+        // What `screen` adds for a player's row: its score pips as their images show (# filled yellow, - not) and the
+        // coins showing.
+        public static string Row(Transform row) {
+            string pips = "";
+            int coins = 0;
+            foreach (Transform child in row) {
+                if (!child.gameObject.activeSelf) continue;
+                if (child.GetComponent<InfoPanelScore>() != null) pips += child.GetComponent<Image>().color == Color.yellow ? '#' : '-';
+                if (child.GetComponent<InfoPanelCoin>() != null) coins++;
+            }
+            return "row " + row.Find("PlayerName").GetComponent<Text>().text + ": pips " + pips + " coins " + coins;
+        }
+
         // One player's trap hand (buttons, trap help, placement panel) and the PlayerTrapPlacing that drives it.
         static PlayerTrapPlacing Hand(GameObject gameController, Transform parent, string name, bool bottom) {
             GameObject hand = Panel(name, parent);

@@ -18,7 +18,7 @@ namespace Host {
         // Assets that live for the whole run: built before the first scene.
         public static void RegisterAssets(Game game) {
             Player.Register(game);
-            Extras.Register(game);
+            Extras.Register();
             Level.Register();
         }
 

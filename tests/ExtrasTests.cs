@@ -18,7 +18,7 @@ namespace Tests {
 
         // J16: Esc opens the pause menu and freezes time in local play; controller reassignment takes a pad's button
         // for its slot; help opens and Esc closes it; Esc resumes; Back to lobby loads the lobby, whose menu has no
-        // lobby button; Exit leaves for the main menu. Without --exhibit the exhibit banner stays hidden.
+        // lobby button; Exit leaves for the main menu. Without -exhibit the exhibit banner stays hidden.
         [Fact]
         public void PauseMenuFreezesLocalPlayReassignsPadsAndLeaves() {
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 3",
@@ -50,11 +50,11 @@ namespace Tests {
             Assert.Contains("Scene 'MainMenu' is not part of this program", output);
         }
 
-        // J20: with --exhibit a match left alone for 15 s returns to the lobby; left alone there, the attract videos
+        // J20: with -exhibit a match left alone for 15 s returns to the lobby; left alone there, the attract videos
         // play one after another until a pad is touched; the banner shows only in exhibit mode.
         [Fact]
         public void ExhibitModeReturnsToLobbyAndPlaysAttractVideos() {
-            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2 --exhibit",
+            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2 -exhibit",
                 "wait 3", "screen", "wait 17", "wait 17", "screen", "wait 5", "screen", "pad 1 Action1", "wait 2", "screen", "quit");
             Assert.Contains("text ExhibitBanner: Pick up a controller and play!", Screen(output, 0));
             Assert.Contains("AFK Timeout - Returning to lobby", output);
@@ -66,17 +66,18 @@ namespace Tests {
             Assert.DoesNotContain("VideoText", Screen(output, 3));
         }
 
-        // J21: F7 shows and hides the version line; F2 writes a screenshot and a poster (4x) PNG under Screenshots/.
+        // J21: F7 shows and hides the version line; Shift+F2 writes a double-size screenshot and a poster (4x) PNG under
+        // Screenshots/.
         [Fact]
         public void VersionLineTogglesAndScreenshotsAreWritten() {
             string folder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "..", "Screenshots"));
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
-            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir(), "wait 2", "key F7", "screen", "key F7", "screen", "key F2", "quit");
+            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir(), "wait 2", "key F7", "screen", "key F7", "screen", "key LeftShift+F2", "quit");
             Assert.Contains("label: Trapper's Delight Early Access Build 0.9.0 - 2018-06-01", Screen(output, 0));
             Assert.DoesNotContain("label:", Screen(output, 1));
             string shot = Directory.GetFiles(folder, "TD_*.png").Single();
             string poster = Directory.GetFiles(Path.Combine(folder, "Poster"), "TD_*.png").Single();
-            Assert.Equal((1920, 1080), PngSize(shot));
+            Assert.Equal((3840, 2160), PngSize(shot));
             Assert.Equal((7680, 4320), PngSize(poster));
             Directory.Delete(folder, true);
         }

@@ -68,6 +68,9 @@ namespace Tests {
                 Assembly host = context.LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, "Host.dll"));
                 Assembly stubs = context.LoadFromAssemblyName(new AssemblyName("Stubs"));
                 stubs.GetType("UnityEngine.Debug").GetField("Output").SetValue(null, (Action<string>)(line => output.AppendLine(line)));
+                if (args.Split(' ').Contains("-exhibit")) { // the game reads it from the command line, which this process lacks
+                    context.LoadFromAssemblyName(new AssemblyName("TIAD")).GetType("com.lordelix.TIAD.ExhibitMode").GetProperty("Enabled").SetValue(null, true);
+                }
                 Type gameType = host.GetType("Host.Game");
                 object game;
                 try {

@@ -12,7 +12,7 @@ namespace Tests {
 
         // A level file as the game's serializer writes it; rows from the top (z high) down in the letters `screen`
         // prints (# wall . floor C crate G goal S spawn s safe zone , grass T tree), a space for no tile.
-        static string Level(string dir, string name, LevelGeneration.TileSet tileSet, string[] rows, params LevelXML.Trap[] traps) {
+        internal static string Level(string dir, string name, LevelGeneration.TileSet tileSet, string[] rows, params LevelXML.Trap[] traps) {
             LevelXML level = new LevelXML {
                 LevelName = name, LevelAuthor = "Tester", TileSet = tileSet, Traps = traps.ToList(),
                 TileData = string.Concat(rows.Select(r => string.Join(",", r.Select(c => c == ' ' ? 255 : "#.CGSLs~,T".IndexOf(c))) + "\n"))
@@ -22,7 +22,7 @@ namespace Tests {
             return path;
         }
 
-        static LevelXML.Trap Trap(TrapType type, int x, int z, float yaw = 0f) {
+        internal static LevelXML.Trap Trap(TrapType type, int x, int z, float yaw = 0f) {
             return new LevelXML.Trap { Position = new Vector3(x, 0.5f, z), EulerRotation = new Vector3(0f, yaw, 0f), TrapType = type };
         }
 

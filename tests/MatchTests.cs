@@ -1,3 +1,4 @@
+using com.lordelix.TIAD;
 using Xunit;
 
 namespace Tests {
@@ -39,6 +40,18 @@ namespace Tests {
             Assert.Contains("text PlayerName: Guest 2\ntext PlayerIcon: ✓", screens[3]);
             Assert.Contains("player 1 Guest 1 at (2,1) dead", screens[3]);
             Assert.Matches(@"player 2 Guest 2 at \(1,\d\) finished", screens[3]);
+        }
+
+        // J24: a row's coin icons show the coins picked up this round, its score pips the points scored.
+        [Fact]
+        public void PlayerRowShowsCoinsAndScorePips() {
+            string dir = HostRun.NewUserDir();
+            string level = LevelTests.Level(dir, "Coin", LevelGeneration.TileSet.Normal, new[] { "#####", "#.G.#", "#...#", "#...#", "#.S.#", "#####" },
+                LevelTests.Trap(TrapDefines.TrapType.Coin, 2, 2));
+            string[] screens = HostRun.Screens(HostRun.Play("--user-dir " + dir + " --level " + level, HostRun.Commands("wait 5", Ready, "wait 2.5",
+                "key W", "wait 0.4", "screen", "key W|wait 0.4|key W", "wait 6", "click Continue", "wait 4", "screen", "quit")));
+            Assert.Contains("row Player: pips ----- coins 1", screens[0]);
+            Assert.Contains("row Player: pips #---- coins 0", screens[1]);
         }
 
         // J9: when every player finishes nobody scores; the first finisher gets the award and a bonus point.

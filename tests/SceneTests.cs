@@ -77,20 +77,20 @@ namespace Tests {
             }
         }
 
-        // J15: with Steam the upload writes the .cfg beside the level, creates and fills the Workshop item and shows
-        // success; without Steam it shows the not-logged-in error and creates nothing.
+        // J15: with Steam the upload writes the .cfg beside the level, creates and fills the Workshop item (with the
+        // visibility chosen) and shows success; without Steam it shows the not-logged-in error and creates nothing.
         [Fact]
         public void WorkshopUploadSucceedsWithSteamAndShowsTheErrorWithout() {
             string dir = HostRun.NewUserDir();
             string level = LevelCopy(dir);
             string output = HostRun.Play("--user-dir " + dir + " --scene Editor --steam Alice --level " + level,
-                "wait 3", "click Upload", "type Description Two goals", "click UploadLevel", "wait 0.5", "screen", "quit");
+                "wait 3", "click Upload", "type Description Two goals", "type Visibility Friends only", "click UploadLevel", "wait 0.5", "screen", "quit");
             Assert.Contains("UploadMessageText: Upload successful", output);
             string config = File.ReadAllText(Path.ChangeExtension(level, ".cfg"));
             Assert.Contains("<Description>Two goals</Description>", config);
             Assert.Contains("<WorkshopID>1</WorkshopID>", config);
             string item = Path.Combine(dir, "steam_workshop", "1");
-            Assert.Contains("title: Edit", File.ReadAllText(Path.Combine(item, "item.txt")));
+            Assert.Contains("title: Edit\ndescription: Two goals\nvisibility: k_ERemoteStoragePublishedFileVisibilityFriendsOnly", File.ReadAllText(Path.Combine(item, "item.txt")));
             Assert.True(File.Exists(Path.Combine(item, "Edit.lvl")));
 
             dir = HostRun.NewUserDir();
