@@ -21,7 +21,10 @@ namespace com.lordelix.TIAD {
             PreviousTrap,
             CancelTrapPlacement,
             ShowCharacterCustomise,
-            Screenshot
+            Screenshot,
+            PlaceTrap,
+            RotateTrap,
+            RotateTrapCounter
         }
 
         // The pad control of each action (sticks are read apart).
@@ -35,7 +38,10 @@ namespace com.lordelix.TIAD {
             { ButtonAction.ShowCharacterCustomise, InputControlType.Action3 },
             { ButtonAction.GiveUp, InputControlType.Action4 },
             { ButtonAction.PreviousTrap, InputControlType.LeftBumper },
-            { ButtonAction.NextTrap, InputControlType.RightBumper }
+            { ButtonAction.NextTrap, InputControlType.RightBumper },
+            { ButtonAction.PlaceTrap, InputControlType.Action3 },
+            { ButtonAction.RotateTrap, InputControlType.RightTrigger },
+            { ButtonAction.RotateTrapCounter, InputControlType.LeftTrigger }
         };
 
         static bool usingPad;

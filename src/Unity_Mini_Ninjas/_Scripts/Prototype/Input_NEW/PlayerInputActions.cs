@@ -12,7 +12,8 @@ namespace com.lordelix.TIAD {
         static readonly GameInput.ButtonAction[] used = {
             GameInput.ButtonAction.MoveForward, GameInput.ButtonAction.MoveBackward, GameInput.ButtonAction.MoveLeft,
             GameInput.ButtonAction.MoveRight, GameInput.ButtonAction.GiveUp, GameInput.ButtonAction.Ready,
-            GameInput.ButtonAction.NextTrap, GameInput.ButtonAction.PreviousTrap
+            GameInput.ButtonAction.NextTrap, GameInput.ButtonAction.PreviousTrap, GameInput.ButtonAction.PlaceTrap,
+            GameInput.ButtonAction.RotateTrap, GameInput.ButtonAction.RotateTrapCounter
         };
 
         // A keyboard set binds the keys of Config.User.Keys; a pad set binds that pad's controls and stick.
