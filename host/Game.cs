@@ -53,7 +53,7 @@ namespace Host {
                     case "wait": Engine.Run(Seconds(w, 1)); break;
                     case "key": Hold((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true), Seconds(w, 2)); break;
                     case "pad": Pad(int.Parse(w[1]), (InputControlType)Enum.Parse(typeof(InputControlType), w[2], true), Seconds(w, 3)); break;
-                    case "mouse": Mouse(int.Parse(w[1]), Float(w[2]), Float(w[3]), Seconds(w, 4)); break;
+                    case "mouse": Mouse(w); break;
                     case "click": Click(w[1]); break;
                     case "type": Type(w[1], string.Join(" ", w.Skip(2))); break;
                     case "screen": Screen(); break;
@@ -79,10 +79,22 @@ namespace Host {
             Engine.Step();
         }
 
-        // The mouse over a point of the level (height 0), button held for the time given.
-        void Mouse(int button, float x, float z, float seconds) {
-            Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(x, 0f, z));
-            Hold(KeyCode.Mouse0 + button, seconds);
+        // The mouse over a point of the level (height 0), button held for the time given; `mouse B X Z X2 Z2 [S]` drags:
+        // the button goes down over X,Z, the pointer moves to X2,Z2 while it is held, then it comes up.
+        void Mouse(string[] w) {
+            KeyCode button = KeyCode.Mouse0 + int.Parse(w[1]);
+            bool drag = w.Length > 5;
+            Pointer(w[2], w[3]);
+            if (drag) {
+                Input.SetKey(button, true);
+                Engine.Step();
+                Pointer(w[4], w[5]);
+            }
+            Hold(button, Seconds(w, drag ? 6 : 4));
+        }
+
+        static void Pointer(string x, string z) {
+            Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(Float(x), 0f, Float(z)));
         }
 
         void Click(string name) {

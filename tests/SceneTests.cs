@@ -39,9 +39,9 @@ namespace Tests {
             Assert.DoesNotContain("Exception", output);
         }
 
-        // J14: tiles painted by number key and mouse, one undo per stroke and redo, a painted tile kept when the level
-        // reloads (tileset change), traps placed and deleted, then rename, resize, challenge settings (level type, time,
-        // an allowed trap) and save: the file on disk has it all.
+        // J14: tiles painted by number key, brush and dragged rectangle, one undo per stroke and redo, a painted tile kept
+        // when the level reloads (tileset change), traps placed and deleted, standing again after a test-play, then rename,
+        // resize, challenge settings (level type, time, an allowed trap) and save: the file on disk has it all.
         [Fact]
         public void EditorEditsRenamesResizesAndSavesTheLevelFile() {
             string dir = HostRun.NewUserDir();
@@ -50,21 +50,23 @@ namespace Tests {
             try {
                 string output = HostRun.Play("--user-dir " + dir + " --scene Editor --level " + level,
                     "wait 3", "type NewName HostTestRenamed", "click Rename",
-                    "key Alpha4", "mouse 1 3 2", "key Alpha1", "mouse 1 4 5", "key Z", "screen", "key Y", "click Tileset",
+                    "key Alpha4", "mouse 1 3 2", "key Alpha1", "mouse 0 4 5 5 5", "key Z", "screen", "key Y", "click Tileset",
                     "key T", "wait 0.6", "key Alpha5", "mouse 0 3 5 0.2", "mouse 0 4 2 0.2", "key Delete", "wait 0.2", "screen",
+                    "click Play", "wait 1", "click Edit", "wait 0.2", "screen",
                     "type Rows 10", "type Cols 6", "click Resize", "click LevelType", "click Challenge", "type ChallengeTime 45",
                     "click AddTrap(Clone)", "click CloseChallenge", "click Save", "quit");
                 string[] screens = HostRun.Screens(output);
                 Assert.Contains("#..G...#", screens[0]);
                 Assert.Contains("#.C..C.#", screens[0]);
-                Assert.Contains("#.C*#C.#", screens[1]);
+                Assert.Contains("#.C*##.#", screens[1]);
                 Assert.Contains("#..G+..#", screens[1]);
                 Assert.Single(screens[1].Split("trap Freeze").Skip(1));
+                Assert.Single(screens[2].Split("trap Freeze at (3,5)").Skip(1));
 
                 Assert.False(File.Exists(level));
                 string saved = File.ReadAllText(renamed);
                 Assert.Contains("<LevelName>HostTestRenamed</LevelName>", saved);
-                Assert.Contains("<TileData>0,0,0,0,0,0\n0,3,1,1,1,1\n0,1,2,1,0,2\n0,8,9,7,7,9\n0,1,1,5,5,1\n0,1,1,3,1,1\n0,4,4,1,1,4\n" +
+                Assert.Contains("<TileData>0,0,0,0,0,0\n0,3,1,1,1,1\n0,1,2,1,0,0\n0,8,9,7,7,9\n0,1,1,5,5,1\n0,1,1,3,1,1\n0,4,4,1,1,4\n" +
                                 "0,0,0,0,0,0\n1,1,1,1,1,1\n1,1,1,1,1,1\n</TileData>", saved.Replace("\r", ""));
                 Assert.Contains("<TileSet>Normal</TileSet>", saved);
                 Assert.Single(saved.Split("<TrapType>").Skip(1));
