@@ -177,7 +177,8 @@ namespace Host {
                 .Where(s => s.isPlaying).Select(s => s.clip.name + " " + s.volume.ToString("F2", CultureInfo.InvariantCulture));
             Debug.Output("sounds: " + string.Join(", ", playing));
             Debug.Output("graphics: " + QualitySettings.names[QualitySettings.GetQualityLevel()] + " quality, sun light " +
-                (sun.enabled ? "on" : "off") + ", water " + water.sharedMaterial.name);
+                (sun.enabled ? "on" : "off") + ", water " + water.sharedMaterial.name +
+                ", grass props " + GameObject.FindGameObjectsWithTag(Tags.Foliage).Sum(f => f.transform.childCount));
         }
     }
 

@@ -25,6 +25,9 @@ namespace Host {
             materials.Clear();
             Vector3 wall = new Vector3(1f, 2f, 1f), liquid = new Vector3(1f, 0.8f, 1f), onTop = new Vector3(1f, 1.5f, 1f);
             Vector3 topCenter = new Vector3(0f, -0.25f, 0f), wallCenter = new Vector3(0f, 0.5f, 0f);
+            // Grass tiles grow the game's Foliage: blank grass and flower props.
+            GameObject[] grass = { Build.Prefab("Environment/GrassProp", g => { }) }, flowers = { Build.Prefab("Environment/FlowerProp", g => { }) };
+            Action<GameObject> foliage = go => Build.Add<Foliage>(go, "grassPrefabs", grass, "flowerPrefabs", flowers);
             tiles = new[] {
                 Data(Tile(LevelGeneration.Tile.Wall, "Wall", Layers.Wall, wallCenter, wall), Tile(LevelGeneration.Tile.Wall, "SnowWall", Layers.Wall, wallCenter, wall)),
                 Data(Floor(LevelGeneration.Tile.Floor, "Floor", true), Floor(LevelGeneration.Tile.Floor, "SnowFloor", true)),
@@ -35,7 +38,7 @@ namespace Host {
                 Data(Tile(LevelGeneration.Tile.Lava, "Lava", Layers.Floor, Vector3.zero, liquid, Soundscape(SoundscapeManager.SoundScape.Lava))),
                 Data(Floor(LevelGeneration.Tile.SafeZone, "SafeZone", false)),
                 Data(Tile(LevelGeneration.Tile.Water, "Water", Layers.Floor, Vector3.zero, liquid, Soundscape(SoundscapeManager.SoundScape.Water))),
-                Data(Floor(LevelGeneration.Tile.Grass, "Grass", true, Foliage), Floor(LevelGeneration.Tile.Grass, "SnowGrass", true, Foliage)),
+                Data(Floor(LevelGeneration.Tile.Grass, "Grass", true, foliage), Floor(LevelGeneration.Tile.Grass, "SnowGrass", true, foliage)),
                 Data(Tile(LevelGeneration.Tile.Tree, "Tree", Layers.Wall, topCenter, onTop, Tree),
                      Tile(LevelGeneration.Tile.Tree, "SnowTree", Layers.Wall, topCenter, onTop, Tree), LevelGeneration.Tile.Grass),
             };
@@ -113,10 +116,6 @@ namespace Host {
         static void Tree(GameObject tree) {
             tree.AddComponent<TreeEffect>();
             Build.Add<SoundscapeSource>(tree, "soundscape", SoundscapeManager.SoundScape.Tree);
-        }
-
-        static void Foliage(GameObject grass) {
-            Build.Object("Foliage", grass.transform, new Vector3(0f, 0.5f, 0f)).tag = Tags.Foliage;
         }
 
         // The goal: a floor to stand on, and a trigger above it that finishes whoever enters.

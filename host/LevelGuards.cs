@@ -38,6 +38,7 @@ namespace Host {
                 Build.Layer(collision, Layers.Player);
                 Build.Box(collision, new Vector3(3f, 4f, 3f));
                 GameObject touch = Build.Object("KillTouch", guard.transform, new Vector3(0f, 2f, 0f));
+                touch.SetActive(false); // NPCKillTouchManager switches it on when the guard is first put on its tile
                 Build.Box(touch, new Vector3(4f, 4f, 4f), true);
                 Build.Add<KillTouch>(touch, "allowTrigger", true, "killNPCs", false);
                 Build.Add<CharacterMovement>(guard, "colliisonObject", collision, "moveTime", 0.4f);
@@ -47,8 +48,8 @@ namespace Host {
                 T input = Build.Add<T>(guard, "delayTime", delay);
                 input.enabled = false;
                 if (more != null) more(guard, input);
-                spawner.guard = guard.GetComponent<CharacterMovement>();
-                spawner.input = input;
+                Build.Set(spawner, "guard", guard.GetComponent<CharacterMovement>());
+                Build.Set(spawner, "input", input);
             });
             Traps.Ghost(data, c => c.AddComponent<FloorAreaCheck>());
         }
@@ -64,30 +65,6 @@ namespace Host {
             sounds.AddComponent<AudioSource>();
             Build.Set(input, "exclamationParticle", Build.Object("Exclamation", guard.transform).AddComponent<ParticleSystem>());
             Build.Set(input, "chargeSounds", sounds.AddComponent<AudioSourceController>());
-        }
-    }
-
-    // The guard spawners' lost class: the level trap that puts its guard back on its tile each round and lets it walk
-    // only while the run is on (in the replay the recorded steps move it).
-    public class GuardSpawner : BaseTrap {
-        public CharacterMovement guard;
-        public BaseNPCInput input;
-
-        protected override void TrapReset() {
-            base.TrapReset();
-            input.StopAllCoroutines();
-            input.enabled = false;
-            guard.Respawn(TrapPosition, TrapRotation);
-        }
-
-        protected override void TrapGameStart() {
-            base.TrapGameStart();
-            input.enabled = !GameController.Instance.IsReplayState();
-        }
-
-        protected override void OnDestroy() {
-            base.OnDestroy();
-            if (guard != null) Destroy(guard.gameObject);
         }
     }
 }

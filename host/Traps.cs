@@ -64,6 +64,11 @@ namespace Host {
             Friendly(data[Type.MagicBridge], TrapData.PlacementType.Water);
             Pad<SecretPlatformTrap>(data[Type.MagicBridge], (go, t) => {
                 Transform floor = go.transform.Find("Floor");
+                // The bridge stands at SecretPlatformTrap's full scale (1, 0.2, 1); there its box is a floor tile's.
+                floor.localScale = new Vector3(1f, 0.2f, 1f);
+                BoxCollider box = floor.GetComponent<BoxCollider>();
+                box.size = new Vector3(1f, 5f, 1f);
+                box.center = new Vector3(0f, -0.5f, 0f);
                 Set(t, "floorTransform", floor);
                 Set(t, "trapCollider", floor.GetComponent<Collider>());
                 Set(t, "timesToTrigger", -1);

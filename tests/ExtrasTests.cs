@@ -87,7 +87,8 @@ namespace Tests {
         }
 
         // J22: the pause menu's Quality button cycles the level (High, Ultra, Low); it is kept in User.xml and the next
-        // scene starts with its effects: no sun light, the plain water material.
+        // scene starts with its effects: no sun light, the plain water material. Grass tiles grow Foliage's props above
+        // Low, none at Low and none in the editor.
         [Fact]
         public void QualityCyclesAndTheNextSceneAppliesIt() {
             string dir = HostRun.NewUserDir();
@@ -95,9 +96,15 @@ namespace Tests {
                 "click Quality", "screen", "click Lobby", "wait 3", "screen", "quit");
             Assert.Contains("text QualityLabel: QUALITY / Ultra", Screen(output, 0));
             Assert.Contains("graphics: Ultra quality, sun light on, water WaterReflective", Screen(output, 0));
+            Assert.Matches("grass props [1-9]", Screen(output, 0));
             Assert.Contains("text QualityLabel: QUALITY / Low", Screen(output, 1));
             Assert.Contains("graphics: Low quality, sun light off, water WaterPlain", Screen(output, 2));
             Assert.Contains("<Quality>0</Quality>", File.ReadAllText(Path.Combine(dir, "User.xml")));
+            Assert.Contains("grass props 0", HostRun.Play("--user-dir " + dir, "wait 3", "screen", "quit"));
+
+            string level = Path.Combine(HostRun.NewUserDir(), "Edit.lvl");
+            File.Copy(HostRun.ShippedLevel("Frostbite"), level);
+            Assert.Contains("grass props 0", HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --scene Editor --level " + level, "wait 3", "screen", "quit"));
         }
 
         // J25: presence follows the match (level, players); a typed chat line is shown as the player's message; the

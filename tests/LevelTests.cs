@@ -77,8 +77,19 @@ namespace Tests {
             Assert.Contains("text ScoreRow(Clone): Player  0/5  killed by Player (Saw)", screens[2]);
         }
 
+        // J7: a magic bridge over water rises under the player, who crosses it to the goal.
+        [Fact]
+        public void MagicBridgeCarriesThePlayerOverWater() {
+            string dir = HostRun.NewUserDir();
+            string level = Level(dir, "Bridge", LevelGeneration.TileSet.Normal, new[] { "#######", "#S.~.G#", "#######" }, Trap(TrapType.MagicBridge, 3, 1));
+            string output = HostRun.Play("--user-dir " + dir + " --level " + level,
+                HostRun.Commands("wait 6", Ready, "wait 2.5", HostRun.Repeat("key D", 4, "0.5"), "screen", "quit"));
+            Assert.Contains("player 1 Player at (5,1) finished", output);
+        }
+
         // J8: in the run a sword guard patrols its corridor (turning at its end) and a spear guard charges the player
-        // it sees and kills on touch, credited to nobody; the next round puts both back on their tiles.
+        // it sees and kills on touch, credited to nobody; the next round puts both back on their tiles. J19: the one
+        // death counts one in Statistics.xml (guards kill nobody before they are first put on their tiles).
         [Fact]
         public void GuardsPatrolChargeKillOnTouchAndComeBack() {
             string dir = HostRun.NewUserDir();
@@ -99,6 +110,7 @@ namespace Tests {
             Assert.Contains("round 2/15", output);
             Assert.Contains("guard SwordGuard at (4,3) alive", screens[3]);
             Assert.Contains("guard SpearGuard at (5,1) alive", screens[3]);
+            Assert.Contains("<TotalDeaths>1</TotalDeaths>", File.ReadAllText(Path.Combine(dir, "Statistics.xml")));
         }
     }
 }

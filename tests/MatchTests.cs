@@ -1,11 +1,12 @@
 using Xunit;
 
 namespace Tests {
-    // A match on the default level (Frostbite, 8x8): the first player starts at (2,1) beside the second at (1,1);
-    // goals at (1,6) and (6,6). Build ends with Ready (R, pad A), the run with reaching a goal or giving up (hold G).
+    // A match on the default level (Frostbite, 8x8): the first player starts at (2,1), the second at (5,1); goals at
+    // (1,6) and (6,6). Build ends with Ready (R, pad A), the run with reaching a goal or giving up (hold G).
     public class MatchTests {
         const string Ready = "key R";
         static readonly string ToGoal = "key A|wait 0.4|" + HostRun.Repeat("key W", 5, "0.4");
+        static readonly string PadToGoal = HostRun.Repeat("pad 1 DPadUp", 2, "0.4") + "|pad 1 DPadRight|wait 0.4|" + HostRun.Repeat("pad 1 DPadUp", 3, "0.4");
 
         static string After(string output, string marker) {
             int i = output.IndexOf(marker);
@@ -27,32 +28,30 @@ namespace Tests {
         [Fact]
         public void HudShowsTimerAndPlayerRows() {
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2", HostRun.Commands("wait 6", "screen", Ready, "screen",
-                "pad 1 Action1", "wait 0.5", "screen", "wait 2", "key G 3", HostRun.Repeat("pad 1 DPadUp", 5, "0.4"), "screen", "quit"));
+                "pad 1 Action1", "wait 0.5", "screen", "wait 2", "key G 3", PadToGoal, "screen", "quit"));
             string[] screens = HostRun.Screens(output);
             Assert.Contains("text TimeLeft: 37", screens[0]);
             Assert.Contains("text PlayerName: Guest 1", screens[0]);
             Assert.Contains("text PlayerName: Guest 2", screens[0]);
             Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✓", screens[1]);
             Assert.DoesNotContain("TimeLeft", screens[2]);
-            Assert.Contains("text TimeLeft: 4", screens[3]);
+            Assert.Contains("text TimeLeft: 39", screens[3]);
             Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✗", screens[3]);
             Assert.Contains("text PlayerName: Guest 2\ntext PlayerIcon: ✓", screens[3]);
             Assert.Contains("player 1 Guest 1 at (2,1) dead", screens[3]);
-            Assert.Matches(@"player 2 Guest 2 at \(1,\d\) finished", screens[3]);
+            Assert.Contains("player 2 Guest 2 at (6,6) finished", screens[3]);
         }
 
         // J9: when every player finishes nobody scores; the first finisher gets the award and a bonus point.
         [Fact]
         public void AllFinishingScoresNobodyButAwardsTheFirst() {
-            string pad = HostRun.Repeat("pad 1 DPadUp", 5, "0.4");
-            string keys = HostRun.Repeat("key D", 4, "0.4") + "|" + HostRun.Repeat("key W", 5, "0.4");
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2",
-                HostRun.Commands("wait 6", Ready, "pad 1 Action1", "wait 2.5", pad, keys, "wait 6", "screen", "quit"));
+                HostRun.Commands("wait 6", Ready, "pad 1 Action1", "wait 2.5", PadToGoal, ToGoal, "wait 6", "screen", "quit"));
             string scores = After(output, "State: ReplayGame");
             Assert.Contains("text FailText: Failed rounds: 0/3", scores);
             Assert.Contains("text ScoreRow(Clone): Guest 1  0/5  survived  coins 0  bonus 0/3", scores);
             Assert.Contains("text ScoreRow(Clone): Guest 2  0/5  survived  [First to finish]  coins 0  bonus 1/3", scores);
-            Assert.Matches(@"player 2 Guest 2 at \(1,\d\) finished score 0", scores);
+            Assert.Contains("player 2 Guest 2 at (6,6) finished score 0", scores);
         }
 
         // J10: the scoreboard goes from the score before the round to the score after; the replay button hides and
