@@ -21,13 +21,13 @@ namespace Tests {
         public void EachHandPlacesAndTurnsWithItsOwnControls() {
             string output = HostRun.Play("--user-dir " + HostRun.UserDir(HostRun.OnlyTrap(TrapDefines.TrapType.Saw)) + " --players 2",
                 HostRun.Commands("wait 6", "key Tab|pad 1 RightBumper", HostRun.Repeat("key A|pad 1 DPadLeft", 7), HostRun.Repeat("key S|pad 1 DPadDown", 7),
-                    HostRun.Repeat("key W|pad 1 DPadUp", 2), "key D|pad 1 DPadRight|wait 0.2|pad 1 DPadRight", "wait 0.2", "key Z|pad 1 LeftTrigger",
+                    HostRun.Repeat("key W|pad 1 DPadUp", 2), HostRun.Repeat("key D|pad 1 DPadRight", 2), HostRun.Repeat("key D", 3), "key Z|pad 1 LeftTrigger",
                     "wait 0.2", "key Space", "wait 1", "screen", "pad 1 Action3", "wait 1", "screen", Ready, "pad 1 Action1", "wait 3",
                     "key W|pad 1 DPadUp", "wait 4", "screen", "quit"));
             string[] screens = HostRun.Screens(output);
-            Assert.Contains("placing BuildSaw at (1,2) facing 90", screens[0]);
+            Assert.Contains("placing BuildSaw at (5,2) facing 90", screens[0]);
             Assert.Contains("placing BuildSaw at (2,2) facing 270", screens[0]);
-            Assert.Contains("trap Saw at (1,2) owner Guest 1", screens[0]);
+            Assert.Contains("trap Saw at (5,2) owner Guest 1", screens[0]);
             Assert.DoesNotContain("owner Guest 2", screens[0]);
             Assert.Contains("trap Saw at (2,2) owner Guest 2", screens[1]);
             Assert.Contains("killed by Guest 2 (Saw)", screens[2]);
