@@ -78,7 +78,7 @@ namespace Host {
         // What LevelGeneration built under its root: how many tiles, how many of them the Snow set's, how many stand on a
         // secondary tile (crates and trees).
         public static string Built() {
-            GameObject root = GameObject.Find("__Level");
+            GameObject root = GameObject.Find(LevelGeneration.rootName);
             TileIdentifier[] built = root == null ? new TileIdentifier[0] : root.GetComponentsInChildren<TileIdentifier>();
             return "tiles built: " + built.Length + " (" + built.Count(t => t.name.StartsWith("Snow")) + " snow, " +
                    built.Count(t => t.transform.position.y > 0.9f) + " on a secondary tile)";

@@ -5,8 +5,10 @@ using System.IO;
 using Steamworks;
 using UnityEngine;
 
-namespace com.lordelix.TIAD {
-    public class SteamWorkshopUCG {
+namespace com.lordelix.TIAD
+{
+    public class SteamWorkshopUCG
+    {
         public static readonly SteamWorkshopUCG Instance = new SteamWorkshopUCG();
 
         // The game's Steam app id is not in the scripts; this one stands in for it.
@@ -20,45 +22,56 @@ namespace com.lordelix.TIAD {
         private CallResult<SubmitItemUpdateResult_t> itemUpdatedResult;
         private UGCUpdateHandle_t updateHandle;
 
-        private SteamWorkshopUCG() {
-            itemCreatedResult = CallResult<CreateItemResult_t>.Create((result, ioFailure) => {
+        private SteamWorkshopUCG()
+        {
+            itemCreatedResult = CallResult<CreateItemResult_t>.Create((result, ioFailure) =>
+            {
                 OnItemCreated?.Invoke(result.m_nPublishedFileId.m_PublishedFileId, result.m_bUserNeedsToAcceptWorkshopLegalAgreement, result.m_eResult);
             });
-            itemUpdatedResult = CallResult<SubmitItemUpdateResult_t>.Create((result, ioFailure) => {
+            itemUpdatedResult = CallResult<SubmitItemUpdateResult_t>.Create((result, ioFailure) =>
+            {
                 OnItemUpdated?.Invoke(result.m_nPublishedFileId.m_PublishedFileId, result.m_bUserNeedsToAcceptWorkshopLegalAgreement, result.m_eResult);
             });
         }
 
-        public void CreateItem() {
+        public void CreateItem()
+        {
             itemCreatedResult.Set(SteamUGC.CreateItem(appId, EWorkshopFileType.k_EWorkshopFileTypeCommunity));
         }
 
-        public void StartItemUpdate(ulong id) {
+        public void StartItemUpdate(ulong id)
+        {
             updateHandle = SteamUGC.StartItemUpdate(appId, new PublishedFileId_t(id));
         }
 
-        public bool SetItemTitle(string title) {
+        public bool SetItemTitle(string title)
+        {
             return SteamUGC.SetItemTitle(updateHandle, title);
         }
 
-        public bool SetItemDescription(string description) {
+        public bool SetItemDescription(string description)
+        {
             return SteamUGC.SetItemDescription(updateHandle, description);
         }
 
-        public bool SetItemVisibility(ERemoteStoragePublishedFileVisibility visibility) {
+        public bool SetItemVisibility(ERemoteStoragePublishedFileVisibility visibility)
+        {
             return SteamUGC.SetItemVisibility(updateHandle, visibility);
         }
 
-        public bool SetItemPreview(Texture2D preview) {
+        public bool SetItemPreview(Texture2D preview)
+        {
             string path = Path.Combine(Application.persistentDataPath, "WorkshopPreview.png");
             File.WriteAllBytes(path, preview.EncodeToPNG());
             return SteamUGC.SetItemPreview(updateHandle, path);
         }
 
         // Steam uploads a folder: the level file goes alone into a staging folder.
-        public bool SetItemContent(string levelPath) {
+        public bool SetItemContent(string levelPath)
+        {
             string folder = Path.Combine(Application.persistentDataPath, "WorkshopUpload");
-            if (Directory.Exists(folder)) {
+            if (Directory.Exists(folder))
+            {
                 Directory.Delete(folder, true);
             }
             Directory.CreateDirectory(folder);
@@ -66,27 +79,33 @@ namespace com.lordelix.TIAD {
             return SteamUGC.SetItemContent(updateHandle, folder);
         }
 
-        public bool SetLevelTypeTag(LevelXML.LevelType levelType) {
+        public bool SetLevelTypeTag(LevelXML.LevelType levelType)
+        {
             return SteamUGC.SetItemTags(updateHandle, new List<string> { levelType.ToString() });
         }
 
-        public void SubmitItemUpdates() {
+        public void SubmitItemUpdates()
+        {
             itemUpdatedResult.Set(SteamUGC.SubmitItemUpdate(updateHandle, null));
         }
 
         // The .lvl files of every subscribed and installed item (none without Steam).
-        public List<string> GetInstalledMaps() {
+        public List<string> GetInstalledMaps()
+        {
             List<string> maps = new List<string>();
-            if (!SteamManager.Initialized) {
+            if (!SteamManager.Initialized)
+            {
                 return maps;
             }
             PublishedFileId_t[] items = new PublishedFileId_t[SteamUGC.GetNumSubscribedItems()];
             uint count = SteamUGC.GetSubscribedItems(items, (uint)items.Length);
-            for (int i = 0; i < count; i++) {
+            for (int i = 0; i < count; i++)
+            {
                 ulong size;
                 string folder;
                 uint timeStamp;
-                if (SteamUGC.GetItemInstallInfo(items[i], out size, out folder, 1024, out timeStamp)) {
+                if (SteamUGC.GetItemInstallInfo(items[i], out size, out folder, 1024, out timeStamp))
+                {
                     maps.AddRange(Directory.GetFiles(folder, "*.lvl"));
                 }
             }

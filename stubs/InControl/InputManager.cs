@@ -42,8 +42,6 @@ namespace InControl {
         readonly InputControl[] controls = new InputControl[(int)InputControlType.Command + 1];
 
         public string Name { get; }
-        public float LeftMotor { get; private set; }
-        public float RightMotor { get; private set; }
         public TwoAxisInputControl LeftStick { get; }
         public TwoAxisInputControl RightStick { get; }
         public TwoAxisInputControl DPad { get; }
@@ -76,10 +74,7 @@ namespace InControl {
         }
 
         public void Vibrate(float intensity) { Vibrate(intensity, intensity); }
-        public void Vibrate(float leftMotor, float rightMotor) {
-            LeftMotor = leftMotor;
-            RightMotor = rightMotor;
-        }
+        public void Vibrate(float leftMotor, float rightMotor) { }
         public void StopVibration() { Vibrate(0f); }
 
         // Returns true when a control was pushed this frame.

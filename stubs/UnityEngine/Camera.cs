@@ -47,7 +47,7 @@ namespace UnityEngine {
     }
 
     public static class RenderSettings {
-        public static float fogEndDistance { get; set; }
+        public static float fogEndDistance { set { } }
     }
 
     public class Light : Behaviour { }

@@ -370,10 +370,10 @@ namespace UnityEngine {
             if (detach) c.owner.components.Remove(c);
         }
 
-        // Scene change: everything but assets and what DontDestroyOnLoad kept.
+        // Scene change: everything but assets.
         internal static void DestroyScene() {
             foreach (GameObject go in objects.ToArray()) {
-                if (!go.isAsset && !go.destroyed && go.transform.parentTransform == null && !go.dontDestroy) DestroyNow(go);
+                if (!go.isAsset && !go.destroyed && go.transform.parentTransform == null) DestroyNow(go);
             }
             pendingDestroy.RemoveAll(o => o.destroyed);
         }
@@ -441,11 +441,6 @@ namespace UnityEngine {
     public class AsyncOperation : YieldInstruction {
         public bool isDone { get; internal set; }
         public float progress { get { return isDone ? 1f : 0f; } }
-        public bool allowSceneActivation { get; set; } = true;
-        public event Action<AsyncOperation> completed;
-        internal void Complete() {
-            isDone = true;
-            completed?.Invoke(this);
-        }
+        internal void Complete() { isDone = true; }
     }
 }

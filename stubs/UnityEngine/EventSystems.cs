@@ -5,14 +5,8 @@ using System.Collections.Generic;
 namespace UnityEngine.EventSystems {
     public interface IEventSystemHandler { }
 
-    public class AbstractEventData {
-        public bool used { get; private set; }
-        public void Use() { used = true; }
-    }
-
-    public class BaseEventData : AbstractEventData {
+    public class BaseEventData {
         public BaseEventData(EventSystem eventSystem) { }
-        public GameObject selectedObject { get; set; }
     }
 
     public static class ExecuteEvents {
@@ -41,10 +35,8 @@ namespace UnityEngine.EventSystems {
         public static bool PointerOverUI;
         public GameObject firstSelectedGameObject;
         public bool sendNavigationEvents = true;
-        public GameObject currentSelectedGameObject { get; private set; }
         void OnEnable() { current = this; }
         public bool IsPointerOverGameObject() { return PointerOverUI; }
-        public bool IsPointerOverGameObject(int pointerId) { return PointerOverUI; }
-        public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+        public void SetSelectedGameObject(GameObject selected) { }
     }
 }

@@ -17,11 +17,9 @@ namespace UnityEngine {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
         static HashSet<KeyCode> now = new HashSet<KeyCode>();
         static HashSet<KeyCode> before = new HashSet<KeyCode>();
-        static float scroll, scrollNow;
 
-        // The host's side: what is held from the next frame on, where the pointer is, the wheel's turn.
+        // The host's side: what is held from the next frame on, where the pointer is.
         public static void SetKey(KeyCode key, bool down) { if (down) held.Add(key); else held.Remove(key); }
-        public static void Scroll(float amount) { scroll += amount; }
         public static Vector3 mousePosition { get; set; }
 
         internal static void BeginFrame() {
@@ -30,14 +28,11 @@ namespace UnityEngine {
             now = spare;
             now.Clear();
             now.UnionWith(held);
-            scrollNow = scroll;
-            scroll = 0f;
         }
         internal static void Reset() {
             held.Clear();
             now.Clear();
             before.Clear();
-            scroll = scrollNow = 0f;
             mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
         }
 
@@ -52,7 +47,6 @@ namespace UnityEngine {
 
         public static float GetAxis(string axis) {
             switch (axis) {
-                case "Mouse ScrollWheel": return scrollNow;
                 case "Horizontal": return (GetKey(KeyCode.D) || GetKey(KeyCode.RightArrow) ? 1f : 0f) - (GetKey(KeyCode.A) || GetKey(KeyCode.LeftArrow) ? 1f : 0f);
                 case "Vertical": return (GetKey(KeyCode.W) || GetKey(KeyCode.UpArrow) ? 1f : 0f) - (GetKey(KeyCode.S) || GetKey(KeyCode.DownArrow) ? 1f : 0f);
                 default: return 0f;

@@ -14,7 +14,6 @@ namespace UnityEngine {
         string objectName;
 
         public virtual string name { get { return objectName; } set { objectName = value ?? ""; } }
-        public int GetInstanceID() { return id; }
 
         static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
         public static bool operator ==(Object a, Object b) {
@@ -35,10 +34,6 @@ namespace UnityEngine {
             else Engine.MarkForDestroy(obj);
         }
         public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) Engine.DestroyNow(obj); }
-        public static void DontDestroyOnLoad(Object target) {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.dontDestroy = true;
-        }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Clone.Instantiate(original, null, false, null, null); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false); }
@@ -50,9 +45,6 @@ namespace UnityEngine {
         }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object {
             return (T)Clone.Instantiate(original, parent, true, position, rotation);
-        }
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-            return Clone.Instantiate(original, null, true, position, rotation);
         }
 
         public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
@@ -83,7 +75,6 @@ namespace UnityEngine {
         internal Transform transformComponent;
         internal bool active = true;
         internal bool isAsset;
-        internal bool dontDestroy;
         internal readonly int order;
         static int nextOrder;
         int gameLayer;
@@ -202,7 +193,6 @@ namespace UnityEngine {
             }
             return !fromRoot || t == null;
         }
-        public static GameObject FindGameObjectWithTag(string tag) { return FindGameObjectsWithTag(tag).FirstOrDefault(); }
         public static GameObject[] FindGameObjectsWithTag(string tag) {
             return Engine.AllSceneObjects().Where(g => g.tag == tag && g.activeInHierarchy).ToArray();
         }
@@ -216,13 +206,10 @@ namespace UnityEngine {
         public Transform transform { get { return owner.transform; } }
         public string tag { get { return owner.tag; } set { owner.tag = value; } }
         public override string name { get { return owner.name; } set { owner.name = value; } }
-        public bool CompareTag(string t) { return owner.tag == t; }
 
         public T GetComponent<T>() { return owner.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return owner.GetComponent(type); }
         public T[] GetComponents<T>() { return owner.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return owner.GetComponentInChildren<T>(); }
-        public T GetComponentInChildren<T>(bool includeInactive) { return owner.GetComponentInChildren<T>(includeInactive); }
         public T[] GetComponentsInChildren<T>() { return owner.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return owner.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return owner.GetComponentInParent<T>(); }
@@ -245,7 +232,6 @@ namespace UnityEngine {
         public Coroutine StartCoroutine(IEnumerator routine) { return Engine.StartCoroutine(this, routine); }
         public void StopCoroutine(Coroutine routine) { Engine.StopCoroutine(this, routine); }
         public void StopAllCoroutines() { Engine.StopAllCoroutines(this); }
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class ScriptableObject : Object {

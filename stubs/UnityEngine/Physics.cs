@@ -104,8 +104,6 @@ namespace UnityEngine {
         public Collider collider;
         public Vector3 point, normal;
         public float distance;
-        public Transform transform { get { return collider == null ? null : collider.transform; } }
-        public Rigidbody rigidbody { get { return collider == null ? null : collider.attachedRigidbody; } }
     }
 
     public static class Physics {

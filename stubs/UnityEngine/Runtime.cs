@@ -47,23 +47,15 @@ namespace UnityEngine {
     public static class Debug {
         // Every line the game logs goes here; the host prints it, a test may read it.
         public static Action<string> Output = Console.WriteLine;
-        public static bool isDebugBuild { get { return false; } }
         public static void Log(object message) { Output(Convert.ToString(message)); }
-        public static void Log(object message, Object context) { Log(message); }
         public static void LogWarning(object message) { Output("Warning: " + message); }
-        public static void LogWarning(object message, Object context) { LogWarning(message); }
         public static void LogError(object message) { Output("Error: " + message); }
         public static void LogError(object message, Object context) { LogError(message); }
         public static void LogException(Exception ex) {
             string trace = string.Join(" | ", (ex.StackTrace ?? "").Split('\n').Take(3).Select(l => l.Trim()));
             Output("Exception: " + ex.GetType().Name + ": " + ex.Message + " | " + trace);
         }
-        public static void LogException(Exception ex, Object context) { LogException(ex); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
     }
-
-    public enum RuntimePlatform { WindowsPlayer, OSXPlayer, LinuxPlayer, WindowsEditor, OSXEditor, LinuxEditor, Android, IPhonePlayer }
 
     public static class Application {
         static string userDir = Path.Combine(Directory.GetCurrentDirectory(), "user");
@@ -75,26 +67,16 @@ namespace UnityEngine {
         }
         public static bool isMobilePlatform { get { return false; } }
         public static bool isEditor { get { return false; } }
-        public static bool isPlaying { get { return true; } }
-        public static bool isFocused { get { return true; } }
-        public static bool runInBackground { get; set; }
-        public static int targetFrameRate { get; set; } = 60;
-        public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
-        public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Trapper's Delight";
         public static void Quit() {
             Debug.Output("Application.Quit");
             Engine.Quit();
         }
-        public static void OpenURL(string url) { Debug.Output("OpenURL " + url); }
     }
 
     public class TextAsset : Object {
         readonly byte[] data;
-        public TextAsset(string text) { data = System.Text.Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text { get { return System.Text.Encoding.UTF8.GetString(data); } }
-        public byte[] bytes { get { return data; } }
     }
 
     // Text assets are files under Root (src/Resources, copied beside the program); other assets are what the host registered.
@@ -103,10 +85,8 @@ namespace UnityEngine {
         static readonly Dictionary<string, Object> registered = new Dictionary<string, Object>();
 
         public static void Register(string path, Object asset) { registered[path] = asset; }
-        public static void Clear() { registered.Clear(); }
 
         public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
         public static Object Load(string path, Type type) {
             Object asset;
             if (registered.TryGetValue(path, out asset) && asset != null && type.IsInstanceOfType(asset)) return asset;
@@ -117,17 +97,6 @@ namespace UnityEngine {
             if (file == null) return null;
             return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(file) };
         }
-        public static T[] LoadAll<T>(string path) where T : Object {
-            var found = registered.Where(kv => kv.Key.StartsWith(path) && kv.Value is T).Select(kv => (T)kv.Value).ToList();
-            string dir = Path.Combine(Root, path);
-            if (typeof(T).IsAssignableFrom(typeof(TextAsset)) && Directory.Exists(dir)) {
-                foreach (string f in Directory.GetFiles(dir).OrderBy(f => f)) {
-                    found.Add((T)(Object)new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileNameWithoutExtension(f) });
-                }
-            }
-            return found.ToArray();
-        }
-        public static void UnloadUnusedAssets() { }
     }
 
     public struct Resolution {
@@ -152,20 +121,15 @@ namespace UnityEngine {
         }
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
-
     public static class Cursor {
         public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
     }
 
     public static class QualitySettings {
         public static string[] names { get; } = { "Low", "Medium", "High", "Ultra" };
         static int level = 2;
         public static int GetQualityLevel() { return level; }
-        public static void SetQualityLevel(int index) { SetQualityLevel(index, true); }
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) { level = Mathf.Clamp(index, 0, names.Length - 1); }
-        public static int vSyncCount { get; set; }
         public static int antiAliasing { get; set; }
     }
 
@@ -202,6 +166,5 @@ namespace UnityEngine.Networking {
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class NetworkSettingsAttribute : System.Attribute {
         public int channel;
-        public float sendInterval;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.SceneManagement: a scene is a builder the host registered under its name; loading one
-// destroys what is not DontDestroyOnLoad, runs the builder and raises sceneLoaded.
+// destroys the scene's objects, runs the builder and raises sceneLoaded.
 using System;
 using System.Collections.Generic;
 
@@ -8,8 +8,6 @@ namespace UnityEngine.SceneManagement {
 
     public struct Scene {
         public string name { get; internal set; }
-        public int buildIndex { get; internal set; }
-        public bool isLoaded { get { return name != null; } }
     }
 
     public static class SceneManager {
@@ -23,12 +21,10 @@ namespace UnityEngine.SceneManagement {
         public static Scene GetActiveScene() { return active; }
 
         public static void LoadScene(string sceneName) { LoadScene(sceneName, LoadSceneMode.Single); }
-        public static void LoadScene(int index) { LoadScene(Builders[index].Key); }
         public static void LoadScene(string sceneName, LoadSceneMode mode) {
             pending = sceneName;
             pendingOp = null;
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName) { return LoadSceneAsync(sceneName, LoadSceneMode.Single); }
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) {
             pending = sceneName;
             pendingOp = new AsyncOperation();
@@ -46,7 +42,7 @@ namespace UnityEngine.SceneManagement {
             }
             Debug.Output("Scene loaded: " + sceneName);
             Engine.DestroyScene();
-            active = new Scene { name = sceneName, buildIndex = index };
+            active = new Scene { name = sceneName };
             Time.LevelLoaded();
             Engine.BeginBuild();
             try {

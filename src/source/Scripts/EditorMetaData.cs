@@ -1,8 +1,10 @@
 // The loaded level's settings besides its tiles and traps (type, challenge time and traps), read and saved by the editor.
 using System.Collections.Generic;
 
-namespace com.lordelix.TIAD {
-    public static class EditorMetaData {
+namespace com.lordelix.TIAD
+{
+    public static class EditorMetaData
+    {
         public static bool LevelCompleted;
         public static LevelXML.LevelType CurrentLevelType;
         public static float ChallengeTimer;

@@ -2,8 +2,8 @@
 using UnityEngine.EventSystems;
 
 namespace com.lordelix.TIAD {
-    public interface IChallengeModeGameEvents : IEventSystemHandler {
-        void OnRetry();
-        void OnNextLevel();
-    }
+public interface IChallengeModeGameEvents : IEventSystemHandler {
+	void OnRetry();
+	void OnNextLevel();
+}
 }

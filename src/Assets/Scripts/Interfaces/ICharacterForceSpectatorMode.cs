@@ -3,8 +3,8 @@
 using UnityEngine.EventSystems;
 
 namespace com.lordelix.TIAD {
-    public interface ICharacterForceSpectatorMode : IEventSystemHandler {
-        void ForceSpectatorMode(bool replay);
-        void DisableForcedSpectatorMode();
-    }
+public interface ICharacterForceSpectatorMode : IEventSystemHandler {
+	void ForceSpectatorMode(bool replay);
+	void DisableForcedSpectatorMode();
+}
 }

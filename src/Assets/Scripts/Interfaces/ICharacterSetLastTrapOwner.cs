@@ -2,10 +2,10 @@
 using UnityEngine.EventSystems;
 
 namespace com.lordelix.TIAD {
-    public interface ICharacterSetLastTrapOwner : IEventSystemHandler {
-        void SetLastTrapOwner(BaseTrap trap);
-        void UnsetLastTrapOwner(BaseTrap trap);
-        void DisableReset(BaseTrap trap);
-        void EnableReset(BaseTrap trap);
-    }
+public interface ICharacterSetLastTrapOwner : IEventSystemHandler {
+	void SetLastTrapOwner(BaseTrap trap);
+	void UnsetLastTrapOwner(BaseTrap trap);
+	void DisableReset(BaseTrap trap);
+	void EnableReset(BaseTrap trap);
+}
 }

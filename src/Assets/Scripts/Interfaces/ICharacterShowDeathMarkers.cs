@@ -3,21 +3,21 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace com.lordelix.TIAD {
-    public interface ICharacterShowDeathMarkers : IEventSystemHandler {
-        void ShowDeathMarkers(bool enabled);
-        void ResetDeathMarkers();
-    }
+public interface ICharacterShowDeathMarkers : IEventSystemHandler {
+	void ShowDeathMarkers(bool enabled);
+	void ResetDeathMarkers();
+}
 
-    public interface ICharacterCustomise : IEventSystemHandler {
-        void SetCustomising(bool enabled);
-    }
+public interface ICharacterCustomise : IEventSystemHandler {
+	void SetCustomising(bool enabled);
+}
 
-    public interface IHatEventsHandler : IEventSystemHandler {
-        void ResetHat();
-        void OnHitLiquid(GameObject liquid);
-    }
+public interface IHatEventsHandler : IEventSystemHandler {
+	void ResetHat();
+	void OnHitLiquid(GameObject liquid);
+}
 
-    public interface IEffectEventHandler : IEventSystemHandler {
-        void PlayEffect();
-    }
+public interface IEffectEventHandler : IEventSystemHandler {
+	void PlayEffect();
+}
 }

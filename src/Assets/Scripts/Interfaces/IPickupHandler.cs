@@ -3,11 +3,11 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 
 namespace com.lordelix.TIAD {
-    public interface IPickupHandler : IEventSystemHandler {
-        void OnCollected(GameObject collector);
-    }
+public interface IPickupHandler : IEventSystemHandler {
+	void OnCollected(GameObject collector);
+}
 
-    public interface IPickupCollectionHandler : IEventSystemHandler {
-        void OnPickedupCoin(GameObject coin);
-    }
+public interface IPickupCollectionHandler : IEventSystemHandler {
+	void OnPickedupCoin(GameObject coin);
+}
 }

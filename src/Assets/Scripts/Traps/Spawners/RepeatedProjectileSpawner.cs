@@ -2,8 +2,10 @@
 using System.Collections;
 using UnityEngine;
 
-namespace com.lordelix.TIAD {
-    public class RepeatedProjectileSpawner : BaseTrap {
+namespace com.lordelix.TIAD
+{
+    public class RepeatedProjectileSpawner : BaseTrap
+    {
         [SerializeField] private BasicProjectile projectile;
         [SerializeField] private Transform[] spawnPoints;
         [SerializeField] private float initialFireDelay = 0.5f;
@@ -11,24 +13,31 @@ namespace com.lordelix.TIAD {
 
         private Coroutine fireCycle;
 
-        protected override void TrapGameStart() {
+        protected override void TrapGameStart()
+        {
             base.TrapGameStart();
-            if (this.isServer()) {
+            if (this.isServer())
+            {
                 fireCycle = StartCoroutine(FireCycle());
             }
         }
 
-        protected override void TrapReset() {
+        protected override void TrapReset()
+        {
             base.TrapReset();
-            if (fireCycle != null) {
+            if (fireCycle != null)
+            {
                 StopCoroutine(fireCycle);
             }
         }
 
-        private IEnumerator FireCycle() {
+        private IEnumerator FireCycle()
+        {
             yield return new WaitForSeconds(initialFireDelay);
-            while (true) {
-                foreach (Transform spawnPoint in spawnPoints) {
+            while (true)
+            {
+                foreach (Transform spawnPoint in spawnPoints)
+                {
                     BasicProjectile shot = NetworkedPoolSystem.PoolInstantiate(projectile, spawnPoint.position, spawnPoint.rotation);
                     shot.AttachedTrap = photonView;
                     shot.Fire();

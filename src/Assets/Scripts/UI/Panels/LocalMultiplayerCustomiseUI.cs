@@ -1,11 +1,9 @@
 // One local-multiplayer slot in the lobby: the player on that local profile; RemovePlayer takes them out of the game.
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace com.lordelix.TIAD.UI {
     public class LocalMultiplayerCustomiseUI : MonoBehaviour {
         [SerializeField] private int profileIndex;
-        [SerializeField] private Text nameText;
 
         private GameObject Player {
             get {
@@ -16,11 +14,6 @@ namespace com.lordelix.TIAD.UI {
                 }
                 return null;
             }
-        }
-
-        void Update() {
-            GameObject player = Player;
-            nameText.text = player != null ? player.name : "";
         }
 
         public void RemovePlayer() {

@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
-namespace com.lordelix.TIAD.UI {
-    public class TrapTutorialPanel : MonoBehaviour {
+namespace com.lordelix.TIAD.UI
+{
+    public class TrapTutorialPanel : MonoBehaviour
+    {
         [SerializeField] private Text trapName;
         [SerializeField] private Image helpImage;
         [SerializeField] private Text helpText;
@@ -15,11 +17,13 @@ namespace com.lordelix.TIAD.UI {
 
         private HashSet<TrapDefines.TrapType> placedTraps = new HashSet<TrapDefines.TrapType>();
 
-        public void RecordPlacedTrap(TrapDefines.TrapType type) {
+        public void RecordPlacedTrap(TrapDefines.TrapType type)
+        {
             placedTraps.Add(type);
         }
 
-        public void Show(TrapData trap) {
+        public void Show(TrapData trap)
+        {
             TrapDefines defines = TrapDefines.GetDefines();
             trapName.text = LocalisationManager.GetLocalisedString(trap.TrapName);
             helpImage.sprite = trap.HelpImage;
@@ -31,7 +35,8 @@ namespace com.lordelix.TIAD.UI {
             gameObject.SetActive(!placedTraps.Contains(trap.type));
         }
 
-        public void Hide() {
+        public void Hide()
+        {
             gameObject.SetActive(false);
         }
     }

@@ -1,13 +1,18 @@
-// The game's input layer: actions read from the keys of Config.User.Keys and the active pad, a player's action set, the pointer.
 using System;
 using System.Collections.Generic;
 using InControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-namespace com.lordelix.TIAD {
-    public static class GameInput {
-        public enum ButtonAction {
+namespace com.lordelix.TIAD
+{
+    /// <summary>
+    /// The game's input layer: actions read from the keys of Config.User.Keys and the active pad, a player's action set, the pointer.
+    /// </summary>
+    public static class GameInput
+    {
+        public enum ButtonAction
+        {
             None,
             MoveForward,
             MoveBackward,
@@ -27,8 +32,11 @@ namespace com.lordelix.TIAD {
             RotateTrapCounter
         }
 
-        // The pad control of each action (sticks are read apart).
-        public static readonly Dictionary<ButtonAction, InputControlType> PadControls = new Dictionary<ButtonAction, InputControlType> {
+        /// <summary>
+        /// The pad control of each action (sticks are read apart).
+        /// </summary>
+        public static readonly Dictionary<ButtonAction, InputControlType> PadControls = new Dictionary<ButtonAction, InputControlType>
+        {
             { ButtonAction.MoveForward, InputControlType.DPadUp },
             { ButtonAction.MoveBackward, InputControlType.DPadDown },
             { ButtonAction.MoveLeft, InputControlType.DPadLeft },
@@ -48,10 +56,13 @@ namespace com.lordelix.TIAD {
 
         public static event Action<bool> OnInputDeviceChanged;
 
-        public static bool UsingPad {
+        public static bool UsingPad
+        {
             get { return usingPad; }
-            set {
-                if (value != usingPad) {
+            set
+            {
+                if (value != usingPad)
+                {
                     usingPad = value;
                     if (OnInputDeviceChanged != null) OnInputDeviceChanged(value);
                 }
@@ -64,9 +75,11 @@ namespace com.lordelix.TIAD {
 
         public static void DisableInput() { ControlsActive = false; }
 
-        public static KeyCode[] GetKeys(ButtonAction action) {
+        public static KeyCode[] GetKeys(ButtonAction action)
+        {
             KeyConfig keys = Config.User.Keys;
-            switch (action) {
+            switch (action)
+            {
                 case ButtonAction.MoveForward: return new[] { keys.ForwardKey, keys.ForwardKeyAlt };
                 case ButtonAction.MoveBackward: return new[] { keys.BackwardKey, keys.BackwardKeyAlt };
                 case ButtonAction.MoveLeft: return new[] { keys.LeftKey, keys.LeftKeyAlt };
@@ -84,9 +97,11 @@ namespace com.lordelix.TIAD {
             }
         }
 
-        static bool Read(ButtonAction action, bool down) {
+        static bool Read(ButtonAction action, bool down)
+        {
             if (!ControlsActive) return false;
-            foreach (KeyCode key in GetKeys(action)) {
+            foreach (KeyCode key in GetKeys(action))
+            {
                 if (down ? Input.GetKeyDown(key) : Input.GetKey(key)) return true;
             }
             InputControlType type;
@@ -99,42 +114,51 @@ namespace com.lordelix.TIAD {
 
         public static bool GetButtonActionDown(ButtonAction action) { return Read(action, true); }
 
-        public static bool GetInControlAction(ButtonAction action, PlayerInputActions actions) {
+        public static bool GetInControlAction(ButtonAction action, PlayerInputActions actions)
+        {
             PlayerAction playerAction;
             return ControlsActive && actions.Actions.TryGetValue(action, out playerAction) && playerAction.IsPressed;
         }
 
-        public static bool GetInControlActionDown(ButtonAction action, PlayerInputActions actions) {
+        public static bool GetInControlActionDown(ButtonAction action, PlayerInputActions actions)
+        {
             PlayerAction playerAction;
             return ControlsActive && actions.Actions.TryGetValue(action, out playerAction) && playerAction.WasPressed;
         }
 
-        public static Vector2 GetLeftStickRawVector(PlayerInputActions actions = null) {
+        public static Vector2 GetLeftStickRawVector(PlayerInputActions actions = null)
+        {
             if (!ControlsActive) return Vector2.zero;
             return actions != null ? actions.LeftStick.Value : InputManager.ActiveDevice.LeftStick.Value;
         }
 
-        public static Vector2 GetRightStickRawVector() {
+        public static Vector2 GetRightStickRawVector()
+        {
             return ControlsActive ? InputManager.ActiveDevice.RightStick.Value : Vector2.zero;
         }
 
-        public static Vector2 GetDPadVector(PlayerInputActions actions = null) {
+        public static Vector2 GetDPadVector(PlayerInputActions actions = null)
+        {
             if (!ControlsActive) return Vector2.zero;
             return actions != null ? actions.DPad.Value : InputManager.ActiveDevice.DPad.Value;
         }
 
-        // Pointer 0 is the mouse (the stand-in has no touches); mouseButton picks its button.
+        /// <summary>
+        /// Pointer 0 is the mouse (the stand-in has no touches); mouseButton picks its button.
+        /// </summary>
         public static Vector3 GetPointerPosition(int pointer) { return Input.mousePosition; }
 
         public static bool GetPointerDown(int pointer, int mouseButton = 0) { return Input.GetMouseButtonDown(mouseButton); }
 
         public static bool GetPointerUp(int pointer, int mouseButton = 0) { return Input.GetMouseButtonUp(mouseButton); }
 
-        public static bool IsPointerOverUI(int pointer) {
+        public static bool IsPointerOverUI(int pointer)
+        {
             return EventSystem.current != null && EventSystem.current.IsPointerOverGameObject();
         }
 
-        public static bool MenuWasPressed() {
+        public static bool MenuWasPressed()
+        {
             return Input.GetKeyDown(KeyCode.Escape) || InputManager.ActiveDevice.Command.WasPressed;
         }
     }

@@ -1,19 +1,22 @@
-// The game's mobile touch controls (used only when Application.isMobilePlatform; the stand-in has no touches).
-namespace com.lordelix.TIAD {
-    public static class TouchDirectionalInput {
-        public static bool Enabled { get; private set; }
+namespace com.lordelix.TIAD
+{
+    /// <summary>
+    /// The game's mobile touch controls (used only when Application.isMobilePlatform; the stand-in has no touches).
+    /// </summary>
+    public static class TouchDirectionalInput
+    {
+        public static void SetEnabled(bool enabled) { }
 
-        public static void SetEnabled(bool enabled) { Enabled = enabled; }
-
-        // Forgets a held touch direction; with no touches there is none to forget.
+        /// <summary>
+        /// Forgets a held touch direction; with no touches there is none to forget.
+        /// </summary>
         public static void ResetTouch() { }
     }
 
-    public static class MobileControlsPanel {
-        public static bool Showing { get; private set; }
+    public static class MobileControlsPanel
+    {
+        public static void Show() { }
 
-        public static void Show() { Showing = true; }
-
-        public static void Hide() { Showing = false; }
+        public static void Hide() { }
     }
 }

@@ -1,7 +1,9 @@
 // Marks the hint object on a trap's placement ghost: disabled on hidden ghosts, removed when the trap is placed.
 using UnityEngine;
 
-namespace com.lordelix.TIAD {
-    public class TutorialMarker : MonoBehaviour {
+namespace com.lordelix.TIAD
+{
+    public class TutorialMarker : MonoBehaviour
+    {
     }
 }
