@@ -35,7 +35,7 @@ namespace Tests {
                 new[] { "#######", "#G.C..#", "#..,T.#", "#S....#", "#######" }, Trap(TrapType.Saw, 2, 2), Trap(TrapType.Coin, 5, 1));
             string output = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 4.5", "screen", "quit");
 
-            Assert.True(output.IndexOf("State: LevelGeneration") < output.IndexOf("State: Build"));
+            Assert.Matches("(?s)State: LevelGeneration.*State: Build", output);
             Assert.Contains("text LevelName: Snowfield", output);
             Assert.Contains("text LevelAuthor: by Tester", output);
             Assert.Contains("  #######\n  #G.C..#\n  #.*,T.#\n  #1...*#\n  +######\n", output);

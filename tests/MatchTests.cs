@@ -43,25 +43,6 @@ namespace Tests {
             Assert.Contains("text CountdownText: Go!", After(countdown, "State: CharacterGame"));
         }
 
-        // J24: the build timer counts down and hides in the countdown; one row per player, ticked when ready or
-        // finished, crossed when dead.
-        [Fact]
-        public void HudShowsTimerAndPlayerRows() {
-            string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2", HostRun.Commands("wait 6", "screen", Ready, "screen",
-                "pad 1 Action1", "wait 0.5", "screen", "wait 2", "key G 3", PadToGoal, "screen", "quit"));
-            string[] screens = HostRun.Screens(output);
-            Assert.Contains("text TimeLeft: 37", screens[0]);
-            Assert.Contains("text PlayerName: Guest 1", screens[0]);
-            Assert.Contains("text PlayerName: Guest 2", screens[0]);
-            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✓", screens[1]);
-            Assert.DoesNotContain("TimeLeft", screens[2]);
-            Assert.Contains("text TimeLeft: 39", screens[3]);
-            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✗", screens[3]);
-            Assert.Contains("text PlayerName: Guest 2\ntext PlayerIcon: ✓", screens[3]);
-            Assert.Contains("player 1 Guest 1 at (2,1) dead", screens[3]);
-            Assert.Contains("player 2 Guest 2 at (6,6) finished", screens[3]);
-        }
-
         // J24: a row's coin icons show the coins picked up this round, its score pips the points scored.
         [Fact]
         public void PlayerRowShowsCoinsAndScorePips() {
@@ -86,8 +67,9 @@ namespace Tests {
             Assert.Contains("player 2 Guest 2 at (6,6) finished score 0", scores);
         }
 
-        // J10: the scoreboard goes from the score before the round to the score after; the replay button hides and
-        // shows it; Continue starts the next round's build.
+        // J10: the replay plays the round again (the player back on the spawn, then up the goal's column); the scoreboard
+        // goes from the score before the round to the score after; the replay button hides and shows it; Continue
+        // starts the next round's build.
         [Fact]
         public void ReplayScoreboardThenNextRound() {
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir(),
@@ -95,7 +77,9 @@ namespace Tests {
                     "click ShowReplay", "click Continue", "wait 1", "quit"));
             string[] screens = HostRun.Screens(After(output, "State: ReplayGame"));
             Assert.Contains("text ScoreRow(Clone): Player  0/5\n", screens[0]);
+            Assert.Contains("player 1 Player at (2,1) finished", screens[0]);
             Assert.Contains("text ScoreRow(Clone): Player  1/5  survived  coins 0  bonus 0/3  +1", screens[1]);
+            Assert.Contains("player 1 Player at (1,5) finished", screens[1]);
             Assert.Contains("text ContinueLabel: Continue", screens[1]);
             Assert.DoesNotContain("ScoreRow", screens[2]);
             string next = After(output, "> click Continue");
@@ -116,11 +100,14 @@ namespace Tests {
             Assert.Contains("Scene loaded: Lobby", end);
         }
 
-        // J11: past the round limit with nobody scoring, everyone loses.
+        // J9 and J11: a round nobody finishes counts as failed and, at the failure limit (1 here), a new level is made;
+        // past the round limit (2) with nobody scoring, everyone loses.
         [Fact]
-        public void RoundLimitWithNoScoresEveryoneLoses() {
-            string output = HostRun.Play("--user-dir " + HostRun.UserDir("<RoundLimit>1</RoundLimit>"),
-                HostRun.Commands("wait 6", Ready, "wait 2.5", "key G 3", "wait 9", "screen", "quit"));
+        public void FailedRoundBringsANewLevelAndRoundLimitWithNoScoresEveryoneLoses() {
+            string output = HostRun.Play("--user-dir " + HostRun.UserDir("<RoundLimit>2</RoundLimit><FailureLimit>1</FailureLimit>"),
+                HostRun.Commands("wait 6", Ready, "wait 2.5", "key G 3", "wait 3", "screen", "wait 11", Ready, "wait 2.5", "key G 3", "wait 9", "screen", "quit"));
+            Assert.Contains("text FailText: Failed rounds: 1/1", HostRun.Screens(output)[0]);
+            Assert.Matches("(?s)State: ReplayGame.*State: LevelGeneration.*State: EndGameState", output);
             Assert.Contains("text EndGameText: EVERYONE LOSES", After(output, "State: EndGameState"));
         }
     }

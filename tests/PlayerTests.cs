@@ -37,21 +37,29 @@ namespace Tests {
         static float Parse(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
         // J2: online (one machine) PlayerSpawner makes the user's one avatar; in local play one avatar per device with
-        // the Guest profiles. Then the match leaves WaitingForPlayers, builds the level and puts them on its spawns.
+        // the local profiles. Then the match leaves WaitingForPlayers, builds the level and puts them on its spawns.
+        // J17: each profile's name, hat and colours dress its avatar, which saves User.xml (the save after local play
+        // is chosen, the only one to write LocalPlay true).
         [Fact]
-        public void JoiningGivesOneAvatarPerPlayer() {
+        public void JoiningGivesOneAvatarPerPlayerDressedByItsProfile() {
             string dir = HostRun.NewUserDir();
             string level = Trio(dir);
             string online = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 4", "screen", "quit");
+            File.WriteAllText(Path.Combine(dir, "User.xml"), "<UserConfig><ConfigVersion>2</ConfigVersion><LocalPlayers><Players>" +
+                "<PlayerConfig><PlayerName>Alice</PlayerName><HatTypeIndex>2</HatTypeIndex><BodyColourIndex>5</BodyColourIndex>" +
+                "<LegColourIndex>1</LegColourIndex><SkinColourIndex>3</SkinColourIndex></PlayerConfig>" +
+                "<PlayerConfig><PlayerName>Bob</PlayerName><HatTypeIndex>1</HatTypeIndex><BodyColourIndex>7</BodyColourIndex></PlayerConfig>" +
+                "</Players></LocalPlayers></UserConfig>");
             string local = HostRun.Play("--user-dir " + dir + " --level " + level + " --players 2", "wait 4", "screen", "quit");
 
             Assert.Matches("(?s)State: LevelGeneration.*State: Build", online);
             Assert.Matches(@"player 1 Player at \(\d,1\) alive", online);
             Assert.DoesNotContain("player 2", online);
             Assert.Matches("(?s)State: LevelGeneration.*State: Build", local);
-            Assert.Matches(@"Guest 1 at \(\d,1\) alive", local);
-            Assert.Matches(@"Guest 2 at \(\d,1\) alive", local);
+            Assert.Matches(@"player 1 Alice at \(\d,1\) alive score 0 coins 0 hat 2 body 5 legs 1 skin 3", local);
+            Assert.Matches(@"player 2 Bob at \(\d,1\) alive score 0 coins 0 hat 1 body 7 legs 0 skin 0", local);
             Assert.DoesNotContain("player 3", local);
+            Assert.Contains("<LocalPlay>true</LocalPlay>", File.ReadAllText(Path.Combine(dir, "User.xml")));
         }
 
         // J6 and J18 online: one tile per press, holding repeats, a press in the hop's last 0.1 s still counts,
@@ -76,26 +84,34 @@ namespace Tests {
 
         // J6 and J18 in local play: the keys move player 1 only and pad 1 player 2 only; reaching the goal finishes,
         // holding the give-up key kills, and when the time runs out on whoever is left the round ends. One camera
-        // frames all the players.
+        // frames all the players. J24: the build timer shows and hides in the countdown; one row per player, ticked
+        // when ready or finished, crossed when dead; the run's timer counts down.
         [Fact]
         public void EachDeviceMovesItsOwnAvatarToTheGoalOrGivesUp() {
             string dir = HostRun.NewUserDir();
             string[] s = Screens(HostRun.Play("--user-dir " + dir + " --level " + Trio(dir) + " --players 3",
-                "wait 5", "key R", "pad 1 Action1", "pad 2 Action1", "wait 5", "screen",
+                "wait 5", "screen", "key R", "screen", "pad 1 Action1", "pad 2 Action1", "wait 0.5", "screen", "wait 4.5", "screen",
                 "key W", "wait 0.5", "screen",
                 "pad 1 DPadUp", "wait 0.5", "screen",
                 "pad 1 DPadUp 0.5", "wait 0.5", "key G 1", "wait 0.5", "screen", "wait 45", "quit"));
 
-            Assert.Equal(3f, Camera(s[1], "LocalPlayCamera")[0], 1);
-            for (int i = 1; i <= 3; i++) Assert.EndsWith(",1 alive", At(s[1], "Guest " + i));
-            Assert.EndsWith(",2 alive", At(s[2], "Guest 1"));
-            Assert.EndsWith(",1 alive", At(s[2], "Guest 2"));
-            Assert.EndsWith(",2 alive", At(s[3], "Guest 2"));
-            Assert.EndsWith(",2 alive", At(s[3], "Guest 1"));
-            Assert.EndsWith(",2 dead", At(s[4], "Guest 1"));
-            Assert.EndsWith("finished", At(s[4], "Guest 2"));
-            Assert.EndsWith(",1 alive", At(s[4], "Guest 3"));
-            Assert.Matches("(?s)> wait 45.*State: ReplayGame", s[4]);
+            Assert.Contains("text TimeLeft: 38", s[1]);
+            for (int i = 1; i <= 3; i++) Assert.Contains("text PlayerName: Guest " + i, s[1]);
+            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✓", s[2]);
+            Assert.DoesNotContain("TimeLeft", s[3]);
+            Assert.Equal(3f, Camera(s[4], "LocalPlayCamera")[0], 1);
+            for (int i = 1; i <= 3; i++) Assert.EndsWith(",1 alive", At(s[4], "Guest " + i));
+            Assert.EndsWith(",2 alive", At(s[5], "Guest 1"));
+            Assert.EndsWith(",1 alive", At(s[5], "Guest 2"));
+            Assert.EndsWith(",2 alive", At(s[6], "Guest 2"));
+            Assert.EndsWith(",2 alive", At(s[6], "Guest 1"));
+            Assert.EndsWith(",2 dead", At(s[7], "Guest 1"));
+            Assert.EndsWith("finished", At(s[7], "Guest 2"));
+            Assert.EndsWith(",1 alive", At(s[7], "Guest 3"));
+            Assert.Contains("text TimeLeft: 38\n", s[7]);
+            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✗", s[7]);
+            Assert.Contains("text PlayerName: Guest 2\ntext PlayerIcon: ✓", s[7]);
+            Assert.Matches("(?s)> wait 45.*State: ReplayGame", s[7]);
         }
     }
 }
