@@ -178,9 +178,7 @@ namespace UnityEngine {
 
         static void EndRun() {
             ForEachRunning("OnApplicationQuit");
-            foreach (GameObject go in objects.ToArray()) {
-                if (!go.isAsset && !go.destroyed && go.transform.parentTransform == null) DestroyNow(go);
-            }
+            DestroyScene();
         }
 
         public static void Run(float seconds) {
@@ -370,7 +368,7 @@ namespace UnityEngine {
             if (detach) c.owner.components.Remove(c);
         }
 
-        // Scene change: everything but assets.
+        // Scene change or quit: every scene object (assets stay).
         internal static void DestroyScene() {
             foreach (GameObject go in objects.ToArray()) {
                 if (!go.isAsset && !go.destroyed && go.transform.parentTransform == null) DestroyNow(go);
