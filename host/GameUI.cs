@@ -135,7 +135,7 @@ namespace Host {
                 "text", Build.Text(button.transform, "TrapName"), "numberText", Build.Text(button.transform, "TrapNumber"));
             Build.Add<ScrollRect>(scroll, "content", buttons.GetComponent<RectTransform>(),
                 "horizontalScrollbar", Panel("Scrollbar", scroll.transform).AddComponent<Scrollbar>());
-            Text help = Build.Text(Panel("ControlHints", traps.transform).transform, "ControlHintsText", "Bumpers: choose a trap");
+            Text help = Build.Text(Panel("ControlHints", traps.transform).transform, "ControlHintsText", "Bumpers: choose a trap, Action3: place it, Triggers: turn it");
             Text playerName = Build.Text(traps.transform, "HandPlayerName");
             Color[] colours = { new Color(0.9f, 0.3f, 0.3f), new Color(0.3f, 0.6f, 0.9f), new Color(0.4f, 0.8f, 0.4f) };
             Build.Add<TrapSelection>(traps, "parent", buttons.GetComponent<RectTransform>(), "buttonTemplate", button.GetComponent<TrapButton>(),
