@@ -29,7 +29,7 @@ namespace Host {
             InputField name = Build.Field(bar, "NewName"), rows = Build.Field(bar, "Rows"), cols = Build.Field(bar, "Cols");
             Build.Button(bar, "Save", () => LevelGeneration.Instance.SaveLevelToDisk(), "Save");
             Build.Button(bar, "Rename", () => LevelGeneration.Instance.RenameLevel(name.text), "Rename");
-            Build.Button(bar, "Resize", () => LevelGeneration.Instance.ResizeLevel(int.Parse(rows.text), int.Parse(cols.text)), "Resize");
+            Build.Button(bar, "Resize", () => { int r, c; if (int.TryParse(rows.text, out r) && int.TryParse(cols.text, out c)) LevelGeneration.Instance.ResizeLevel(r, c); }, "Resize");
             Build.Button(bar, "Tileset", () => LevelGeneration.Instance.SetTileSet(LevelGeneration.Instance.CurrentTileset == LevelGeneration.TileSet.Normal
                 ? LevelGeneration.TileSet.Snow : LevelGeneration.TileSet.Normal), "Tileset");
             GameObject upload = UploadWindow(ui);

@@ -61,7 +61,8 @@ namespace Tests {
         }
 
         // J7 and J4 area checks: a floor trap is refused on a safe zone and a wall, placed on floor; a level jump pad
-        // throws the player two tiles on, into the saw, and the death is credited to the saw's owner.
+        // throws the player two tiles on, into the saw, and the death is credited to the saw's owner. A saw placed as
+        // the build opens leaves its tile free for the next saw, which replaces it.
         [Fact]
         public void FloorTrapGoesOnFloorAndJumpPadThrowsThePlayerIntoIt() {
             string dir = HostRun.UserDir(HostRun.OnlyTrap(TrapType.Saw));
@@ -75,6 +76,9 @@ namespace Tests {
             Assert.Equal(2, screens[0].Split('\n').Count(l => l.StartsWith("trap ")));
             Assert.Contains("player 1 Player at (2,4) alive", screens[1]);
             Assert.Contains("text ScoreRow(Clone): Player  0/5  killed by Player (Saw)", screens[2]);
+
+            output = HostRun.Play("--user-dir " + dir + " --level " + level, "wait 3.1", "mouse 0 2 5", "wait 2", "mouse 0 2 5", "wait 0.5", "quit");
+            Assert.Equal(2, output.Split("TrapPlaced: Saw").Length - 1);
         }
 
         // J7: a magic bridge over water rises under the player, who crosses it to the goal.

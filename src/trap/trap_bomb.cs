@@ -418,20 +418,32 @@ namespace com.lordelix.TIAD
             }
 
             if (Time.timeSinceLevelLoad < 3.5f)
+            {
+                CompletedPlacementAnimation();
                 return;
+            }
 
             if (isLocalTrap && isChallengeMode && isEditing) // don't animate local traps in challenge editing
+            {
+                CompletedPlacementAnimation();
                 return;
+            }
 
             if (isLocalTrap && isBuildMode)
+            {
+                CompletedPlacementAnimation();
                 return;
+            }
 
             if (trapData.Hidden && !isLocalTrap)
             {
                 // wiggle animation to indicate that the other player has placed a trap
 
                 if (GameController.IsLocalMultiplayer)
+                {
+                    CompletedPlacementAnimation();
                     return; // don't show the animation at all in local multiplayer
+                }
 
 
                 var start = transform.position;

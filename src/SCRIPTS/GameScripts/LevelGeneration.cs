@@ -370,8 +370,8 @@ namespace com.lordelix.TIAD {
             LevelData resizedLevelData = new LevelData(originalLevel.LevelFilePath, resizedArray, originalLevel.TileSet);
             
             SetLevelDirty(true);
-            GenerateLevel(resizedLevelData, true);
             DestroyLevelInstant();
+            GenerateLevel(resizedLevelData, true);
 
             // Reposition traps
             int offsetTrapRowPosition = newRows - originalRowCount;

@@ -102,7 +102,8 @@ namespace com.lordelix.TIAD
 					if (!c.Dead && LineofSightCheck(c.transform))
 					{
 						shouldTrigger = true;
-						break;
+						if (!hasAnyoneOnCooldwon)
+							break;
 					}
 				}
 

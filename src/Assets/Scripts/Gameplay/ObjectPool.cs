@@ -41,7 +41,7 @@ namespace com.lordelix.TIAD
       currentIndex %= objects.Count;
 
       int deadEnd = 0;
-      while(returnObject == null || (returnObject.activeSelf && deadEnd < objects.Count))
+      while((returnObject == null || returnObject.activeSelf) && deadEnd < objects.Count)
       {
         returnObject = objects[currentIndex];
 

@@ -653,6 +653,7 @@ namespace com.lordelix.TIAD
 			GameObject fakeBuildObject = new GameObject("Fake Build Object");
 			fakeBuildObject.tag = Tags.BuildObject;
 			fakeBuildObject.transform.position = previousPosition;
+			Destroy(fakeBuildObject, 0.8f);
 			trapSelectionUI.SetTrapsLite(traps, playerTrapPlacement);
 			trapSelectionUI.EnableTrapButtonsLite(false);
 			yield return new WaitForSeconds(0.8f);
@@ -662,7 +663,6 @@ namespace com.lordelix.TIAD
 				trapSelectionUI.EnableTrapButtons(false);
 				this.DeselectTrap();
 			}
-			Destroy(fakeBuildObject);
 		}
 
 		// returns true if placed last trap, or there are traps left to be used
@@ -724,6 +724,7 @@ namespace com.lordelix.TIAD
 		public void ResetTrapsChallengeMode() 
 		{
 			StopAllCoroutines();
+			this.StopVibration();
 		}
 
 	}

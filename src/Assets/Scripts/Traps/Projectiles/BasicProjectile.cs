@@ -27,7 +27,7 @@ namespace com.lordelix.TIAD
         {
             if (stream.isWriting)
             {
-                stream.SendNext(AttachedTrap.viewID);
+                stream.SendNext(AttachedTrap != null ? AttachedTrap.viewID : 0);
             }
             else
             {

@@ -54,7 +54,7 @@ namespace com.lordelix.TIAD
             else
             {
                 //if we hit a wall we freeze, otherwise let it drop
-                if(!hitObject.layer.Equals(LayerMask.NameToLayer(Layers.Wall)))
+                if(hitObject == null || !hitObject.layer.Equals(LayerMask.NameToLayer(Layers.Wall)))
                 {
                     localRigidbody.isKinematic = false;
                     localRigidbody.useGravity = true;

@@ -54,6 +54,7 @@ namespace com.lordelix.TIAD
             base.TrapReset();
 
             StopAllCoroutines();
+            floorTransform.DOKill();
 
             floorTransform.localPosition = new Vector3(0, -0.4f, 0);
             floorTransform.localScale = new Vector3(1.0f, 1.0f, 1.0f);

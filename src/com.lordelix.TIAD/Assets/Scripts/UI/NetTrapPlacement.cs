@@ -144,7 +144,7 @@ namespace com.lordelix.TIAD
             buildObject.CheckValidity();
             
             //server and locations are good
-            if(buildObject.IsValidPosition() && TrapPlacementModel.IsLocationValid(position))
+            if(buildObject.IsValidPosition() && TrapPlacementModel.IsLocationValid(position) && (trapsToPlace.Contains((int)type) || GameController.IsInLevelEditState))
             {
                 if(GameController.IsInLevelEditState)
                 {
