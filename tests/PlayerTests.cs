@@ -39,7 +39,7 @@ namespace Tests {
         // J2: online (one machine) PlayerSpawner makes the user's one avatar; in local play one avatar per device with
         // the local profiles. Then the match leaves WaitingForPlayers, builds the level and puts them on its spawns.
         // J17: each profile's name, hat and colours dress its avatar, which saves User.xml (the save after local play
-        // is chosen, the only one to write LocalPlay true).
+        // is chosen, the only one to write LocalPlay true); a name made unique is saved to its profile.
         [Fact]
         public void JoiningGivesOneAvatarPerPlayerDressedByItsProfile() {
             string dir = HostRun.NewUserDir();
@@ -60,6 +60,14 @@ namespace Tests {
             Assert.Matches(@"player 2 Bob at \(\d,1\) alive score 0 coins 0 hat 1 body 7 legs 0 skin 0", local);
             Assert.DoesNotContain("player 3", local);
             Assert.Contains("<LocalPlay>true</LocalPlay>", File.ReadAllText(Path.Combine(dir, "User.xml")));
+
+            // Two profiles of one name: the second avatar is renamed apart, and its profile saves the new name.
+            File.WriteAllText(Path.Combine(dir, "User.xml"), "<UserConfig><ConfigVersion>2</ConfigVersion><LocalPlayers><Players>" +
+                "<PlayerConfig><PlayerName>Alice</PlayerName></PlayerConfig><PlayerConfig><PlayerName>Alice</PlayerName></PlayerConfig>" +
+                "</Players></LocalPlayers></UserConfig>");
+            Match twin = Regex.Match(HostRun.Play("--user-dir " + dir + " --level " + level + " --players 2", "wait 4", "screen", "quit"), @"player 2 (Alice-.) at");
+            Assert.True(twin.Success, "second Alice not renamed");
+            Assert.Contains("<PlayerName>" + twin.Groups[1].Value + "</PlayerName>", File.ReadAllText(Path.Combine(dir, "User.xml")));
         }
 
         // J6 and J18 online: one tile per press, holding repeats, a press in the hop's last 0.1 s still counts,

@@ -78,6 +78,7 @@ namespace com.lordelix.TIAD
             if (result != EResult.k_EResultOK) 
             {
                 this.uploadButton.enabled = true;
+                this.StopAllCoroutines();
                 this.loadingOverlay.SetActive(false);
 
                 switch (result) 
@@ -284,7 +285,7 @@ namespace com.lordelix.TIAD
             
             this.ClearError();
             this.previewImage.texture = screenshot;
-            this.levelNameLavel.text = "<color=ffffff>" + Path.GetFileNameWithoutExtension(LevelGeneration.CurrentLevelFilePath) + "</color>";
+            this.levelNameLavel.text = "<color=#ffffff>" + Path.GetFileNameWithoutExtension(LevelGeneration.CurrentLevelFilePath) + "</color>";
             this.loadingOverlay.SetActive(false);
             
             // Load data from xml if it exists
@@ -329,6 +330,7 @@ namespace com.lordelix.TIAD
         {
             SteamWorkshopUCG.Instance.OnItemCreated -= this.OnItemCreatedCallback;
             SteamWorkshopUCG.Instance.OnItemUpdated -= this.OnItemUpdatedCallback;    
+            Destroy(this.previewImage.texture);
 
             GameInput.EnableInput();
         }

@@ -173,7 +173,7 @@ namespace com.lordelix.TIAD
 					player.HatColourIndex = Random.Range(0, CustomisationOptions.Values.GetAccessoryColourCount());
 					player.HatDetailColourIndex = Random.Range(0, CustomisationOptions.Values.GetAccessoryColourCount());
                     player.SkinColourIndex = Random.Range(0, CustomisationOptions.Values.GetSkinColourCount());
-                    player.HatTypeIndex = Random.Range(0, HatDefines.GetDefines().GetHatCount());
+                    player.HatTypeIndex = Random.Range(0, HatDefines.GetDefines().GetHatCountWithAchievementHats());
 					Config.User.LocalPlayers.Players.Add(player);
 				}
 			}

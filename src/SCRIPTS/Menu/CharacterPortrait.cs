@@ -82,7 +82,7 @@ namespace com.lordelix.TIAD
 			Renderer[] array = hatRenderers;
 			foreach (Renderer renderer in array)
 			{
-				if (hat.hasDetailTexture)
+				if (hat != null && hat.hasDetailTexture)
 				{
 					if (renderer.materials.Length < 2)
 					{
@@ -160,7 +160,7 @@ namespace com.lordelix.TIAD
 
 		private IEnumerator KilledTrigger()
 		{
-			yield return 0.15f;
+			yield return new WaitForSeconds(0.15f);
 			eyeAnimator.SetTrigger("Killed");
 			torchMesh.DOScale(Vector3.zero, 0.2f);
 		}

@@ -84,6 +84,7 @@ namespace com.lordelix.TIAD.UI
 			{
 				Color color = lineRendering.color;
 				color.a = 1f;
+				DOTween.Kill(lineRendering);
 				lineRendering.rectTransform.gameObject.SetActive(true);
 				DOTween.To(() => lineRendering.color, delegate(Color x)
 				{
@@ -92,6 +93,7 @@ namespace com.lordelix.TIAD.UI
 			}
 			if (highlightImage != null)
 			{
+				highlightImage.DOKill();
 				highlightImage.gameObject.SetActive(true);
 				highlightImage.DOFade(1f, num);
 			}
@@ -107,7 +109,7 @@ namespace com.lordelix.TIAD.UI
 				DOTween.To(() => lineRendering.color, delegate(Color x)
 				{
 					lineRendering.color = x;
-				}, color, time).OnComplete(delegate
+				}, color, time).SetId(lineRendering).OnComplete(delegate
 				{
 					lineRendering.rectTransform.gameObject.SetActive(false);
 				});

@@ -83,7 +83,7 @@ namespace com.lordelix.TIAD
                 hatMesh.mesh = hd.hatMesh;
             }
             foreach (Renderer rend in hatRenderers) {
-                if (hd.hasDetailTexture) {
+                if (hd != null && hd.hasDetailTexture) {
                     if(rend.materials.Length < 2) {
                         Material[] newMat = new Material[2];
                         newMat [0] = rend.materials [0];
@@ -235,9 +235,6 @@ namespace com.lordelix.TIAD
                     newName = newName + "-" + (char)Random.Range (33, 122);
                 }
             }
-
-            this.playerName = newName;
-            this.InternalCustomise ();
 
             this.photonView.RPC("RpcRequestChangeName", PhotonTargets.All, newName);
         }

@@ -64,6 +64,7 @@ namespace com.lordelix.TIAD
 		{
 			currentVideoDeck = null;
 			gameObject.SetActive(true);
+			canvasGroup.DOKill();
 			canvasGroup.DOFade(1f, 1f);
 			PlayVideoData(videos[0]);
 		}

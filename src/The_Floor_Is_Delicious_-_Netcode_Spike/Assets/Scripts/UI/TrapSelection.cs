@@ -155,12 +155,12 @@ namespace com.lordelix.TIAD.UI
                 button.gameObject.SetActive(false);
             }
 
-            // ensure that any trap instance that was created via button is hidden
+            // ensure that any trap instance that was created via button is destroyed
             foreach (Transform child in parent)
             {
                 if (child.gameObject.activeSelf)
                 {
-                    child.gameObject.SetActive(false);
+                    Destroy(child.gameObject);
                 }
             }
 
@@ -371,7 +371,7 @@ namespace com.lordelix.TIAD.UI
                 StartCoroutine(DelayedUpdated());
             }
 
-            if (oldButtonCount < traps.Count && newTrapText != null)
+            if (oldButtonCount < traps.Count && newTrapText != null && gameObject.activeInHierarchy)
             {
                 StartCoroutine(ShowNewTrapsMessage(attachedPlayerTraps, traps.Count));
             }
@@ -385,7 +385,7 @@ namespace com.lordelix.TIAD.UI
             {
                 string localisedAddedTrapString = LocalisationManager.GetLocalisedString("trap_selection_traps_added");
 
-                localisedAddedTrapString = localisedAddedTrapString.Replace("<number>", "<color=ffffff> +" + attachedPlayerTraps.AddedTrapCount + " </color>");
+                localisedAddedTrapString = localisedAddedTrapString.Replace("<number>", "<color=#ffffff> +" + attachedPlayerTraps.AddedTrapCount + " </color>");
 
                 newTrapText.text = localisedAddedTrapString;
 

@@ -43,7 +43,7 @@ namespace com.lordelix.TIAD.UI
         {
             DG.Tweening.DOTween.Kill(rectTransform);
             gameObject.SetActive(true);
-            rectTransform.DOAnchorPos(showPos, moveTime);
+            LocalRectTransform.DOAnchorPos(showPos, moveTime);
 
             if(canvasGroup != null) { 
                 canvasGroup.interactable = true;
@@ -55,10 +55,10 @@ namespace com.lordelix.TIAD.UI
         {
             DG.Tweening.DOTween.Kill(rectTransform);
             if(instant) {
-                rectTransform.anchoredPosition = HidePos;
+                LocalRectTransform.anchoredPosition = HidePos;
                 gameObject.SetActive(false);
             } else {
-                rectTransform.DOAnchorPos(HidePos, moveTime).SetDelay(hideDelay).OnComplete(() =>
+                LocalRectTransform.DOAnchorPos(HidePos, moveTime).SetDelay(hideDelay).OnComplete(() =>
                 {
                     gameObject.SetActive(false);
                 });

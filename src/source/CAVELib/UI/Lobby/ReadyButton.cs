@@ -135,7 +135,7 @@ namespace com.lordelix.TIAD.UI
         {
             StopAllCoroutines();
             DOTween.Kill(popup);
-            popup.DOScaleY(0.0f, 1.0f).SetEase(Ease.InBounce);
+            if(popup != null) { popup.DOScaleY(0.0f, 1.0f).SetEase(Ease.InBounce); }
             DOTween.Kill(rectTransform);
             rectTransform.DOAnchorPos(HidePos, 0.5f).SetDelay(hideDelay).OnComplete(() =>
             {
@@ -146,7 +146,7 @@ namespace com.lordelix.TIAD.UI
         public void HideInstantly()
         {
             StopAllCoroutines();
-            popup.DOScaleY(0.0f, 0.25f).SetEase(Ease.InBounce);
+            if(popup != null) { popup.DOScaleY(0.0f, 0.25f).SetEase(Ease.InBounce); }
             rectTransform.DOAnchorPos(HidePos, 0.5f).OnComplete(() =>
             {
                 gameObject.SetActive(false);
@@ -210,7 +210,7 @@ namespace com.lordelix.TIAD.UI
                      }
                 }
             } else {
-                if(GameInput.GetButtonActionDown(GameInput.ButtonAction.Ready))
+                if(finishedButton.interactable && GameInput.GetButtonActionDown(GameInput.ButtonAction.Ready))
                 {
                     PressedFinishedButton(NetPlayer.GetLocalNetPlayer());
                 }
