@@ -237,6 +237,9 @@ namespace com.lordelix.TIAD
             }
 
             this.photonView.RPC("RpcRequestChangeName", PhotonTargets.All, newName);
+
+            this.playerName = newName;
+            this.InternalCustomise ();
         }
         #endregion
 
