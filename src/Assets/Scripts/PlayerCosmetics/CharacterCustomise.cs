@@ -83,7 +83,7 @@ namespace com.lordelix.TIAD
                 hatMesh.mesh = hd.hatMesh;
             }
             foreach (Renderer rend in hatRenderers) {
-                if (hd.hasDetailTexture) {
+                if (hd != null && hd.hasDetailTexture) {
                     if(rend.materials.Length < 2) {
                         Material[] newMat = new Material[2];
                         newMat [0] = rend.materials [0];
@@ -236,10 +236,10 @@ namespace com.lordelix.TIAD
                 }
             }
 
+            this.photonView.RPC("RpcRequestChangeName", PhotonTargets.All, newName);
+
             this.playerName = newName;
             this.InternalCustomise ();
-
-            this.photonView.RPC("RpcRequestChangeName", PhotonTargets.All, newName);
         }
         #endregion
 
