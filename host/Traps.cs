@@ -133,8 +133,9 @@ namespace Host {
             }, onWall, openAhead);
 
             Guards.Register(data[Type.SwordGuardSpawner], data[Type.SpearGuardSpawner], data[Type.AxeGuardSpawner]);
-            // TimedPlatform, WallSpikes, Acid and Puncher have no class in src/: they stay disabled.
-            foreach (TrapData d in data.Values) d.Enabled = d.Prefab != null && !d.IsNonUserTrap();
+            // TimedPlatform, WallSpikes, Acid and Puncher have no class in src/: they stay disabled. The guard spawners are enabled
+            // (the editor offers them for challenge levels); the build never deals them.
+            foreach (TrapData d in data.Values) d.Enabled = d.Prefab != null;
         }
 
         static void Hidden(TrapData d) {

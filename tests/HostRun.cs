@@ -35,10 +35,10 @@ namespace Tests {
             return dir;
         }
 
-        // Game settings that deal only the given trap.
-        public static string OnlyTrap(TrapType trap) {
+        // Game settings that deal only the given traps.
+        public static string OnlyTrap(params TrapType[] traps) {
             return "<TrapsConfiguration>" + string.Concat(Enum.GetValues(typeof(TrapType)).Cast<TrapType>()
-                .Select(t => "<TrapSetting>" + (t == trap ? "Normal" : "Off") + "</TrapSetting>")) + "</TrapsConfiguration>";
+                .Select(t => "<TrapSetting>" + (traps.Contains(t) ? "Normal" : "Off") + "</TrapSetting>")) + "</TrapsConfiguration>";
         }
 
         // A level shipped in StreamingAssets/Levels, by its name.

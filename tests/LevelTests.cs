@@ -90,6 +90,7 @@ namespace Tests {
         // J8: in the run a sword guard patrols its corridor (turning at its end) and a spear guard charges the player
         // it sees and kills on touch, credited to nobody; the next round puts both back on their tiles. J19: the one
         // death counts one in Statistics.xml (guards kill nobody before they are first put on their tiles).
+        // A spear guard whose charge has run its length kills nobody ahead of it; a sword guard walks its whole column.
         [Fact]
         public void GuardsPatrolChargeKillOnTouchAndComeBack() {
             string dir = HostRun.NewUserDir();
@@ -111,6 +112,15 @@ namespace Tests {
             Assert.Contains("guard SwordGuard at (4,3) alive", screens[3]);
             Assert.Contains("guard SpearGuard at (5,1) alive", screens[3]);
             Assert.Contains("<TotalDeaths>1</TotalDeaths>", File.ReadAllText(Path.Combine(dir, "Statistics.xml")));
+            string charge = Level(dir, "Charge", LevelGeneration.TileSet.Normal,
+                new[] { "#############", "###########.#", "###########.#", "###########.#", "####S.....#.#", "#.........#.#", "#############" },
+                Trap(TrapType.SpearGuardSpawner, 1, 1, 90f), Trap(TrapType.SwordGuardSpawner, 11, 5, 180f));
+            screens = HostRun.Screens(HostRun.Play("--user-dir " + dir + " --level " + charge, HostRun.Commands("wait 6", Ready, "wait 2.5",
+                "key S|wait 0.4|key W|wait 0.4", HostRun.Repeat("key D", 5, "0.4"), "wait 1.5", "screen", "key S", "wait 1", "screen", "quit")));
+            Assert.Contains("guard SpearGuard at (8,1) alive", screens[0]);
+            Assert.Contains("guard SwordGuard at (11,4) alive", screens[0]);
+            Assert.Contains("player 1 Player at (9,1) alive", screens[1]);
+            Assert.Contains("guard SwordGuard at (11,5) alive", screens[1]);
         }
     }
 }

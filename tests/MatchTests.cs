@@ -17,6 +17,7 @@ namespace Tests {
 
         // J4 in local play: each hand places and turns its ghost with its own player's controls (Z and Space for the
         // keyboard; a pad's LeftTrigger turns, Action3 places); each player's saw kills the other, credited to its owner.
+        // A guard spawner (a level's trap) is never dealt, even with its setting on.
         [Fact]
         public void EachHandPlacesAndTurnsWithItsOwnControls() {
             string output = HostRun.Play("--user-dir " + HostRun.UserDir(HostRun.OnlyTrap(TrapDefines.TrapType.Saw)) + " --players 2",
@@ -32,6 +33,8 @@ namespace Tests {
             Assert.Contains("trap Saw at (2,2) owner Guest 2", screens[1]);
             Assert.Contains("killed by Guest 2 (Saw)", screens[2]);
             Assert.Contains("killed by Guest 1 (Saw)", screens[2]);
+            string hand = HostRun.Play("--user-dir " + HostRun.UserDir(HostRun.OnlyTrap(TrapDefines.TrapType.SwordGuardSpawner, TrapDefines.TrapType.Shield)), "wait 6", "screen", "quit");
+            Assert.Contains("placing BuildShield", hand);
         }
 
         // J5: ready-up ends the build; "Get ready!" shows, then the run starts with "Go!".

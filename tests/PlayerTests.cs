@@ -64,7 +64,7 @@ namespace Tests {
 
         // J6 and J18 online: one tile per press, holding repeats, a press in the hop's last 0.1 s still counts,
         // stepping off the floor kills; in Build the free camera pans only to the level's bounds (2 past its
-        // last column), in the run it follows the avatar.
+        // last column), in the run it follows the avatar. Giving up in a jump pad's flight leaves the body there.
         [Fact]
         public void AvatarStepsTileByTileAndDiesOffTheFloorWithTheCameraFollowing() {
             string dir = HostRun.NewUserDir();
@@ -80,6 +80,10 @@ namespace Tests {
             Assert.Equal("2,4 alive", At(s[3], "Player"));
             Assert.InRange(Camera(s[3], "GameCamera")[2] - Camera(s[2], "GameCamera")[2], 1.8f, 2.2f);
             Assert.Equal("3,3 dead", At(s[4], "Player"));
+            string pad = LevelTests.Level(dir, "Pad", com.lordelix.TIAD.LevelGeneration.TileSet.Normal,
+                new[] { "#####", "#.G.#", "#...#", "#...#", "#...#", "#.S.#", "#####" }, LevelTests.Trap(TrapDefines.TrapType.Jump, 2, 2));
+            s = Screens(HostRun.Play("--user-dir " + dir + " --level " + pad, "wait 6", "key R", "wait 2.5", "key G 0.2", "key W+G", "key G 0.4", "screen", "quit"));
+            Assert.Equal("2,3 dead", At(s[1], "Player"));
         }
 
         // J6 and J18 in local play: the keys move player 1 only and pad 1 player 2 only; reaching the goal finishes,

@@ -183,7 +183,7 @@ namespace com.lordelix.TIAD
 
 		private bool IsPositionInBounds(Vector3 position)
 		{
-			if (position.x < 0 || position.z < 0 || position.x > gridWidth - 1 || position.z > gridHeight - 1)
+			if (position.x < boundaries.minX || position.z < boundaries.minY || position.x - boundaries.minX > gridWidth - 1 || position.z - boundaries.minY > gridHeight - 1)
 			{
 				return false;
 			}
@@ -193,8 +193,8 @@ namespace com.lordelix.TIAD
 
 		private Node GetNodeFromWorldPos(Vector3 position)
 		{
-			int x = Mathf.RoundToInt(position.x);
-			int y = Mathf.RoundToInt(position.z);
+			int x = Mathf.RoundToInt(position.x - boundaries.minX);
+			int y = Mathf.RoundToInt(position.z - boundaries.minY);
 
 			x = Mathf.Clamp(x, 0, gridWidth - 1);
 			y = Mathf.Clamp(y, 0, gridHeight - 1);

@@ -338,8 +338,7 @@ namespace com.lordelix.TIAD
 				{
 					ExecuteEvents.Execute<IScoreHandler>(player, null, (x, y) => x.GiveAward(PlayerScore.TrapAwards.TripleKill));
 				}
-
-				if (killCount >= 2)
+				else if (killCount >= 2)
 				{
 					ExecuteEvents.Execute<IScoreHandler>(player, null, (x, y) => x.GiveAward(PlayerScore.TrapAwards.DoubleKill));
 				}
@@ -443,6 +442,7 @@ namespace com.lordelix.TIAD
 		{
 			finishedPlayers.Remove(player);
 			deadPlayers.Remove(player);
+			deadPlayerGoalDistance.Remove(player);
 
 			if (PhotonNetwork.isMasterClient || PhotonNetwork.offlineMode)
 				StartCoroutine(DelayedCheck());

@@ -562,7 +562,7 @@ namespace com.lordelix.TIAD {
                             !TrapDefines.NonUserTraps.Contains(trap)) {
                             currentCount++;
                         }
-                    } else {
+                    } else if (!TrapDefines.NonUserTraps.Contains(trap)) {
                         currentCount += trapData.GetCurrentRating(player,
                                                                   chosenTraps);
                     }

@@ -71,7 +71,7 @@ namespace com.lordelix.TIAD
 
         public void OnSetInvincible(bool invincible)
         {
-            canKill = false;
+            canKill = !invincible;
         }
 
         public void OnRespawn()

@@ -67,7 +67,7 @@ namespace com.lordelix.TIAD
 
         protected CharacterMoveDirection GetDirectionFromRotation()
         {
-            float rotationY = transform.rotation.eulerAngles.y;
+            float rotationY = Mathf.Round(transform.rotation.eulerAngles.y / 90f) * 90f % 360f;
 
             if (rotationY >= 269 && rotationY <= 271)
             {
@@ -203,7 +203,12 @@ namespace com.lordelix.TIAD
 
         public void CharacterUnfreezeAnimation()
         {
-            DOVirtual.DelayedCall(0.5f, StartProcessingRoutine);
+            DOVirtual.DelayedCall(0.5f, StartProcessingRoutine).SetId(this);
+        }
+
+        void OnDisable()
+        {
+            DOTween.Kill(this);
         }
     }
 }

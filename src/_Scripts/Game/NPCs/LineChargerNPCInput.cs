@@ -100,6 +100,7 @@ namespace com.lordelix.TIAD
                 }
                 
                 currentState = State.Done;
+                killzone.SetActive(false);
                 spearTransform.DOLocalRotate(spearRaisedAngle, 0.3f).SetEase(Ease.OutBounce);
             }
 

@@ -7,6 +7,7 @@ namespace com.lordelix.TIAD
     public class AutoSpawn : Photon.PunBehaviour {
         // Use this for initialization
         IEnumerator Start () {
+            yield return new WaitUntil (() => GameController.Instance != null);
             if (this.isServer() && GameController.Instance.AutospawnPlayers) {
                 GameScripts.RespawnPlayer (this.gameObject, default(LevelGeneration.LevelBoundaries));
             }

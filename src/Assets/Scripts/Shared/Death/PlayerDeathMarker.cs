@@ -118,6 +118,7 @@ namespace com.lordelix.TIAD
             if (hasDied && enabled)
             {
                 isShowing = true;
+                deathMarkerTransform.DOKill();
                 deathMarkerTransform.localScale = new Vector3(0.75f, 0.75f, 0.75f);
                 deathMarker.gameObject.SetActive(true);
                 if (GameController.IsLocalMultiplayer)

@@ -510,7 +510,7 @@ namespace com.lordelix.TIAD
             midPoint.y += height;
             StopMovement();
             isMoving = true;
-            Sequence moveSequence = DOTween.Sequence();
+            moveSequence = DOTween.Sequence();
             moveSequence.Append(LocalRigidbody.DOMove(midPoint, time * 0.5f).SetEase(Ease.InQuad));
             moveSequence.Append(LocalRigidbody.DOMove(endPos, time * 0.5f).SetEase(Ease.OutQuad));
             moveSequence.Insert(0, LocalTransform.DOScaleY(startingScale.y * 0.5f, time * 0.2f).SetEase(Ease.InSine));
@@ -784,7 +784,7 @@ namespace com.lordelix.TIAD
 
         private CharacterMoveDirection GetDirectionFromRotation()
         {
-            var eulerAngleRotationY = LocalTransform.rotation.eulerAngles.y;
+            var eulerAngleRotationY = Mathf.Round(LocalTransform.rotation.eulerAngles.y / 90f) * 90f % 360f;
             if (eulerAngleRotationY >= 269 && eulerAngleRotationY <= 271)
             {
                 return CharacterMoveDirection.Left;
