@@ -17,15 +17,17 @@ namespace Tests {
         }
 
         // J16: Esc opens the pause menu and freezes time in local play; controller reassignment takes a pad's button
-        // for its slot; help opens and Esc closes it; Esc resumes; Back to lobby loads the lobby, whose menu has no
-        // lobby button; Exit leaves for the main menu. Without -exhibit the exhibit banner stays hidden.
+        // for its slot; the pad's DPad and Action1 open help and Esc closes it; Esc resumes; Back to lobby loads the lobby,
+        // whose menu has no lobby button, and the arrow keys pass over it to Exit, which leaves for the main menu.
+        // Without -exhibit the exhibit banner stays hidden.
         [Fact]
         public void PauseMenuFreezesLocalPlayReassignsPadsAndLeaves() {
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 3",
                 "wait 3", "key Escape", "wait 1", "screen", "wait 1", "screen",
                 "click Reassign", "pad 2 Action2", "screen", "pad 1 Action3", "wait 0.2", "screen",
-                "click Help", "screen", "key Escape", "screen", "key Escape", "wait 1", "screen",
-                "key Escape", "wait 1", "click Lobby", "wait 3", "key Escape", "wait 1", "screen", "click Exit", "wait 3", "quit");
+                "pad 1 DPadDown", "pad 1 DPadDown", "pad 1 Action1", "screen", "key Escape", "screen", "key Escape", "wait 1", "screen",
+                "key Escape", "wait 1", "click Lobby", "wait 3", "key Escape", "wait 1", "screen",
+                "key DownArrow", "key DownArrow", "key DownArrow", "key Return", "wait 3", "quit");
             Assert.DoesNotContain("Exception", output);
             string menu = Screen(output, 0);
             Assert.Contains("text ResumeLabel: Resume", menu);
