@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests {
     public class ChallengeTests {
-        // J13: a locked level is refused; the first level deals only its own trap, finishing it shows the results and
+        // A locked level is refused; the first level deals only its own trap, finishing it shows the results and
         // saves the stars and best time to User.xml, which unlocks the next level.
         [Fact]
         public void ChallengeLevelIsPlayedToItsResultsAndItsStarsUnlockTheNext() {

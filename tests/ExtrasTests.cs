@@ -16,7 +16,7 @@ namespace Tests {
             return parts[n + 1].Split("\n> ")[0];
         }
 
-        // J16: Esc opens the pause menu and freezes time in local play; controller reassignment takes a pad's button
+        // Esc opens the pause menu and freezes time in local play; controller reassignment takes a pad's button
         // for its slot; the pad's DPad and Action1 open help and Esc closes it; Esc resumes; Back to lobby loads the lobby,
         // whose menu has no lobby button, and the arrow keys pass over it to Exit, which leaves for the main menu.
         // Without -exhibit the exhibit banner stays hidden.
@@ -52,7 +52,7 @@ namespace Tests {
             Assert.Contains("Scene 'MainMenu' is not part of this program", output);
         }
 
-        // J20: with -exhibit a match left alone for 15 s returns to the lobby; left alone there, the attract videos
+        // With -exhibit a match left alone for 15 s returns to the lobby; left alone there, the attract videos
         // play one after another until a pad is touched; the banner shows only in exhibit mode.
         [Fact]
         public void ExhibitModeReturnsToLobbyAndPlaysAttractVideos() {
@@ -68,7 +68,7 @@ namespace Tests {
             Assert.DoesNotContain("VideoText", Screen(output, 3));
         }
 
-        // J21: F7 shows and hides the version line; Shift+F2 writes a double-size screenshot and a poster (4x) PNG under
+        // F7 shows and hides the version line; Shift+F2 writes a double-size screenshot and a poster (4x) PNG under
         // Screenshots/.
         [Fact]
         public void VersionLineTogglesAndScreenshotsAreWritten() {
@@ -89,7 +89,7 @@ namespace Tests {
             return ((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
         }
 
-        // J22: the pause menu's Quality button cycles the level (High, Ultra, Low); it is kept in User.xml and the next
+        // The pause menu's Quality button cycles the level (High, Ultra, Low); it is kept in User.xml and the next
         // scene starts with its effects: no sun light, the plain water material. Grass tiles grow Foliage's props above
         // Low, none at Low and none in the editor.
         [Fact]
@@ -110,7 +110,7 @@ namespace Tests {
             Assert.Contains("grass props 0", HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --scene Editor --level " + level, "wait 3", "screen", "quit"));
         }
 
-        // J25: presence follows the match (level, players); a typed chat line is shown as the player's message; the
+        // Presence follows the match (level, players); a typed chat line is shown as the player's message; the
         // editor's Save shows the level-saved system message.
         [Fact]
         public void ChatSystemMessagesAndPresence() {
@@ -125,7 +125,7 @@ namespace Tests {
             Assert.Contains("Chat: Level saved", editor);
             Assert.Contains("text ChatText: Level saved", Screen(editor, 0));
         }
-        // J23: the music follows the states (Building, none for the countdown, Game) and the old theme stops; the
+        // The music follows the states (Building, none for the countdown, Game) and the old theme stops; the
         // ready-up sound plays; a step plays the footstep; the lava, water and tree loops grow louder as the player
         // walks towards them (Frostbite: lava and water two rows up from the spawn).
         [Fact]
@@ -165,7 +165,7 @@ namespace Tests {
             return file;
         }
 
-        // J26: the bomb's explosion and the explosions of the traps it clears come from the pool; the player beside it
+        // The bomb's explosion and the explosions of the traps it clears come from the pool; the player beside it
         // is killed and dismembered (each limb thuds as it lands: RigidbodySound); at the round's end the pool is reset
         // and the replay's explosions reuse the same pooled objects, none made anew.
         [Fact]
@@ -182,7 +182,7 @@ namespace Tests {
             Assert.DoesNotContain("(x)", output);
         }
 
-        // J19: a local game of four counts its games, rounds and deaths and saves them to Statistics.xml; with Steam on,
+        // A local game of four counts its games, rounds and deaths and saves them to Statistics.xml; with Steam on,
         // playing with four local players unlocks the achievement through Steam's user stats; the next game adds to
         // the saved totals when the next game is left for the main menu.
         [Fact]

@@ -26,7 +26,7 @@ namespace Tests {
             return new LevelXML.Trap { Position = new Vector3(x, 0.5f, z), EulerRotation = new Vector3(0f, yaw, 0f), TrapType = type };
         }
 
-        // J3: the .lvl's tiles are built (Snow variants where the set has one, crates and trees on their secondary
+        // The .lvl's tiles are built (Snow variants where the set has one, crates and trees on their secondary
         // tile, the saw's tile taken by the saw), its traps spawned as the level's, its name and author shown; then Build.
         [Fact]
         public void LevelFileBuildsItsGridAndTrapsAndShowsItsName() {
@@ -44,7 +44,7 @@ namespace Tests {
             Assert.Contains("trap Coin at (5,1) owner GameController", output);
         }
 
-        // J4 area checks and J7: a wall trap goes only on a wall whose tile ahead is open; in the run its arrows kill
+        // A wall trap goes only on a wall whose tile ahead is open; in the run its arrows kill
         // whoever crosses their line, credited to the player who placed it.
         [Fact]
         public void WallTrapGoesOnAWallFacingOpenFloorAndItsArrowKills() {
@@ -60,7 +60,7 @@ namespace Tests {
             Assert.Contains("text ScoreRow(Clone): Player  0/5  killed by Player (Arrow Shooter)", screens[2]);
         }
 
-        // J7 and J4 area checks: a floor trap is refused on a safe zone and a wall, placed on floor; a level jump pad
+        // A floor trap is refused on a safe zone and a wall, placed on floor; a level jump pad
         // throws the player two tiles on, into the saw, and the death is credited to the saw's owner. A saw placed as
         // the build opens leaves its tile free for the next saw, which replaces it.
         [Fact]
@@ -81,7 +81,7 @@ namespace Tests {
             Assert.Equal(2, output.Split("TrapPlaced: Saw").Length - 1);
         }
 
-        // J7: a magic bridge over water rises under the player, who crosses it to the goal.
+        // A magic bridge over water rises under the player, who crosses it to the goal.
         [Fact]
         public void MagicBridgeCarriesThePlayerOverWater() {
             string dir = HostRun.NewUserDir();
@@ -91,8 +91,8 @@ namespace Tests {
             Assert.Contains("player 1 Player at (5,1) finished", output);
         }
 
-        // J8: in the run a sword guard patrols its corridor (turning at its end) and a spear guard charges the player
-        // it sees and kills on touch, credited to nobody; the next round puts both back on their tiles. J19: the one
+        // In the run a sword guard patrols its corridor (turning at its end) and a spear guard charges the player
+        // it sees and kills on touch, credited to nobody; the next round puts both back on their tiles. The one
         // death counts one in Statistics.xml (guards kill nobody before they are first put on their tiles).
         // A spear guard whose charge has run its length kills nobody ahead of it; a sword guard walks its whole column.
         [Fact]

@@ -15,7 +15,7 @@ namespace Tests {
             return output.Substring(i + marker.Length);
         }
 
-        // J4 in local play: each hand places and turns its ghost with its own player's controls (Z and Space for the
+        // In local play: each hand places and turns its ghost with its own player's controls (Z and Space for the
         // keyboard; a pad's LeftTrigger turns, Action3 places); each player's saw kills the other, credited to its owner.
         // A guard spawner (a level's trap) is never dealt, even with its setting on.
         [Fact]
@@ -37,7 +37,7 @@ namespace Tests {
             Assert.Contains("placing BuildShield", hand);
         }
 
-        // J5: ready-up ends the build; "Get ready!" shows, then the run starts with "Go!".
+        // Ready-up ends the build; "Get ready!" shows, then the run starts with "Go!".
         [Fact]
         public void CountdownSaysGetReadyThenGo() {
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir(), "wait 6", Ready, "wait 0.6", "screen", "wait 1.2", "screen", "quit");
@@ -46,7 +46,7 @@ namespace Tests {
             Assert.Contains("text CountdownText: Go!", After(countdown, "State: CharacterGame"));
         }
 
-        // J24: a row's coin icons show the coins picked up this round, its score pips the points scored.
+        // A row's coin icons show the coins picked up this round, its score pips the points scored.
         [Fact]
         public void PlayerRowShowsCoinsAndScorePips() {
             string dir = HostRun.NewUserDir();
@@ -58,7 +58,7 @@ namespace Tests {
             Assert.Contains("row Player: pips #---- coins 0", screens[1]);
         }
 
-        // J9: when every player finishes nobody scores; the first finisher gets the award and a bonus point.
+        // When every player finishes nobody scores; the first finisher gets the award and a bonus point.
         [Fact]
         public void AllFinishingScoresNobodyButAwardsTheFirst() {
             string output = HostRun.Play("--user-dir " + HostRun.NewUserDir() + " --players 2",
@@ -70,7 +70,7 @@ namespace Tests {
             Assert.Contains("player 2 Guest 2 at (6,6) finished score 0", scores);
         }
 
-        // J10: the replay plays the round again (the player back on the spawn, then up the goal's column); the scoreboard
+        // The replay plays the round again (the player back on the spawn, then up the goal's column); the scoreboard
         // goes from the score before the round to the score after; the replay button hides and shows it; Continue
         // starts the next round's build.
         [Fact]
@@ -90,7 +90,7 @@ namespace Tests {
             Assert.Contains("round 2/15", next);
         }
 
-        // J11: the score limit reached ends the match: the winner on the podium, winner text, stats, then the lobby.
+        // The score limit reached ends the match: the winner on the podium, winner text, stats, then the lobby.
         [Fact]
         public void ScoreLimitEndsMatchWithPodiumStatsAndLobby() {
             string output = HostRun.Play("--user-dir " + HostRun.UserDir("<ScoreLimit>1</ScoreLimit>"),
@@ -103,7 +103,7 @@ namespace Tests {
             Assert.Contains("Scene loaded: Lobby", end);
         }
 
-        // J9 and J11: a round nobody finishes counts as failed and, at the failure limit (1 here), a new level is made;
+        // A round nobody finishes counts as failed and, at the failure limit (1 here), a new level is made;
         // past the round limit (2) with nobody scoring, everyone loses.
         [Fact]
         public void FailedRoundBringsANewLevelAndRoundLimitWithNoScoresEveryoneLoses() {

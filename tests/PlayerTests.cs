@@ -36,9 +36,9 @@ namespace Tests {
 
         static float Parse(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
 
-        // J2: online (one machine) PlayerSpawner makes the user's one avatar; in local play one avatar per device with
+        // Online (one machine) PlayerSpawner makes the user's one avatar; in local play one avatar per device with
         // the local profiles. Then the match leaves WaitingForPlayers, builds the level and puts them on its spawns.
-        // J17: each profile's name, hat and colours dress its avatar, which saves User.xml (the save after local play
+        // Each profile's name, hat and colours dress its avatar, which saves User.xml (the save after local play
         // is chosen, the only one to write LocalPlay true); a name made unique is saved to its profile.
         [Fact]
         public void JoiningGivesOneAvatarPerPlayerDressedByItsProfile() {
@@ -70,7 +70,7 @@ namespace Tests {
             Assert.Contains("<PlayerName>" + twin.Groups[1].Value + "</PlayerName>", File.ReadAllText(Path.Combine(dir, "User.xml")));
         }
 
-        // J6 and J18 online: one tile per press, holding repeats, a press in the hop's last 0.1 s still counts,
+        // Online: one tile per press, holding repeats, a press in the hop's last 0.1 s still counts,
         // stepping off the floor kills; in Build the free camera pans only to the level's bounds (2 past its
         // last column), in the run it follows the avatar. Giving up in a jump pad's flight leaves the body there.
         [Fact]
@@ -94,9 +94,9 @@ namespace Tests {
             Assert.Equal("2,3 dead", At(s[1], "Player"));
         }
 
-        // J6 and J18 in local play: the keys move player 1 only and pad 1 player 2 only; reaching the goal finishes,
+        // In local play: the keys move player 1 only and pad 1 player 2 only; reaching the goal finishes,
         // holding the give-up key kills, and when the time runs out on whoever is left the round ends. One camera
-        // frames all the players. J24: the build timer shows and hides in the countdown; one row per player, ticked
+        // frames all the players. The build timer shows and hides in the countdown; one row per player, ticked
         // when ready or finished, crossed when dead; the run's timer counts down.
         [Fact]
         public void EachDeviceMovesItsOwnAvatarToTheGoalOrGivesUp() {

@@ -16,7 +16,7 @@ namespace Tests {
             return i;
         }
 
-        // J12: a player who walks off the lobby's open edge dies and respawns; Ready toggles; both ready counts down
+        // A player who walks off the lobby's open edge dies and respawns; Ready toggles; both ready counts down
         // 3, 2, 1, Go and loads the game scene.
         [Fact]
         public void LobbyRespawnsTogglesReadyAndCountsDownIntoTheGame() {
@@ -39,7 +39,7 @@ namespace Tests {
             Assert.DoesNotContain("Exception", output);
         }
 
-        // J14: tiles painted by number key, brush and dragged rectangle, one undo per stroke and redo, a painted tile kept
+        // Tiles painted by number key, brush and dragged rectangle, one undo per stroke and redo, a painted tile kept
         // when the level reloads (tileset change), traps placed and deleted, standing again after a test-play, then rename,
         // resize, challenge settings (level type, time, an allowed trap) and save: the file on disk has it all.
         [Fact]
@@ -79,7 +79,7 @@ namespace Tests {
             }
         }
 
-        // J15: with Steam the upload writes the .cfg beside the level, creates and fills the Workshop item (with the
+        // With Steam the upload writes the .cfg beside the level, creates and fills the Workshop item (with the
         // visibility chosen) and shows success; without Steam it shows the not-logged-in error and creates nothing.
         [Fact]
         public void WorkshopUploadSucceedsWithSteamAndShowsTheErrorWithout() {

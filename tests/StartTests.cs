@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Tests {
     public class StartTests {
-        // J1: the configs load; User.xml is created with four Guest profiles, read back on the next start, and a
+        // The configs load; User.xml is created with four Guest profiles, read back on the next start, and a
         // broken one is logged and replaced; with Steam the cloud copy comes first.
         [Fact]
         public void UserConfigIsCreatedReadBackAndResetWhenBroken() {
