@@ -8,7 +8,7 @@ using com.lordelix.TIAD;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Type = TrapDefines.TrapType;
+using TrapType = TrapDefines.TrapType;
 
 namespace Host {
     public static class Traps {
@@ -20,7 +20,7 @@ namespace Host {
             ok = new Material { name = "PlacementOk" };
             fail = new Material { name = "PlacementFail" };
             AudioClip placed = new AudioClip("trap_placed", 0.5f);
-            Dictionary<Type, TrapData> data = Enum.GetValues(typeof(Type)).Cast<Type>().ToDictionary(t => t, t => Build.Asset<TrapData>("Traps/" + t, d => {
+            Dictionary<TrapType, TrapData> data = Enum.GetValues(typeof(TrapType)).Cast<TrapType>().ToDictionary(t => t, t => Build.Asset<TrapData>("Traps/" + t, d => {
                 string snake = Regex.Replace(t.ToString(), "(?<!^)([A-Z])", "_$1").ToLowerInvariant();
                 d.type = t;
                 d.TrapName = "trap_name_" + snake;
@@ -43,26 +43,26 @@ namespace Host {
             Action<GameObject> openAhead = c => Build.Add<WallAreaCheck>(c, "inverted", true);
 
             // Floor pads: each replaces the floor tile it stands on with its own floor.
-            Pad<PitTrap>(data[Type.Pit], (go, t) => Opening(go, t));
-            Pad<LavaTrap>(data[Type.Lava], (go, t) => {
+            Pad<PitTrap>(data[TrapType.Pit], (go, t) => Opening(go, t));
+            Pad<LavaTrap>(data[TrapType.Lava], (go, t) => {
                 Opening(go, t);
                 Set(t, "lavaPitObject", Inactive("LavaPit", go));
                 Set(t, "particles", Inactive("LavaParticles", go).AddComponent<ParticleSystem>());
             });
-            Hidden(data[Type.Flipper]);
-            Pad<FlipperTrap>(data[Type.Flipper], (go, t) => Launcher(go, t, 3f, 1.5f, 0.5f));
-            Pad<FlipperTrap>(data[Type.VisibleFlipper], (go, t) => Launcher(go, t, 3f, 1.5f, 0.5f));
-            Pad<JumpTrap>(data[Type.Jump], (go, t) => Launcher(go, t, 2f, 1.5f, 0.4f));
-            Hidden(data[Type.HiddenJump]);
-            Pad<JumpTrap>(data[Type.HiddenJump], (go, t) => Launcher(go, t, 2f, 1.5f, 0.4f));
-            Pad<FreezeTrap>(data[Type.Freeze], (go, t) => Set(t, "iceLayer", Inactive("Ice", go).transform));
-            Pad<SlowTrap>(data[Type.Slow], (go, t) => Set(t, "gooLayer", Inactive("Goo", go).transform));
-            Friendly(data[Type.Speed]);
-            Pad<SpeedTrap>(data[Type.Speed], (go, t) => Set(t, "particles", new[] { Build.Object("Sparks", go.transform).AddComponent<ParticleSystem>() }));
-            Friendly(data[Type.Shield]);
-            Pad<ShieldTrap>(data[Type.Shield], (go, t) => Set(t, "particles", new[] { Build.Object("Glow", go.transform).AddComponent<ParticleSystem>() }));
-            Friendly(data[Type.MagicBridge], TrapData.PlacementType.Water);
-            Pad<SecretPlatformTrap>(data[Type.MagicBridge], (go, t) => {
+            Hidden(data[TrapType.Flipper]);
+            Pad<FlipperTrap>(data[TrapType.Flipper], (go, t) => Launcher(go, t, 3f, 1.5f, 0.5f));
+            Pad<FlipperTrap>(data[TrapType.VisibleFlipper], (go, t) => Launcher(go, t, 3f, 1.5f, 0.5f));
+            Pad<JumpTrap>(data[TrapType.Jump], (go, t) => Launcher(go, t, 2f, 1.5f, 0.4f));
+            Hidden(data[TrapType.HiddenJump]);
+            Pad<JumpTrap>(data[TrapType.HiddenJump], (go, t) => Launcher(go, t, 2f, 1.5f, 0.4f));
+            Pad<FreezeTrap>(data[TrapType.Freeze], (go, t) => Set(t, "iceLayer", Inactive("Ice", go).transform));
+            Pad<SlowTrap>(data[TrapType.Slow], (go, t) => Set(t, "gooLayer", Inactive("Goo", go).transform));
+            Friendly(data[TrapType.Speed]);
+            Pad<SpeedTrap>(data[TrapType.Speed], (go, t) => Set(t, "particles", new[] { Build.Object("Sparks", go.transform).AddComponent<ParticleSystem>() }));
+            Friendly(data[TrapType.Shield]);
+            Pad<ShieldTrap>(data[TrapType.Shield], (go, t) => Set(t, "particles", new[] { Build.Object("Glow", go.transform).AddComponent<ParticleSystem>() }));
+            Friendly(data[TrapType.MagicBridge], TrapData.PlacementType.Water);
+            Pad<SecretPlatformTrap>(data[TrapType.MagicBridge], (go, t) => {
                 Transform floor = go.transform.Find("Floor");
                 // The bridge stands at SecretPlatformTrap's full scale (1, 0.2, 1); there its box is a floor tile's.
                 floor.localScale = new Vector3(1f, 0.2f, 1f);
@@ -73,16 +73,16 @@ namespace Host {
                 Set(t, "trapCollider", floor.GetComponent<Collider>());
                 Set(t, "timesToTrigger", -1);
             }, new Vector3(2.6f, 1f, 2.6f), c => c.AddComponent<EmptyAreaCheck>());
-            Hidden(data[Type.Mine]);
-            Pad<MineTrap>(data[Type.Mine], (go, t) => {
+            Hidden(data[TrapType.Mine]);
+            Pad<MineTrap>(data[TrapType.Mine], (go, t) => {
                 Bomb(go, t);
                 Set(t, "triggerSound", go.AddComponent<AudioSource>());
                 t.transform.Find("BombModel").gameObject.SetActive(false);
             });
 
             // Floor traps without a trigger.
-            data[Type.Bomb].TrapTrigger = TrapData.TriggerType.Timed;
-            FloorTrap<BombTrap>(data[Type.Bomb], (go, t) => {
+            data[TrapType.Bomb].TrapTrigger = TrapData.TriggerType.Timed;
+            FloorTrap<BombTrap>(data[TrapType.Bomb], (go, t) => {
                 Bomb(go, t);
                 GameObject canvas = Build.Object("BombCanvas", go.transform);
                 canvas.AddComponent<Canvas>();
@@ -92,13 +92,13 @@ namespace Host {
                 Set(t, "flashImage2", Build.Image(canvas.transform, "BombLight2"));
                 Set(t, "tickSound", go.AddComponent<AudioSource>());
             }, onFloor);
-            data[Type.HammerTower].TrapTrigger = TrapData.TriggerType.Timed;
-            FloorTrap<HammerTrap>(data[Type.HammerTower], Hammer, onFloor);
-            Friendly(data[Type.Floor], TrapData.PlacementType.Water);
-            data[Type.Floor].RatingModifiers = new TrapChanceModifier[] { ScriptableObject.CreateInstance<OnRequiresLavaModifier>() };
-            FloorTrap<ClearFloorTrap>(data[Type.Floor], (go, t) => Set(t, "allInLayer", true),
+            data[TrapType.HammerTower].TrapTrigger = TrapData.TriggerType.Timed;
+            FloorTrap<HammerTrap>(data[TrapType.HammerTower], Hammer, onFloor);
+            Friendly(data[TrapType.Floor], TrapData.PlacementType.Water);
+            data[TrapType.Floor].RatingModifiers = new TrapChanceModifier[] { ScriptableObject.CreateInstance<OnRequiresLavaModifier>() };
+            FloorTrap<ClearFloorTrap>(data[TrapType.Floor], (go, t) => Set(t, "allInLayer", true),
                 c => Build.Add<TileTypeCheck>(c, "validTiles", new[] { LevelGeneration.Tile.Water, LevelGeneration.Tile.Lava }));
-            FloorTrap<ClearFloorTrap>(data[Type.ClearFloor], (go, t) => {
+            FloorTrap<ClearFloorTrap>(data[TrapType.ClearFloor], (go, t) => {
                 Set(t, "allInLayer", true);
                 Set(t, "clearTraps", true);
                 UnityEngine.Object.DestroyImmediate(go.transform.Find("Floor").gameObject);
@@ -106,11 +106,11 @@ namespace Host {
             }, onFloor);
 
             // The coin, and the saws that kill on touch.
-            Friendly(data[Type.Coin]);
-            data[Type.Coin].TrapRating = 0; // coins come CoinsPerTurn at a time, not in the draw
-            Coin(data[Type.Coin], onFloor);
-            Saw(data[Type.Saw], onFloor);
-            Saw(data[Type.SawPillar], onFloor);
+            Friendly(data[TrapType.Coin]);
+            data[TrapType.Coin].TrapRating = 0; // coins come CoinsPerTurn at a time, not in the draw
+            Coin(data[TrapType.Coin], onFloor);
+            Saw(data[TrapType.Saw], onFloor);
+            Saw(data[TrapType.SawPillar], onFloor);
 
             // Launchers: on a wall, firing into the open tile ahead.
             BasicProjectile arrow = Projectile<Arrow>("Arrow", 6f);
@@ -123,16 +123,16 @@ namespace Host {
                 Set(p, "fallbackTransform", Build.Object("Fallback", go.transform, new Vector3(0f, 0f, -1f)).transform);
                 Set(p, "returnSound", new AudioClip("grabber_return", 0.5f));
             });
-            Launcher<RepeatedProjectileSpawner>(data[Type.Arrow], arrow, new[] { 0f }, null, onWall, openAhead);
-            Launcher<RepeatedProjectileSpawner>(data[Type.TriShot], arrow, new[] { -30f, 0f, 30f }, null, onWall, openAhead);
-            Launcher<RepeatedProjectileSpawner>(data[Type.SawLauncher], saw, new[] { 0f }, null, onWall, openAhead);
-            Launcher<RepeatedProjectileSpawner>(data[Type.Fireball], fireball, new[] { 0f }, null, onWall, openAhead);
-            Launcher<GrabberSpawner>(data[Type.Grabber], grabber, new[] { 0f }, (go, t) => {
+            Launcher<RepeatedProjectileSpawner>(data[TrapType.Arrow], arrow, new[] { 0f }, null, onWall, openAhead);
+            Launcher<RepeatedProjectileSpawner>(data[TrapType.TriShot], arrow, new[] { -30f, 0f, 30f }, null, onWall, openAhead);
+            Launcher<RepeatedProjectileSpawner>(data[TrapType.SawLauncher], saw, new[] { 0f }, null, onWall, openAhead);
+            Launcher<RepeatedProjectileSpawner>(data[TrapType.Fireball], fireball, new[] { 0f }, null, onWall, openAhead);
+            Launcher<GrabberSpawner>(data[TrapType.Grabber], grabber, new[] { 0f }, (go, t) => {
                 t.GrabberReturnPosition = Build.Object("GrabberReturn", go.transform, new Vector3(0f, 0.25f, 0.6f)).transform;
                 t.CharacterDropPosition = Build.Object("CharacterDrop", go.transform, new Vector3(0f, 0f, 1f)).transform;
             }, onWall, openAhead);
 
-            Guards.Register(data[Type.SwordGuardSpawner], data[Type.SpearGuardSpawner], data[Type.AxeGuardSpawner]);
+            Guards.Register(data[TrapType.SwordGuardSpawner], data[TrapType.SpearGuardSpawner], data[TrapType.AxeGuardSpawner]);
             // TimedPlatform, WallSpikes, Acid and Puncher have no class in src/: they stay disabled. The guard spawners are enabled
             // (the editor offers them for challenge levels); the build never deals them.
             foreach (TrapData d in data.Values) d.Enabled = d.Prefab != null;
