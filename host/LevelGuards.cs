@@ -10,11 +10,11 @@ namespace Host {
             Spawner<LinePatrolNPCInput>(sword, "SwordGuard", 0.3f, null);
             Spawner<LineChargerNPCInput>(spear, "SpearGuard", 0.05f, (guard, input) => {
                 Build.Set(input, "visionArea", Vision(guard, new Vector3(0f, 2.5f, 20f), new Vector3(4f, 5f, 35f)));
-                GameObject spearTransform = Build.Object("Spear", guard.transform, new Vector3(0f, 2.5f, 0f));
-                GameObject killzone = Build.Object("SpearKillzone", spearTransform.transform, new Vector3(0f, 0f, 4f));
+                GameObject spearObject = Build.Object("Spear", guard.transform, new Vector3(0f, 2.5f, 0f));
+                GameObject killzone = Build.Object("SpearKillzone", spearObject.transform, new Vector3(0f, 0f, 4f));
                 Build.Box(killzone, new Vector3(3f, 4f, 3f), true);
                 Build.Add<KillTouch>(killzone, "allowTrigger", true, "killNPCs", false);
-                Build.Set(input, "spearTransform", spearTransform.transform);
+                Build.Set(input, "spearTransform", spearObject.transform);
                 Build.Set(input, "killzone", killzone);
                 Alert(guard, input);
             });
