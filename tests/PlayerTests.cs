@@ -77,21 +77,21 @@ namespace Tests {
         public void AvatarStepsTileByTileAndDiesOffTheFloorWithTheCameraFollowing() {
             string dir = HostRun.NewUserDir();
             string level = Level(dir, "Solo", "0,0,0,0,0", "0,1,3,1,0", "0,1,1,1,0", "0,1,1,255,0", "0,1,1,1,0", "0,1,4,1,0", "0,0,0,0,0");
-            string[] s = Screens(HostRun.Play("--user-dir " + dir + " --level " + level,
+            string[] screens = Screens(HostRun.Play("--user-dir " + dir + " --level " + level,
                 "wait 5", "key D 3", "screen", "key R", "wait 5",
                 "key W", "wait 0.5", "screen",
                 "key W 0.4", "wait 0.5", "screen",
                 "key D", "wait 0.25", "key S", "wait 0.5", "screen", "quit"));
 
-            Assert.Equal(6f, Camera(s[1], "GameCamera")[0]);
-            Assert.Equal("2,2 alive", At(s[2], "Player"));
-            Assert.Equal("2,4 alive", At(s[3], "Player"));
-            Assert.InRange(Camera(s[3], "GameCamera")[2] - Camera(s[2], "GameCamera")[2], 1.8f, 2.2f);
-            Assert.Equal("3,3 dead", At(s[4], "Player"));
+            Assert.Equal(6f, Camera(screens[1], "GameCamera")[0]);
+            Assert.Equal("2,2 alive", At(screens[2], "Player"));
+            Assert.Equal("2,4 alive", At(screens[3], "Player"));
+            Assert.InRange(Camera(screens[3], "GameCamera")[2] - Camera(screens[2], "GameCamera")[2], 1.8f, 2.2f);
+            Assert.Equal("3,3 dead", At(screens[4], "Player"));
             string pad = LevelTests.Level(dir, "Pad", com.lordelix.TIAD.LevelGeneration.TileSet.Normal,
                 new[] { "#####", "#.G.#", "#...#", "#...#", "#...#", "#.S.#", "#####" }, LevelTests.Trap(TrapDefines.TrapType.Jump, 2, 2));
-            s = Screens(HostRun.Play("--user-dir " + dir + " --level " + pad, "wait 6", "key R", "wait 2.5", "key G 0.2", "key W+G", "key G 0.4", "screen", "quit"));
-            Assert.Equal("2,3 dead", At(s[1], "Player"));
+            screens = Screens(HostRun.Play("--user-dir " + dir + " --level " + pad, "wait 6", "key R", "wait 2.5", "key G 0.2", "key W+G", "key G 0.4", "screen", "quit"));
+            Assert.Equal("2,3 dead", At(screens[1], "Player"));
         }
 
         // In local play: the keys move player 1 only and pad 1 player 2 only; reaching the goal finishes,
@@ -101,29 +101,29 @@ namespace Tests {
         [Fact]
         public void EachDeviceMovesItsOwnAvatarToTheGoalOrGivesUp() {
             string dir = HostRun.NewUserDir();
-            string[] s = Screens(HostRun.Play("--user-dir " + dir + " --level " + Trio(dir) + " --players 3",
+            string[] screens = Screens(HostRun.Play("--user-dir " + dir + " --level " + Trio(dir) + " --players 3",
                 "wait 5", "screen", "key R", "screen", "pad 1 Action1", "pad 2 Action1", "wait 0.5", "screen", "wait 4.5", "screen",
                 "key W", "wait 0.5", "screen",
                 "pad 1 DPadUp", "wait 0.5", "screen",
                 "pad 1 DPadUp 0.5", "wait 0.5", "key G 1", "wait 0.5", "screen", "wait 45", "quit"));
 
-            Assert.Contains("text TimeLeft: 38", s[1]);
-            for (int i = 1; i <= 3; i++) Assert.Contains("text PlayerName: Guest " + i, s[1]);
-            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✓", s[2]);
-            Assert.DoesNotContain("TimeLeft", s[3]);
-            Assert.Equal(3f, Camera(s[4], "LocalPlayCamera")[0], 1);
-            for (int i = 1; i <= 3; i++) Assert.EndsWith(",1 alive", At(s[4], "Guest " + i));
-            Assert.EndsWith(",2 alive", At(s[5], "Guest 1"));
-            Assert.EndsWith(",1 alive", At(s[5], "Guest 2"));
-            Assert.EndsWith(",2 alive", At(s[6], "Guest 2"));
-            Assert.EndsWith(",2 alive", At(s[6], "Guest 1"));
-            Assert.EndsWith(",2 dead", At(s[7], "Guest 1"));
-            Assert.EndsWith("finished", At(s[7], "Guest 2"));
-            Assert.EndsWith(",1 alive", At(s[7], "Guest 3"));
-            Assert.Contains("text TimeLeft: 38\n", s[7]);
-            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✗", s[7]);
-            Assert.Contains("text PlayerName: Guest 2\ntext PlayerIcon: ✓", s[7]);
-            Assert.Matches("(?s)> wait 45.*State: ReplayGame", s[7]);
+            Assert.Contains("text TimeLeft: 38", screens[1]);
+            for (int i = 1; i <= 3; i++) Assert.Contains("text PlayerName: Guest " + i, screens[1]);
+            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✓", screens[2]);
+            Assert.DoesNotContain("TimeLeft", screens[3]);
+            Assert.Equal(3f, Camera(screens[4], "LocalPlayCamera")[0], 1);
+            for (int i = 1; i <= 3; i++) Assert.EndsWith(",1 alive", At(screens[4], "Guest " + i));
+            Assert.EndsWith(",2 alive", At(screens[5], "Guest 1"));
+            Assert.EndsWith(",1 alive", At(screens[5], "Guest 2"));
+            Assert.EndsWith(",2 alive", At(screens[6], "Guest 2"));
+            Assert.EndsWith(",2 alive", At(screens[6], "Guest 1"));
+            Assert.EndsWith(",2 dead", At(screens[7], "Guest 1"));
+            Assert.EndsWith("finished", At(screens[7], "Guest 2"));
+            Assert.EndsWith(",1 alive", At(screens[7], "Guest 3"));
+            Assert.Contains("text TimeLeft: 38\n", screens[7]);
+            Assert.Contains("text PlayerName: Guest 1\ntext PlayerIcon: ✗", screens[7]);
+            Assert.Contains("text PlayerName: Guest 2\ntext PlayerIcon: ✓", screens[7]);
+            Assert.Matches("(?s)> wait 45.*State: ReplayGame", screens[7]);
         }
     }
 }
