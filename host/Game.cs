@@ -41,25 +41,25 @@ namespace Host {
             return Options.TryGetValue(name, out v) ? v : fallback;
         }
 
-        static float Seconds(string[] w, int i) {
-            return w.Length > i ? float.Parse(w[i], CultureInfo.InvariantCulture) : Engine.FrameTime;
+        static float Seconds(string[] words, int i) {
+            return words.Length > i ? float.Parse(words[i], CultureInfo.InvariantCulture) : Engine.FrameTime;
         }
 
         public void Execute(string line) {
-            string[] w = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            if (w.Length == 0 || w[0].StartsWith("#")) return;
+            string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            if (words.Length == 0 || words[0].StartsWith("#")) return;
             Debug.Output("> " + line.Trim());
             try {
-                switch (w[0]) {
-                    case "wait": Engine.Run(Seconds(w, 1)); break;
-                    case "key": Hold(w[1].Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray(), Seconds(w, 2)); break;
-                    case "pad": Pad(int.Parse(w[1]), (InputControlType)Enum.Parse(typeof(InputControlType), w[2], true), Seconds(w, 3)); break;
-                    case "mouse": Mouse(w); break;
-                    case "click": Click(w[1]); break;
-                    case "type": Type(w[1], string.Join(" ", w.Skip(2))); break;
+                switch (words[0]) {
+                    case "wait": Engine.Run(Seconds(words, 1)); break;
+                    case "key": Hold(words[1].Split('+').Select(k => (KeyCode)Enum.Parse(typeof(KeyCode), k, true)).ToArray(), Seconds(words, 2)); break;
+                    case "pad": Pad(int.Parse(words[1]), (InputControlType)Enum.Parse(typeof(InputControlType), words[2], true), Seconds(words, 3)); break;
+                    case "mouse": Mouse(words); break;
+                    case "click": Click(words[1]); break;
+                    case "type": Type(words[1], string.Join(" ", words.Skip(2))); break;
                     case "screen": Screen(); break;
                     case "quit": Application.Quit(); break;
-                    default: Debug.Output("unknown command: " + w[0]); break;
+                    default: Debug.Output("unknown command: " + words[0]); break;
                 }
             } catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) {
                 Debug.Output("bad command: " + line.Trim() + " (" + e.Message + ")");
@@ -82,16 +82,16 @@ namespace Host {
 
         // The mouse over a point of the level (height 0), button held for the time given; `mouse B X Z X2 Z2 [S]` drags:
         // the button goes down over X,Z, the pointer moves to X2,Z2 while it is held, then it comes up.
-        void Mouse(string[] w) {
-            KeyCode button = KeyCode.Mouse0 + int.Parse(w[1]);
-            bool drag = w.Length > 5;
-            Pointer(w[2], w[3]);
+        void Mouse(string[] words) {
+            KeyCode button = KeyCode.Mouse0 + int.Parse(words[1]);
+            bool drag = words.Length > 5;
+            Pointer(words[2], words[3]);
             if (drag) {
                 Input.SetKey(button, true);
                 Engine.Step();
-                Pointer(w[4], w[5]);
+                Pointer(words[4], words[5]);
             }
-            Hold(new[] { button }, Seconds(w, drag ? 6 : 4));
+            Hold(new[] { button }, Seconds(words, drag ? 6 : 4));
         }
 
         static void Pointer(string x, string z) {
