@@ -239,28 +239,28 @@ namespace UnityEngine {
                     if (co.stack.Count == 0) Finish(co);
                     continue;
                 }
-                object y = top.Current;
+                object yielded = top.Current;
                 // Waits on a condition: tested now, then each frame. Ahead of IEnumerator, which CustomYieldInstruction also is.
                 Func<bool> done = null;
-                if (y is Coroutine other) done = () => other.finished;
-                else if (y is CustomYieldInstruction custom) done = () => !custom.keepWaiting;
-                else if (y is AsyncOperation op) done = () => op.isDone;
+                if (yielded is Coroutine other) done = () => other.finished;
+                else if (yielded is CustomYieldInstruction custom) done = () => !custom.keepWaiting;
+                else if (yielded is AsyncOperation op) done = () => op.isDone;
                 if (done != null) {
                     if (done()) continue;
                     co.kind = WaitKind.Condition;
                     co.until = done;
                     return;
                 }
-                if (y is IEnumerator nested) {
+                if (yielded is IEnumerator nested) {
                     co.stack.Push(nested);
                     continue;
                 }
-                if (y is WaitForSeconds ws) {
+                if (yielded is WaitForSeconds ws) {
                     co.kind = WaitKind.Seconds;
                     co.due = Time.time + ws.seconds;
-                } else if (y is WaitForEndOfFrame) {
+                } else if (yielded is WaitForEndOfFrame) {
                     co.kind = WaitKind.EndOfFrame;
-                } else if (y is WaitForFixedUpdate) {
+                } else if (yielded is WaitForFixedUpdate) {
                     co.kind = WaitKind.FixedUpdate;
                 } else {
                     co.kind = WaitKind.Frame;
