@@ -60,15 +60,15 @@ namespace UnityEngine {
             map[src.transform] = go.transform;
             foreach (Component c in src.components) {
                 if (c is Transform || c.destroyed) continue;
-                Component n = go.AttachComponent(c.GetType());
-                n.enabledFlag = c.enabledFlag;
-                map[c] = n;
-                Engine.ComponentAdded(n);
+                Component clone = go.AttachComponent(c.GetType());
+                clone.enabledFlag = c.enabledFlag;
+                map[c] = clone;
+                Engine.ComponentAdded(clone);
             }
             foreach (Transform child in src.transform.children) {
-                GameObject cg = CloneObject(child.gameObject, map);
-                cg.transform.parentTransform = go.transform;
-                go.transform.children.Add(cg.transform);
+                GameObject childClone = CloneObject(child.gameObject, map);
+                childClone.transform.parentTransform = go.transform;
+                go.transform.children.Add(childClone.transform);
             }
             return go;
         }
