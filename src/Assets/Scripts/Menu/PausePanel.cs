@@ -180,24 +180,22 @@ namespace com.lordelix.TIAD
 				assignedDevices.Add(device);
 				reassignControllerPanels[index].SetAssigned(device);
 			}
-			bool flag = true;
-			ReassignControllerUIPanel[] array = reassignControllerPanels;
-			foreach (ReassignControllerUIPanel reassignControllerUIPanel in array)
+			bool allAssigned = true;
+			foreach (ReassignControllerUIPanel reassignControllerUIPanel in reassignControllerPanels)
 			{
 				if (!reassignControllerUIPanel.HasBeenAssigned && reassignControllerUIPanel.IsValid)
 				{
-					flag = false;
+					allAssigned = false;
 				}
 			}
-			if (flag)
+			if (allAssigned)
 			{
 				Dictionary<GameObject, InputDevice> dictionary = new Dictionary<GameObject, InputDevice>();
-				ReassignControllerUIPanel[] array2 = reassignControllerPanels;
-				foreach (ReassignControllerUIPanel reassignControllerUIPanel2 in array2)
+				foreach (ReassignControllerUIPanel reassignControllerUIPanel in reassignControllerPanels)
 				{
-					if (!reassignControllerUIPanel2.Keyboard && reassignControllerUIPanel2.IsValid)
+					if (!reassignControllerUIPanel.Keyboard && reassignControllerUIPanel.IsValid)
 					{
-						dictionary.Add(reassignControllerUIPanel2.GetTargetPlayer, reassignControllerUIPanel2.GetTargetInputDevice);
+						dictionary.Add(reassignControllerUIPanel.GetTargetPlayer, reassignControllerUIPanel.GetTargetInputDevice);
 					}
 				}
 				LocalPlayerInputs.ApplyNewMappings(dictionary);
