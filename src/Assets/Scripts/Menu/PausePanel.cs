@@ -299,20 +299,20 @@ namespace com.lordelix.TIAD
 
 		private void EnableButton(bool show, Button targetButton)
 		{
-			Navigation navigation = targetButton.navigation.selectOnUp.navigation;
-			Navigation navigation2 = targetButton.navigation.selectOnDown.navigation;
+			Navigation aboveNavigation = targetButton.navigation.selectOnUp.navigation;
+			Navigation belowNavigation = targetButton.navigation.selectOnDown.navigation;
 			if (!show)
 			{
-				navigation.selectOnDown = targetButton.navigation.selectOnDown;
-				navigation2.selectOnUp = targetButton.navigation.selectOnUp;
+				aboveNavigation.selectOnDown = targetButton.navigation.selectOnDown;
+				belowNavigation.selectOnUp = targetButton.navigation.selectOnUp;
 			}
 			else
 			{
-				navigation.selectOnDown = targetButton;
-				navigation2.selectOnUp = targetButton;
+				aboveNavigation.selectOnDown = targetButton;
+				belowNavigation.selectOnUp = targetButton;
 			}
-			targetButton.navigation.selectOnUp.navigation = navigation;
-			targetButton.navigation.selectOnDown.navigation = navigation2;
+			targetButton.navigation.selectOnUp.navigation = aboveNavigation;
+			targetButton.navigation.selectOnDown.navigation = belowNavigation;
 			targetButton.gameObject.SetActive(show);
 		}
 
@@ -324,20 +324,20 @@ namespace com.lordelix.TIAD
 			reassigning = true;
 			assignedDevices.Clear();
 			Dictionary<GameObject, LocalPlayerInputs.InputMap> playerMap = LocalPlayerInputs.GetPlayerMap();
-			int num = 0;
+			int panelIndex = 0;
 			foreach (KeyValuePair<GameObject, LocalPlayerInputs.InputMap> item in playerMap)
 			{
-				reassignControllerPanels[num].SetPlayer(item.Key);
+				reassignControllerPanels[panelIndex].SetPlayer(item.Key);
 				if (item.Value.IsKeyboard)
 				{
-					reassignControllerPanels[num].SetKeyboard();
+					reassignControllerPanels[panelIndex].SetKeyboard();
 				}
-				num++;
+				panelIndex++;
 			}
-			while (num < reassignControllerPanels.Length)
+			while (panelIndex < reassignControllerPanels.Length)
 			{
-				reassignControllerPanels[num].SetPlayer(null);
-				num++;
+				reassignControllerPanels[panelIndex].SetPlayer(null);
+				panelIndex++;
 			}
 		}
 
