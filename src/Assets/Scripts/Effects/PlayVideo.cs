@@ -55,7 +55,7 @@ namespace com.lordelix.TIAD
       }
     }
 
-    public void ShowImage(string material)
+    public void ShowImage(string imageName)
     {
       if(image.texture != null)
       {
@@ -63,8 +63,8 @@ namespace com.lordelix.TIAD
       }
 
       gameObject.SetActive(true);
-      Texture materialInstance = Resources.Load<Texture>("Images/" + material);
-      image.texture = materialInstance;
+      Texture texture = Resources.Load<Texture>("Images/" + imageName);
+      image.texture = texture;
     }
 
     public void Stop()
