@@ -190,15 +190,15 @@ namespace com.lordelix.TIAD
 			}
 			if (allAssigned)
 			{
-				Dictionary<GameObject, InputDevice> dictionary = new Dictionary<GameObject, InputDevice>();
+				Dictionary<GameObject, InputDevice> newMappings = new Dictionary<GameObject, InputDevice>();
 				foreach (ReassignControllerUIPanel reassignControllerUIPanel in reassignControllerPanels)
 				{
 					if (!reassignControllerUIPanel.Keyboard && reassignControllerUIPanel.IsValid)
 					{
-						dictionary.Add(reassignControllerUIPanel.GetTargetPlayer, reassignControllerUIPanel.GetTargetInputDevice);
+						newMappings.Add(reassignControllerUIPanel.GetTargetPlayer, reassignControllerUIPanel.GetTargetInputDevice);
 					}
 				}
-				LocalPlayerInputs.ApplyNewMappings(dictionary);
+				LocalPlayerInputs.ApplyNewMappings(newMappings);
 				StartCoroutine(Delayed());
 			}
 		}
