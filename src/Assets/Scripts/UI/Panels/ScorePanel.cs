@@ -97,7 +97,7 @@ namespace com.lordelix.TIAD.UI {
 
         // Step 1 adds survival, 2 the awards, 3 coins and bonus progress, 4 the score after the round.
         private static string RowText(PlayerScorePacket score, int step) {
-            int points = score.CurrentScore + (step >= 4 && score.IncreaseScore ? 1 : 0);
+            int points = score.CurrentScore + (step >= Steps && score.IncreaseScore ? 1 : 0);
             string text = score.Player.name + "  " + points + "/" + score.TargetScore;
             if (step >= 1) {
                 text += "  " + (score.Survived ? "survived" : score.Killer == null ? "died"
@@ -116,7 +116,7 @@ namespace com.lordelix.TIAD.UI {
                     text += " +" + bonus / limit + " bonus trap";
                 }
             }
-            if (step >= 4 && score.IncreaseScore) {
+            if (step >= Steps && score.IncreaseScore) {
                 text += "  +1";
             }
             return text;
