@@ -180,27 +180,25 @@ namespace com.lordelix.TIAD
 				assignedDevices.Add(device);
 				reassignControllerPanels[index].SetAssigned(device);
 			}
-			bool flag = true;
-			ReassignControllerUIPanel[] array = reassignControllerPanels;
-			foreach (ReassignControllerUIPanel reassignControllerUIPanel in array)
+			bool allAssigned = true;
+			foreach (ReassignControllerUIPanel reassignControllerUIPanel in reassignControllerPanels)
 			{
 				if (!reassignControllerUIPanel.HasBeenAssigned && reassignControllerUIPanel.IsValid)
 				{
-					flag = false;
+					allAssigned = false;
 				}
 			}
-			if (flag)
+			if (allAssigned)
 			{
-				Dictionary<GameObject, InputDevice> dictionary = new Dictionary<GameObject, InputDevice>();
-				ReassignControllerUIPanel[] array2 = reassignControllerPanels;
-				foreach (ReassignControllerUIPanel reassignControllerUIPanel2 in array2)
+				Dictionary<GameObject, InputDevice> newMappings = new Dictionary<GameObject, InputDevice>();
+				foreach (ReassignControllerUIPanel reassignControllerUIPanel in reassignControllerPanels)
 				{
-					if (!reassignControllerUIPanel2.Keyboard && reassignControllerUIPanel2.IsValid)
+					if (!reassignControllerUIPanel.Keyboard && reassignControllerUIPanel.IsValid)
 					{
-						dictionary.Add(reassignControllerUIPanel2.GetTargetPlayer, reassignControllerUIPanel2.GetTargetInputDevice);
+						newMappings.Add(reassignControllerUIPanel.GetTargetPlayer, reassignControllerUIPanel.GetTargetInputDevice);
 					}
 				}
-				LocalPlayerInputs.ApplyNewMappings(dictionary);
+				LocalPlayerInputs.ApplyNewMappings(newMappings);
 				StartCoroutine(Delayed());
 			}
 		}
@@ -301,20 +299,20 @@ namespace com.lordelix.TIAD
 
 		private void EnableButton(bool show, Button targetButton)
 		{
-			Navigation navigation = targetButton.navigation.selectOnUp.navigation;
-			Navigation navigation2 = targetButton.navigation.selectOnDown.navigation;
+			Navigation aboveNavigation = targetButton.navigation.selectOnUp.navigation;
+			Navigation belowNavigation = targetButton.navigation.selectOnDown.navigation;
 			if (!show)
 			{
-				navigation.selectOnDown = targetButton.navigation.selectOnDown;
-				navigation2.selectOnUp = targetButton.navigation.selectOnUp;
+				aboveNavigation.selectOnDown = targetButton.navigation.selectOnDown;
+				belowNavigation.selectOnUp = targetButton.navigation.selectOnUp;
 			}
 			else
 			{
-				navigation.selectOnDown = targetButton;
-				navigation2.selectOnUp = targetButton;
+				aboveNavigation.selectOnDown = targetButton;
+				belowNavigation.selectOnUp = targetButton;
 			}
-			targetButton.navigation.selectOnUp.navigation = navigation;
-			targetButton.navigation.selectOnDown.navigation = navigation2;
+			targetButton.navigation.selectOnUp.navigation = aboveNavigation;
+			targetButton.navigation.selectOnDown.navigation = belowNavigation;
 			targetButton.gameObject.SetActive(show);
 		}
 
@@ -326,20 +324,20 @@ namespace com.lordelix.TIAD
 			reassigning = true;
 			assignedDevices.Clear();
 			Dictionary<GameObject, LocalPlayerInputs.InputMap> playerMap = LocalPlayerInputs.GetPlayerMap();
-			int num = 0;
+			int panelIndex = 0;
 			foreach (KeyValuePair<GameObject, LocalPlayerInputs.InputMap> item in playerMap)
 			{
-				reassignControllerPanels[num].SetPlayer(item.Key);
+				reassignControllerPanels[panelIndex].SetPlayer(item.Key);
 				if (item.Value.IsKeyboard)
 				{
-					reassignControllerPanels[num].SetKeyboard();
+					reassignControllerPanels[panelIndex].SetKeyboard();
 				}
-				num++;
+				panelIndex++;
 			}
-			while (num < reassignControllerPanels.Length)
+			while (panelIndex < reassignControllerPanels.Length)
 			{
-				reassignControllerPanels[num].SetPlayer(null);
-				num++;
+				reassignControllerPanels[panelIndex].SetPlayer(null);
+				panelIndex++;
 			}
 		}
 
