@@ -444,7 +444,7 @@ namespace com.lordelix.TIAD
             if (!this.HasGameAuthority())
             {
                 var multsies = 0.9f;
-                multsies -= 0.3f * (float)netMoveQueue.Count;
+                multsies -= 0.3f * netMoveQueue.Count;
                 multsies = Mathf.Max(multsies, 0.1f);
                 finalMoveTime *= multsies;
             }

@@ -266,7 +266,7 @@ namespace com.lordelix.TIAD
 			// Add custom player colour
 			if(playerTrapPlacement != null) 
 			{
-				CharacterCustomise characterCustomise = ((Component) playerTrapPlacement).gameObject.GetComponent<CharacterCustomise>();
+				CharacterCustomise characterCustomise = playerTrapPlacement.gameObject.GetComponent<CharacterCustomise>();
                 currentBuildObject.PlayerColour = CustomisationOptions.Values.GetAccessoryColour(characterCustomise.BodyColor);
 			}
 			trapPositioningPanel.Show(playerTrapPlacement, currentBuildObject);

@@ -630,7 +630,7 @@ namespace com.lordelix.TIAD {
                     total++;
                 }
             }
-            readyButton.SetNewFill((float) total / (float) GameController.Instance.GetPlayerCount(), false);
+            readyButton.SetNewFill((float) total / GameController.Instance.GetPlayerCount(), false);
         }
 
         public void ResetTrapsChallengeMode() {

@@ -60,7 +60,7 @@ namespace com.lordelix.TIAD
 
         Quaternion rot = Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0);
 
-        GameObject instance = (GameObject)GameObject.Instantiate(newObject, pos, rot);
+        GameObject instance = GameObject.Instantiate(newObject, pos, rot);
         instance.transform.SetParent(foliageBase.transform);
 
         float scalar = UnityEngine.Random.Range(7f, 12f);
