@@ -29,7 +29,7 @@ namespace com.lordelix.TIAD
     private void GenerateFoliage()
     {
       GameObject foliageBase = new GameObject("Foliage");
-      foliageBase.tag = "Foliage";
+      foliageBase.tag = Tags.Foliage;
       Rigidbody foliageRB = foliageBase.AddComponent<Rigidbody>();
       foliageRB.isKinematic = true;
       foliageRB.useGravity = false;
