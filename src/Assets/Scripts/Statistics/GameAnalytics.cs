@@ -1,4 +1,4 @@
-// Stand-in for the game's analytics service: each event is printed instead of being sent.
+// The game's analytics events, each written to the log.
 using UnityEngine;
 
 namespace com.lordelix.TIAD {
