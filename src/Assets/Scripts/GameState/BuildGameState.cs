@@ -418,10 +418,10 @@ namespace com.lordelix.TIAD {
             playerTraps.DeclareDone(true);
 
             var allDone             = true;
-            var allPlayerTileGroups = PlayerHelper.GetPlayers();
-            foreach (var allPlayerTileGroup in allPlayerTileGroups) {
+            var players             = PlayerHelper.GetPlayers();
+            foreach (var player in players) {
                 var trapPlacement =
-                    allPlayerTileGroup.GetComponent<NetTrapPlacement>();
+                    player.GetComponent<NetTrapPlacement>();
                 if (trapPlacement.HasGameAuthority()) {
                     continue;
                 }
@@ -520,7 +520,7 @@ namespace com.lordelix.TIAD {
                 var useUnratedMode = false;
                 if (totalRating == 0) {
                     useUnratedMode = true;
-                    var count2 = 0;
+                    var eligibleTrapCount = 0;
                     foreach (TrapDefines.TrapType trap in enumValues) {
                         var trapData = TrapDefines.GetTrapData(trap);
                         if (!trapData.Enabled) {
@@ -539,9 +539,9 @@ namespace com.lordelix.TIAD {
                         if (trapData.type == TrapDefines.TrapType.Coin) {
                             continue;
                         }
-                        count2++;
+                        eligibleTrapCount++;
                     }
-                    totalRating = count2;
+                    totalRating = eligibleTrapCount;
                 }
                 var randomRating = Random.Range(0, totalRating);
                 var currentCount = 0;
@@ -624,8 +624,8 @@ namespace com.lordelix.TIAD {
         private void UpdateReadyButtonCount() {
             var total       = 0;
             var allPlayers  = PlayerHelper.GetPlayers();
-            foreach (var allPlayer in allPlayers) {
-                var trapPlacement = allPlayer.GetComponent<NetTrapPlacement>();
+            foreach (var player in allPlayers) {
+                var trapPlacement = player.GetComponent<NetTrapPlacement>();
                 if (!trapPlacement.StillTrapping()) {
                     total++;
                 }
