@@ -66,7 +66,7 @@ namespace com.lordelix.TIAD
         {
             levelStringData = string.Empty;
 
-            XmlSerializer s = new XmlSerializer(typeof(LevelXML));
+            XmlSerializer serializer = new XmlSerializer(typeof(LevelXML));
             XmlReaderSettings readerSettings = new XmlReaderSettings();
             readerSettings.DtdProcessing = DtdProcessing.Ignore;
             readerSettings.XmlResolver = null;
@@ -80,13 +80,13 @@ namespace com.lordelix.TIAD
                 writer.Write(levelXML.text);
                 writer.Flush();
                 stream.Position = 0;
-                newLevelXML = (LevelXML)s.Deserialize(XmlReader.Create(stream, readerSettings));
+                newLevelXML = (LevelXML)serializer.Deserialize(XmlReader.Create(stream, readerSettings));
             }
             else
             {
                 using (var streamReader = new StreamReader(levelName))
                 {
-                    newLevelXML = (LevelXML)s.Deserialize(XmlReader.Create(streamReader, readerSettings));
+                    newLevelXML = (LevelXML)serializer.Deserialize(XmlReader.Create(streamReader, readerSettings));
                 }
             }
 
@@ -239,8 +239,8 @@ namespace com.lordelix.TIAD
                 return;
             }
 
-            byte[,] flatArray = UnflattenArray(levelData, width, height);
-            LevelData data = new LevelData(levelName, flatArray, tileset);
+            byte[,] levelTiles = UnflattenArray(levelData, width, height);
+            LevelData data = new LevelData(levelName, levelTiles, tileset);
 
             levelLoaded = true;
 
@@ -265,9 +265,9 @@ namespace com.lordelix.TIAD
             }
 
             // Destroy all trap instantiators
-            foreach (GameObject spikeInst in GameObject.FindGameObjectsWithTag(Tags.TrapInstantiators))
+            foreach (GameObject trapInstantiator in GameObject.FindGameObjectsWithTag(Tags.TrapInstantiators))
             {
-                Destroy(spikeInst);
+                Destroy(trapInstantiator);
             }
 
             LevelGeneration.Instance.GenerateNextLevel(levelData, GameController.Instance.IsEditor);
@@ -325,8 +325,8 @@ namespace com.lordelix.TIAD
                     return;
                 }
 
-                byte[,] flatArray = UnflattenArray(levelData, width, height);
-                LevelData data = new LevelData(levelName, flatArray, tileset);
+                byte[,] levelTiles = UnflattenArray(levelData, width, height);
+                LevelData data = new LevelData(levelName, levelTiles, tileset);
                 levelLoaded = true;
                 LevelGeneration.Instance.GenerateNextLevel(data, true);
             }
