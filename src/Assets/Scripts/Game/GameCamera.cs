@@ -191,14 +191,14 @@ namespace com.lordelix.TIAD
 
 			if (isMoving)
 			{
-				var posDiff = GameInput.GetPointerPosition(0);
-				var moveDiff = posDiff - lastTouchPos;
+				var pointerPos = GameInput.GetPointerPosition(0);
+				var moveDiff = pointerPos - lastTouchPos;
 				moveDiff = localTransform.rotation * moveDiff;
 				var moveVec = moveDiff;
 				moveVec *= freeMovementPanScalar;
 				moveVec.y = 0.0f;
 				localTransform.Translate(moveVec, Space.World);
-				lastTouchPos = posDiff;
+				lastTouchPos = pointerPos;
 			}
 			else
 			{

@@ -207,8 +207,8 @@ namespace com.lordelix.TIAD
 				currentTargetPos = targpos;
 				if (currentTargetPos.HasValue)
 				{
-					var dist2 = Vector3.Distance(localTransform.position, currentTargetPos.Value);
-					if (dist2 > 20.0f)
+					var distanceToTarget = Vector3.Distance(localTransform.position, currentTargetPos.Value);
+					if (distanceToTarget > 20.0f)
 					{
 						localTransform.position = currentTargetPos.Value;
 					}
