@@ -37,14 +37,14 @@ namespace com.lordelix.TIAD
     public void InitialisePool()
     {
       objectPools = new List<ObjectPool>();
-      foreach(PooledObject v in pooledObjects)
+      foreach(PooledObject pooledObject in pooledObjects)
       {
-        if(v.amount <= 0)
+        if(pooledObject.amount <= 0)
         {
-          Debug.LogWarning("Object " + v.gameObject.name + " has 0 instances!");
+          Debug.LogWarning("Object " + pooledObject.gameObject.name + " has 0 instances!");
           continue;
         }
-        objectPools.Add(new ObjectPool(v.gameObject, v.amount));
+        objectPools.Add(new ObjectPool(pooledObject.gameObject, pooledObject.amount));
       }
     }
 
