@@ -170,8 +170,8 @@ namespace com.lordelix.TIAD
                 EndGamePanel.EndGameScoreInfo data = new EndGamePanel.EndGameScoreInfo();
                 data.playerName = playerScore.gameObject.name;
 
-                CharacterCustomise characterColour = playerScore.gameObject.GetComponent<CharacterCustomise>();
-                data.playerColour = CustomisationOptions.Values.GetAccessoryColour(characterColour.BodyColor);
+                CharacterCustomise characterCustomise = playerScore.gameObject.GetComponent<CharacterCustomise>();
+                data.playerColour = CustomisationOptions.Values.GetAccessoryColour(characterCustomise.BodyColor);
                 data.points = playerScore.Score;
 
                 data.survivedCount = playerScore.survivedCount;
