@@ -29,7 +29,7 @@ namespace com.lordelix.TIAD
     private void GenerateFoliage()
     {
       GameObject foliageBase = new GameObject("Foliage");
-      foliageBase.tag = "Foliage";
+      foliageBase.tag = Tags.Foliage;
       Rigidbody foliageRB = foliageBase.AddComponent<Rigidbody>();
       foliageRB.isKinematic = true;
       foliageRB.useGravity = false;
@@ -60,7 +60,7 @@ namespace com.lordelix.TIAD
 
         Quaternion rot = Quaternion.Euler(0, UnityEngine.Random.Range(0f, 360f), 0);
 
-        GameObject instance = (GameObject)GameObject.Instantiate(newObject, pos, rot);
+        GameObject instance = GameObject.Instantiate(newObject, pos, rot);
         instance.transform.SetParent(foliageBase.transform);
 
         float scalar = UnityEngine.Random.Range(7f, 12f);
