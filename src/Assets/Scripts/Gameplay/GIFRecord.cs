@@ -1,4 +1,5 @@
-// GIF capture of the last seconds of play: no frames are captured, so restarting the recording has nothing to clear.
+// Stand-in for the game's GIF capture (a recorder kept the last seconds of play to save as a GIF): no frames are
+// captured here, so restarting the recording has nothing to clear.
 namespace com.lordelix.TIAD
 {
   public static class GIFRecord

@@ -1,4 +1,4 @@
-// The game's analytics events, each written to the log.
+// Stand-in for the game's analytics service: each event is printed instead of being sent.
 using UnityEngine;
 
 namespace com.lordelix.TIAD {
