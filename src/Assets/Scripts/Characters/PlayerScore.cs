@@ -57,12 +57,12 @@ namespace com.lordelix.TIAD
         {
             get
             {
-                List<TrapAwards> a = new List<TrapAwards>();
+                List<TrapAwards> awardList = new List<TrapAwards>();
                 for (int i = 0; i < awards.Count; i++)
                 {
-                    a.Add((TrapAwards)awards[i]);
+                    awardList.Add((TrapAwards)awards[i]);
                 }
-                return a;
+                return awardList;
             }
         }
 

@@ -22,7 +22,7 @@ namespace com.lordelix.TIAD.UI
 
 
             // Create an add button for each trap type
-            List<TrapDefines.TrapType> excludedTapTypes = new List<TrapDefines.TrapType>() {    TrapDefines.TrapType.Bomb, TrapDefines.TrapType.Mine, 
+            List<TrapDefines.TrapType> excludedTrapTypes = new List<TrapDefines.TrapType>() {    TrapDefines.TrapType.Bomb, TrapDefines.TrapType.Mine, 
                                                                                                 TrapDefines.TrapType.Coin, TrapDefines.TrapType.AxeGuardSpawner, 
                                                                                                 TrapDefines.TrapType.SwordGuardSpawner, TrapDefines.TrapType.SpearGuardSpawner,
                                                                                                 TrapDefines.TrapType.ClearFloor };              // These types are not for the user to assign
@@ -31,7 +31,7 @@ namespace com.lordelix.TIAD.UI
             foreach (TrapDefines.TrapType thisTrapType in System.Enum.GetValues(typeof(TrapDefines.TrapType)))
             {
                 // Skip excluded types
-                if (excludedTapTypes.Contains(thisTrapType))
+                if (excludedTrapTypes.Contains(thisTrapType))
                     continue;
 
                 ChallengeEditorTrapButton newTrapButton = this.InstantiateTemplate(addButtonTemplate);

@@ -175,9 +175,9 @@ namespace com.lordelix.TIAD
 
                     var pos = t.transform.position;
                     pos.y = 0.0f;
-                    var dis = Vector3.Distance(pos, center);
+                    var distance = Vector3.Distance(pos, center);
 
-                    if (t != null && t.gameObject != null && dis < 1.7f)
+                    if (t != null && t.gameObject != null && distance < 1.7f)
                     {
                         if(ReplaySystem.Instance.CurrentState != ReplaySystem.State.Replaying) {
                             photonView.RPC("RpcAddRemovalAction", PhotonTargets.All, t.GetComponent<PhotonView>().viewID);
@@ -524,33 +524,33 @@ namespace com.lordelix.TIAD
                 }
             }
 
-            var otherPosition = transform.position;
-            var otherRotation = transform.rotation;
+            var placedPosition = transform.position;
+            var placedRotation = transform.rotation;
 
             GameAnalytics.ReportTrapPlacement(trapData.type.ToString());
 
             var traps = GameObject.FindGameObjectsWithTag(Tags.Trap);
             foreach (var another in traps)
             {
-                var main_pos = another.transform.position;
-                var main_rotation = another.transform.rotation;
+                var anotherPosition = another.transform.position;
+                var anotherRotation = another.transform.rotation;
 
                 var trap = another.GetComponent<BaseTrap>();
                 if (trap != null) {
                     if(!trap.replacedByDistanceCheck) // some traps cannot be replaced by distance and need to use the raycast where this also returns true
                         continue;
 
-                    main_pos = trap.TrapPosition;
-                    main_rotation = trap.TrapRotation;
+                    anotherPosition = trap.TrapPosition;
+                    anotherRotation = trap.TrapRotation;
                 }
 
                 if (another != gameObject)
                 {
-                    var dist = Vector3.Distance(otherPosition, main_pos);
+                    var dist = Vector3.Distance(placedPosition, anotherPosition);
                     
                     if (dist < 0.01f)
                     {                        
-                        float angle = clearTrapIgnoreAngle ? 0.0f : Quaternion.Angle(otherRotation, main_rotation);
+                        float angle = clearTrapIgnoreAngle ? 0.0f : Quaternion.Angle(placedRotation, anotherRotation);
                         if (angle < 0.1f)
                         {
                             if (dontClearLava)

@@ -126,12 +126,12 @@ namespace com.lordelix.TIAD
                 if (tickSound != null && numberCountdown != oldNumberCountdown && timer > oldTimer)
                 {
                     int tickNum = ((int)(this.fuseTime) - (int)(this.timer)) + 1;
-                    float fTickNum = 1.0f;
+                    float tickPitch = 1.0f;
                     if (tickNum < this.startShowingCountdownAt + 1)
                     {
                         int tickNumDif = this.startShowingCountdownAt - tickNum;
-                        fTickNum += 0.05f * tickNumDif;
-                        tickSound.PlayWithPitch(fTickNum);
+                        tickPitch += 0.05f * tickNumDif;
+                        tickSound.PlayWithPitch(tickPitch);
                     }
                 }
             }

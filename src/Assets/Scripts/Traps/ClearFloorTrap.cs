@@ -132,9 +132,9 @@ public class ClearFloorTrap : BaseTrap
                 Vector3 position = foliageObject.transform.position;
 
                 foliageTransform = foliageObject.transform;
-                Transform beeky = floorRenderer != null ? floorRenderer.transform : this.transform;
+                Transform foliageParent = floorRenderer != null ? floorRenderer.transform : this.transform;
 
-                foliageTransform.SetParent(beeky);
+                foliageTransform.SetParent(foliageParent);
                 Vector3 newPosition = foliageTransform.localPosition;
                 newPosition.x = 0;
                 newPosition.z = 0;

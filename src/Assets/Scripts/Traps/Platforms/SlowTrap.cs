@@ -57,15 +57,14 @@ namespace com.lordelix.TIAD
                     
                     float distance = 0.0f;
 
-                    Transform transform1 = player.transform;
-                    Transform transform2 = transform;
+                    Transform playerTransform = player.transform;
 
-                    Vector3 position1 = transform1.position;
-                    Vector3 position2 = transform2.position;
+                    Vector3 playerPosition = playerTransform.position;
+                    Vector3 platformPosition = transform.position;
                     
-                    position1.y = position2.y = 0.0f;
+                    playerPosition.y = platformPosition.y = 0.0f;
 
-                    distance = Vector3.Distance(position1, position2);
+                    distance = Vector3.Distance(playerPosition, platformPosition);
 
                     if(distance < slowDistance)
                     {

@@ -19,8 +19,8 @@ namespace com.lordelix.TIAD.UI
             VectorLine.canvas.sortingOrder = -100;
 
             GameObject highlightObject = new GameObject("Trap Selection Box");
-            RectTransform ht = highlightObject.AddComponent<RectTransform>();
-            ht.sizeDelta = new Vector2(42.5f, 42.5f);
+            RectTransform highlightRect = highlightObject.AddComponent<RectTransform>();
+            highlightRect.sizeDelta = new Vector2(42.5f, 42.5f);
             highlightImage = highlightObject.AddComponent<UnityEngine.UI.Image>();
             highlightImage.sprite = Resources.Load<Sprite>("Images/TrapSelect");
             highlightImage.color = lineRenderingColor;
