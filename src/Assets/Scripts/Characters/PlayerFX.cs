@@ -294,7 +294,7 @@ namespace com.lordelix.TIAD {
             limbBodies.Clear();
 
             foreach (Transform limb in detachableLimbs) {
-                GameObject limbDuplicate = (GameObject)Instantiate(limb.gameObject, dismemberContainer.transform);
+                GameObject limbDuplicate = Instantiate(limb.gameObject, dismemberContainer.transform);
                 limbDuplicate.transform.position = limb.position;
                 limbDuplicate.transform.rotation = limb.rotation;
 

@@ -12,7 +12,7 @@ public class TrapCountAdditiveModifier : TrapChanceModifier
     public override void ApplyModifier(GameObject player, TrapDefines.TrapType type, List<TrapDefines.TrapType> addedTraps, ref int value)
     {
         int trapCount = GameObject.FindGameObjectsWithTag(Tags.Trap).Length;
-        value += (int)((float)trapCount * scalar);
+        value += (int)(trapCount * scalar);
     }
 }
 

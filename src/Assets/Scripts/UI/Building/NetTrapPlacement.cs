@@ -72,7 +72,7 @@ namespace com.lordelix.TIAD
                 
                 foreach(int trap in traps)
                 {
-                    trapsToPlace.Add((int)trap);
+                    trapsToPlace.Add(trap);
                 }
 
                 TrapsChanged();

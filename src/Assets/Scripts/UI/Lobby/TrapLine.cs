@@ -76,8 +76,8 @@ namespace com.lordelix.TIAD.UI
 
         private void UpdateLine(Vector3 uiPosition, Vector3 endPosition, bool isBottom = false)
         {
-            Vector2 startPos = (Vector2)uiPosition;
-            Vector2 endPos = (Vector2)endPosition;
+            Vector2 startPos = uiPosition;
+            Vector2 endPos = endPosition;
 
             Vector2 lineVertFirst = startPos;
             if(isBottom) {
