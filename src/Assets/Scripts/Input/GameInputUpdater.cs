@@ -37,7 +37,7 @@ namespace com.lordelix.TIAD
             {
                 for (int i = 0; i < 11; i++)
                 {
-                    InputControlType inputType = (InputControlType) (11 + i);
+                    InputControlType inputType = (InputControlType) ((int)InputControlType.DPadUp + i);
 							
                     if (InControl.InputManager.ActiveDevice.GetControl(inputType).HasChanged)
                     {
@@ -69,7 +69,7 @@ namespace com.lordelix.TIAD
             // Check for keyboard input.
             for (int i = 0; i < 26; i++)
             {
-                KeyCode key = (KeyCode) (97 + i);
+                KeyCode key = (KeyCode) ((int)KeyCode.A + i);
 		
                 if (Input.GetKey(key))
                 {

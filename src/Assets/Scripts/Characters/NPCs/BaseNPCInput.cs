@@ -147,7 +147,7 @@ namespace com.lordelix.TIAD
                 
                 if (checkForRegularWall == false)
                 {
-                    if (hit.collider.gameObject.layer == LayerMask.NameToLayer("WallTrap"))
+                    if (hit.collider.gameObject.layer == LayerMask.NameToLayer(Layers.WallTrap))
                     {
                         return TileStatus.WallTrap;
                     }
