@@ -144,7 +144,7 @@ namespace com.lordelix.TIAD
         }
 
         /// <summary>
-        /// Pointer 0 is the mouse (the stand-in has no touches); mouseButton picks its button.
+        /// Pointer 0 is the mouse (no touches are read); mouseButton picks its button.
         /// </summary>
         public static Vector3 GetPointerPosition(int pointer) { return Input.mousePosition; }
 

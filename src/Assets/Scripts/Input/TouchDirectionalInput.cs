@@ -1,7 +1,7 @@
 namespace com.lordelix.TIAD
 {
     /// <summary>
-    /// The game's mobile touch controls (used only when Application.isMobilePlatform; the stand-in has no touches).
+    /// The game's mobile touch controls (used only when Application.isMobilePlatform; no touches are read).
     /// </summary>
     public static class TouchDirectionalInput
     {
