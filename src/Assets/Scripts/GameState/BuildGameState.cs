@@ -505,7 +505,7 @@ namespace com.lordelix.TIAD {
                         continue;
                     }
                     if (GameController.Instance.TrapsConfiguration[(int)trap] ==
-                        TrapDefines.TrapConfiguration.NoPlace) {
+                        CustomGameSettings.TrapSetting.Off) {
                         continue;
                     }
                     if (trapData.SuperTrap != isBonusTraps) {
@@ -527,7 +527,7 @@ namespace com.lordelix.TIAD {
                             continue;
                         }
                         if (GameController.Instance.TrapsConfiguration[(int)trap] ==
-                            TrapDefines.TrapConfiguration.NoPlace) {
+                            CustomGameSettings.TrapSetting.Off) {
                             continue;
                         }
                         if (trapData.SuperTrap != isBonusTraps) {
@@ -551,7 +551,7 @@ namespace com.lordelix.TIAD {
                         continue;
                     }
                     if (GameController.Instance.TrapsConfiguration[(int)trap] ==
-                        TrapDefines.TrapConfiguration.NoPlace) {
+                        CustomGameSettings.TrapSetting.Off) {
                         continue;
                     }
                     if (trapData.SuperTrap != isBonusTraps) {
@@ -577,7 +577,7 @@ namespace com.lordelix.TIAD {
                 var coinsInExistance = trapPlacement.GetTrapCount(TrapDefines.TrapType.Coin);
                 for (var i = 0; i < Config.User.Game.CoinsPerTurn; i++) {
                     if (GameController.Instance.TrapsConfiguration[(int)TrapDefines.TrapType.Coin] ==
-                        TrapDefines.TrapConfiguration.NoPlace) {
+                        CustomGameSettings.TrapSetting.Off) {
                         break;
                     }
                     if (normalizedRemaining >= Config.Game.BuildState.MaxTrapCount) {

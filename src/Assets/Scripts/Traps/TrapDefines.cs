@@ -39,7 +39,6 @@ public class TrapDefines : ScriptableObject {
         Puncher,
         Shield // New traps must go underneath any existing traps, or bad things will happen
     }
-    public static class TrapConfiguration { public const CustomGameSettings.TrapSetting NoPlace = CustomGameSettings.TrapSetting.Off; }
 
     [Serializable]
     public class TrapDefinition {
