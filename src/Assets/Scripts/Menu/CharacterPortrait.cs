@@ -79,48 +79,41 @@ namespace com.lordelix.TIAD
 			{
 				hatMesh.mesh = hat.hatMesh;
 			}
-			Renderer[] array = hatRenderers;
-			foreach (Renderer renderer in array)
+			foreach (Renderer renderer in hatRenderers)
 			{
 				if (hat != null && hat.hasDetailTexture)
 				{
 					if (renderer.materials.Length < 2)
 					{
-						Material[] materials = new Material[2]
+						renderer.materials = new Material[2]
 						{
 							renderer.materials[0],
 							new Material(renderer.materials[0])
 						};
-						renderer.materials = materials;
 					}
 					renderer.materials[1].color = CustomisationOptions.Values.GetAccessoryColour(customise.HatDetailColor);
 				}
 				else if (renderer.materials.Length > 1)
 				{
-					Material obj = renderer.materials[1];
-					UnityEngine.Object.Destroy(obj);
-					Material[] materials2 = new Material[1]
+					UnityEngine.Object.Destroy(renderer.materials[1]);
+					renderer.materials = new Material[1]
 					{
 						renderer.materials[0]
 					};
-					renderer.materials = materials2;
 				}
 				renderer.material.color = CustomisationOptions.Values.GetAccessoryColour(customise.HatColor);
 			}
-			Renderer[] array2 = bodyRenders;
-			foreach (Renderer renderer2 in array2)
+			foreach (Renderer renderer in bodyRenders)
 			{
-				renderer2.material.color = CustomisationOptions.Values.GetAccessoryColour(customise.BodyColor);
+				renderer.material.color = CustomisationOptions.Values.GetAccessoryColour(customise.BodyColor);
 			}
-			array2 = legRenderers;
-			foreach (Renderer renderer3 in array2)
+			foreach (Renderer renderer in legRenderers)
 			{
-				renderer3.material.color = CustomisationOptions.Values.GetAccessoryColour(customise.LegColor);
+				renderer.material.color = CustomisationOptions.Values.GetAccessoryColour(customise.LegColor);
 			}
-			array2 = skinRenderers;
-			foreach (Renderer renderer4 in array2)
+			foreach (Renderer renderer in skinRenderers)
 			{
-				renderer4.material.color = CustomisationOptions.Values.GetSkinColour(customise.SkinColor);
+				renderer.material.color = CustomisationOptions.Values.GetSkinColour(customise.SkinColor);
 			}
 		}
 
