@@ -70,16 +70,16 @@ namespace com.lordelix.TIAD.UI
 			}
 			if (attachedPlayerTransform != null)
 			{
-				Vector2 vector = RectTransformUtility.WorldToScreenPoint(Camera.main, targetWorldPosition);
-				Vector2 vector2 = playerPanel.transform.position;
-				vector2.y += (playerPanel.transform as RectTransform).rect.height * 0.5f * playerPanel.transform.lossyScale.y;
-				UpdateLine(vector2, vector);
+				Vector2 playerScreenPosition = RectTransformUtility.WorldToScreenPoint(Camera.main, targetWorldPosition);
+				Vector2 panelTopPosition = playerPanel.transform.position;
+				panelTopPosition.y += (playerPanel.transform as RectTransform).rect.height * 0.5f * playerPanel.transform.lossyScale.y;
+				UpdateLine(panelTopPosition, playerScreenPosition);
 			}
 		}
 
 		public void EnableLine()
 		{
-			float num = 1f;
+			float fadeTime = 1f;
 			if (lineRendering != null)
 			{
 				Color color = lineRendering.color;
@@ -89,13 +89,13 @@ namespace com.lordelix.TIAD.UI
 				DOTween.To(() => lineRendering.color, delegate(Color x)
 				{
 					lineRendering.color = x;
-				}, color, num);
+				}, color, fadeTime);
 			}
 			if (highlightImage != null)
 			{
 				highlightImage.DOKill();
 				highlightImage.gameObject.SetActive(true);
-				highlightImage.DOFade(1f, num);
+				highlightImage.DOFade(1f, fadeTime);
 			}
 		}
 
@@ -128,27 +128,27 @@ namespace com.lordelix.TIAD.UI
 
 		private void UpdateLine(Vector3 uiPosition, Vector3 endPosition)
 		{
-			Vector2 item = uiPosition;
-			Vector2 item2 = endPosition;
-			Vector2 item3 = item;
-			item3.y = item.y + yOffset;
-			Vector2 item4 = item2;
-			item4.y = item3.y;
-			Vector2 item5 = item2;
-			if (item2.y < item3.y)
+			Vector2 start = uiPosition;
+			Vector2 end = endPosition;
+			Vector2 startElbow = start;
+			startElbow.y = start.y + yOffset;
+			Vector2 endElbow = end;
+			endElbow.y = startElbow.y;
+			Vector2 boxEdge = end;
+			if (end.y < startElbow.y)
 			{
-				item5.y += highlightImage.rectTransform.rect.height * 0.475f;
+				boxEdge.y += highlightImage.rectTransform.rect.height * 0.475f;
 			}
 			else
 			{
-				item5.y -= highlightImage.rectTransform.rect.height * 0.475f;
+				boxEdge.y -= highlightImage.rectTransform.rect.height * 0.475f;
 			}
 			if (lineRendering != null)
 			{
-				lineRendering.points2[0] = item;
-				lineRendering.points2[1] = item3;
-				lineRendering.points2[2] = item4;
-				lineRendering.points2[3] = item5;
+				lineRendering.points2[0] = start;
+				lineRendering.points2[1] = startElbow;
+				lineRendering.points2[2] = endElbow;
+				lineRendering.points2[3] = boxEdge;
 				lineRendering.Draw();
 			}
 			if (highlightImage != null)
