@@ -30,8 +30,8 @@ namespace com.lordelix.TIAD
 			Quaternion rotation = Quaternion.identity;
 			for (int i = 0; i < 8; i++)
 			{
-				CharacterPortrait item = UnityEngine.Object.Instantiate(characterPortraitPrefab, position, rotation, base.transform);
-				portraits.Add(item);
+				CharacterPortrait portrait = UnityEngine.Object.Instantiate(characterPortraitPrefab, position, rotation, base.transform);
+				portraits.Add(portrait);
 				position.x += 10f;
 			}
 		}
