@@ -89,7 +89,7 @@ namespace com.lordelix.TIAD.UI
         public void Update() 
         {
             if (this.number >= 0 && this.number <= 9) {
-                var numberKey = (KeyCode)(KeyCode.Alpha0 + this.number);
+                var numberKey = KeyCode.Alpha0 + this.number;
                 if (Input.GetKeyDown(numberKey) && GameInput.ControlsActive) { 
                     this.OnClicked();
                 }
