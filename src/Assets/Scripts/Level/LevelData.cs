@@ -2,17 +2,17 @@ using UnityEngine;
 
 namespace com.lordelix.TIAD {
     public struct LevelData {
-        string levelName;
+        string levelFilePath;
         byte[,] levelBytes;
-        public LevelData(string levelName, byte[,] levelBytes, LevelGeneration.TileSet tileset) {
-            this.levelName = levelName;
+        public LevelData(string levelFilePath, byte[,] levelBytes, LevelGeneration.TileSet tileset) {
+            this.levelFilePath = levelFilePath;
             this.levelBytes = levelBytes;
             TileSet = tileset;
         }
 
         public string LevelFilePath {
             get {
-                return levelName;
+                return levelFilePath;
             }
         }
 
