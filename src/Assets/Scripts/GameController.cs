@@ -362,7 +362,7 @@ namespace com.lordelix.TIAD {
             return GameState.LevelGeneration;
         }
 
-        private void OnStateChange(GameState newState, GameState currentState) {
+        private void OnStateChange(GameState newState, GameState oldState) {
             timer = 0;
 
             if (OnStateChanged != null) {
@@ -373,7 +373,7 @@ namespace com.lordelix.TIAD {
                 UpdateDiscordDetails();
             }
 			
-			ExecuteEvents.Execute<IGameStateChangedHandler>(gameObject, null, (x, y) => x.OnStateLeft(currentState));
+			ExecuteEvents.Execute<IGameStateChangedHandler>(gameObject, null, (x, y) => x.OnStateLeft(oldState));
 			ExecuteEvents.Execute<IGameStateChangedHandler>(gameObject, null, (x, y) => x.OnStateEntered(newState));
 		}
 
