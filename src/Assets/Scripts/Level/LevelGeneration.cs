@@ -164,13 +164,13 @@ namespace com.lordelix.TIAD {
                 }
             }
 
-            LevelBoundaries level0 = new LevelBoundaries();
-            level0.minX = 0;
-            level0.maxX = rowWidth - 1;
-            level0.minY = 0;
-            level0.maxY = rowCount - 1;
-            ExecuteEvents.Execute<ICameraAttachHandler>(Camera.main.gameObject, null, (x, y)=> { x.SetCameraBoundaries(ref level0); });
-            ExecuteEvents.Execute<IBoundariesEventsHandler>(GameController.Instance.gameObject, null, (x, y) => { x.SetLevelBoundaries(ref level0); });
+            LevelBoundaries boundaries = new LevelBoundaries();
+            boundaries.minX = 0;
+            boundaries.maxX = rowWidth - 1;
+            boundaries.minY = 0;
+            boundaries.maxY = rowCount - 1;
+            ExecuteEvents.Execute<ICameraAttachHandler>(Camera.main.gameObject, null, (x, y)=> { x.SetCameraBoundaries(ref boundaries); });
+            ExecuteEvents.Execute<IBoundariesEventsHandler>(GameController.Instance.gameObject, null, (x, y) => { x.SetLevelBoundaries(ref boundaries); });
 
             if (OnLevelLoadedCallback != null) {
                 OnLevelLoadedCallback(level);
