@@ -92,24 +92,24 @@ namespace com.lordelix.TIAD
 			if (characters.Count > 0 && triggerTrap != null && triggerTrap.CanTrigger())
 			{
 				bool shouldTrigger = false;
-				bool hasAnyoneOnCooldwon = true;
+				bool everyoneOnCooldown = true;
 				foreach (CharacterMovement c in characters)
 				{
 					if (!CharacterOnCooldown(c))
 					{
-						hasAnyoneOnCooldwon = false;
+						everyoneOnCooldown = false;
 					}
 					if (!c.Dead && LineofSightCheck(c.transform))
 					{
 						shouldTrigger = true;
-						if (!hasAnyoneOnCooldwon)
+						if (!everyoneOnCooldown)
 							break;
 					}
 				}
 
 				if (shouldTrigger || allowDead)
 				{
-					if (!hasAnyoneOnCooldwon)
+					if (!everyoneOnCooldown)
 					{
 						foreach (CharacterMovement c in characters)
 						{
