@@ -1,4 +1,4 @@
-// The game's Discord rich presence: keeps the presence state and prints it when it changes.
+// Stand-in for the game's Discord rich presence: keeps the presence state and prints it when it changes.
 using UnityEngine;
 
 namespace com.lordelix.TIAD {

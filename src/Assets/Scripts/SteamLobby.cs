@@ -1,4 +1,4 @@
-// The game's Steam lobby. Photon runs offline, so no lobby is ever joined.
+// The game's Steam lobby. Steam matchmaking is not rebuilt here (Photon runs offline), so no lobby is ever joined.
 namespace com.lordelix.TIAD {
     public class SteamLobby {
         public static readonly SteamLobby Instance = new SteamLobby();
